@@ -1,0 +1,28 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
+
+namespace DRARITEC.Config
+{
+	public static class JsonUtils
+	{
+		public static string GetJsonString(object input, TypeNameHandling typeNameHandling = TypeNameHandling.All, IContractResolver contractResolver = null)
+		{
+			var settings = new JsonSerializerSettings
+			{
+				TypeNameHandling = typeNameHandling,
+				ContractResolver = contractResolver
+			};
+			return JsonConvert.SerializeObject(input, Formatting.Indented, settings);
+		}
+
+		public static T GetObjectFromJson<T>(string input, TypeNameHandling typeNameHandling = TypeNameHandling.All, IContractResolver contractResolver = null)
+		{
+			var settings = new JsonSerializerSettings
+			{
+				TypeNameHandling = typeNameHandling,
+				ContractResolver = contractResolver
+			};
+			return JsonConvert.DeserializeObject<T>(input, settings);
+		}
+	}
+}

@@ -1,0 +1,72 @@
+using System;
+using System.Linq;
+using UniRx;
+using UnityDI;
+
+namespace DRARITEC.DormeNo.Quest
+{
+    [Serializable]
+    public class DroopInteractableStep : QuestStepData
+    {
+        public SceneInteractiveObjects ObjectToDrop { get; set; }
+        public SceneInteractiveObjects ObjectToDropOn { get; set; }
+        public int NumberOfDropsToCompleteStep;
+    }
+
+    public class DropInteractableStepLogic : IDependent, IQuestStep
+    {
+        private IObserver<Unit> _observer;
+        private DroopInteractableStep _data;
+        private int _numberOfDrops;
+
+        public QuestStepData Data => _data;
+
+        public void Init(QuestStepData data)
+        {
+            _data = data as DroopInteractableStep;
+        }
+
+        public void OnInjected() { }
+
+        public IObservable<Unit> RunStep()
+        {
+            return Observable.Create<Unit>(obs =>
+            {
+                _observer = obs;
+                var objectsToInteract =
+                    UnityEngine.Object.FindObjectsOfType<UserInputDragInteractiveObject>()
+                        .Where(io => io.InteractiveObjectId == _data.ObjectToDrop);
+                foreach (var io in objectsToInteract)
+                {
+                    // The completed check is inside the loop, so a finished step with no matching
+                    // objects in the scene never completes.
+                    if (_data.IsCompleted)
+                    {
+                        io.Disable();
+                        obs.OnCompleted();
+                    }
+                    else
+                    {
+                        io.Enable();
+                        io.Dropped += DroppableObjectOnDropped;
+                    }
+                }
+                return Disposable.Empty;
+            });
+        }
+
+        private void DroppableObjectOnDropped(UserInputInteractiveObject droppedObject, UserInputInteractiveObject droppedOn)
+        {
+            // Every drop is counted, including drops onto the wrong target, but the step completes
+            // only on a drop onto ObjectToDropOn.
+            _numberOfDrops++;
+            if (droppedOn.InteractiveObjectId == _data.ObjectToDropOn && _numberOfDrops >= _data.NumberOfDropsToCompleteStep)
+            {
+                droppedObject.Disable();
+                droppedOn.Disable();
+                _data.IsCompleted = true;
+                _observer.OnCompleted();
+            }
+        }
+    }
+}

@@ -1,0 +1,84 @@
+using System;
+using UnityEngine;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using System.Security.Cryptography;
+using DRARITEC.DormeNo;
+using DRARITEC.DormeNo.UI;
+using UnityEngine.UI;
+using UnityEngine.Networking;
+using UnityEngine.Events;
+using UniRx;
+
+namespace DRARITEC.UI
+{
+    /// <summary>
+    /// A window that loads its inner content prefab from the UI bundle asynchronously and puts it
+    /// in a placeholder.
+    /// </summary>
+    public class CustomContentWindow : Window {
+
+        protected virtual GameObject ContenrPlaceholder
+        {
+            get
+            {
+                return _appearingPart;
+            }
+        }
+
+        public GameObject Content
+        {
+            get;
+            private set;
+        }
+
+        public string ContentName
+        {
+            get
+            {
+                return Content.name;
+            }
+        }
+
+        private IDisposable _disposable;
+        protected AssetBundleRequest _request;
+
+        public override void Close()
+        {
+            base.Close();
+            // Disposing stops content from being put into a window that has closed; it throws if
+            // SetContent was never called.
+            _disposable.Dispose();
+        }
+
+        protected virtual void ContentResourceLoaded()
+        {
+            // Calling SetContent again replaces the previous content instead of stacking it.
+            if (Content != null)
+            {
+                Destroy(Content);
+            }
+
+            var prefab = _request.asset;
+            Content = Instantiate(prefab) as GameObject;
+
+            Content.transform.SetParent(ContenrPlaceholder.transform);
+            Content.transform.localScale = Vector3.one;
+            Content.transform.localPosition = Vector3.zero;
+
+            var rect = Content.GetComponent<RectTransform>();
+            rect.offsetMax = rect.offsetMin = Vector2.zero;
+        }
+
+        public virtual void SetContent(string contentPrefabPath)
+        {
+            var uiController = UIController as UIController;
+            // UIController must be a UIController with BundleUi loaded.
+            _request = uiController.BundleUi.LoadAssetAsync<GameObject>(contentPrefabPath);
+
+            _disposable = _request.AsObservable().
+                DoOnCompleted(ContentResourceLoaded).
+                Subscribe();
+        }
+    }
+}
