@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.EventSystems;
 
 namespace DormeNoPlayer
 {
@@ -79,6 +80,14 @@ namespace DormeNoPlayer
             Commands["tree"] = a => Tree(a.Length > 0 ? Find(a[0]).transform : null);
             Commands["show"] = a => Show(Find(a[0]));
             Commands["prefs"] = a => { foreach (var kv in PlayerPrefs.All) Console.WriteLine(kv.Key + " = " + kv.Value); };
+            Commands["click"] = a => PointerInput.Click(Find(a[0]));
+            Commands["press"] = a => PointerInput.Press(Find(a[0]));
+            Commands["release"] = a => PointerInput.Release(Find(a[0]));
+            Commands["drag"] = a => PointerInput.Drag(Find(a[0]), new Vector2(F(a[1]), F(a[2])), a.Length > 3 ? Find(a[3]) : null);
+            Commands["key"] = a => Input.TapKey((KeyCode)Enum.Parse(typeof(KeyCode), a[0]));
+            Commands["load-scene"] = a => UnityEngine.SceneManagement.SceneManager.LoadScene(a[0]);
+            Commands["alert-ok"] = a => AndroidDevice.PressAlertOk();
+            Commands["permission"] = a => UniAndroidPermission.Answer(a[0] == "allow", a[0] == "deny-always");
             Commands["trigger-enter"] = a => Find(a[0]).SendMessage("OnTriggerEnter", Find(a[1]).GetComponent<Collider>(), SendMessageOptions.DontRequireReceiver);
             Commands["trigger-exit"] = a => Find(a[0]).SendMessage("OnTriggerExit", Find(a[1]).GetComponent<Collider>(), SendMessageOptions.DontRequireReceiver);
             Commands["collide"] = a => Find(a[0]).SendMessage("OnCollisionEnter", new Collision(Find(a[1]).GetComponent<Collider>()), SendMessageOptions.DontRequireReceiver);

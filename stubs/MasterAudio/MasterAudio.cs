@@ -11,6 +11,8 @@ namespace DarkTonic.MasterAudio
         public static bool LogSounds;
         static MasterAudio instance;
 
+        static MasterAudio() { Engine.Reset += () => { instance = null; LogSounds = false; }; }
+
         public static MasterAudio SafeInstance
         {
             get { if (!instance) instance = FindObjectOfType<MasterAudio>(); return instance; }

@@ -6,14 +6,15 @@ public enum AndroidPermission { READ_EXTERNAL_STORAGE }
 
 public class UniAndroidPermission : MonoBehaviour
 {
-    public static bool Granted = true;
+    public static bool Granted = GrantedSetting;
+    static bool GrantedSetting => Environment.GetEnvironmentVariable("DORMENO_PERMISSION") != "denied";
     static bool neverAsk;
     static Action permit;
     static Action<bool> deny;
 
     static UniAndroidPermission()
     {
-        Engine.Reset += () => { Granted = true; neverAsk = false; permit = null; deny = null; };
+        Engine.Reset += () => { Granted = GrantedSetting; neverAsk = false; permit = null; deny = null; };
     }
 
     public static bool Pending => permit != null || deny != null;

@@ -166,12 +166,11 @@ namespace UniRx
     {
         // Emits the operation on the first frame it is done, then completes.
         public static IObservable<T> AsObservable<T>(this T asyncOperation) where T : AsyncOperation => Observable.Create<T>(o =>
-            FrameLoop.Every(() =>
-            {
-                if (!asyncOperation.isDone) return;
-                o.OnNext(asyncOperation);
-                o.OnCompleted();
-            }));
+        {
+            bool live = true;
+            asyncOperation.completed += op => { if (!live) return; o.OnNext(asyncOperation); o.OnCompleted(); };
+            return Disposable.Create(() => live = false);
+        });
     }
 
     public class ObservableYieldInstruction<T> : CustomYieldInstruction

@@ -52,7 +52,7 @@ namespace UnityEngine
             Broadcast("Update");
             Resume(Ready);
             foreach (var mb in Live<MonoBehaviour>().Where(b => b._invokes.Count > 0)) RunInvokes(mb);
-            Guard(() => Update?.Invoke());
+            foreach (var d in Update?.GetInvocationList() ?? new Delegate[0]) Guard((Action)d);
             Broadcast("LateUpdate");
             Resume(c => c.Wait is WaitForEndOfFrame);
             foreach (var d in _destroyQueue.Where(d => d.Value <= Time.time).ToList())
@@ -270,6 +270,7 @@ namespace UnityEngine
 
         public static void ResetAll()
         {
+            foreach (var g in Objects) { g._destroyed = true; foreach (var c in g._components) c._destroyed = true; }
             Objects.Clear(); _startQueue.Clear(); _destroyQueue.Clear(); _built.Clear(); Errors.Clear();
             _building = 0; Quitted = false;
             Time.Restart();

@@ -63,7 +63,7 @@ namespace DRARITEC.Audio
 
             // Built from the template, so any hand edits to the file outside the enum body are
             // dropped.
-            _content = _baseContent.Replace("{0}", EnumBaseSound());
+            _content = _baseContent.Replace("\r\n", "\n").Replace("\n", "\r\n").Replace("{0}", EnumBaseSound());
 
             FileManager.SetFileContents(_fullPathName, _content);
         }

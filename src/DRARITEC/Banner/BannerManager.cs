@@ -1,6 +1,5 @@
 using DRARITEC.Banner;
 using DRARITEC.Config;
-using DRARITEC.Crafties.Extensions;
 using DRARITEC.DormeNo;
 using DRARITEC.DormeNo.UI;
 using DRARITEC.Statistics;

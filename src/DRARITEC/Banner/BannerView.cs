@@ -57,6 +57,7 @@ namespace DRARITEC.Banner
 
 			Open();
 			UIController.InterfaceOpened += UiControllerOnInterfaceOpened;
+			StartCoroutine(ShowBtnClose(_timeShowBtnClose = NormeNoSystem.ShowTimeBtnClose));
 		}
 
 		private IEnumerator ShowBtnClose(float time)
@@ -82,7 +83,7 @@ namespace DRARITEC.Banner
 			r.offsetMax = Vector2.zero;
 		}
 
-		private void OnBannerClicked()
+		public void OnBannerClicked()
 		{
 			if (BannerClicked != null)
 			{

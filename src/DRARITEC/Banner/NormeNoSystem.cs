@@ -121,7 +121,7 @@ namespace DRARITEC.Banner
 
 			if (_isShowBanner && !BannerVisible && CanShowBanner())
 			{
-				BannerVisible = (NormeNoMain.Instance.ShowBannerIfPossible(null) != null);
+				BannerVisible = (NormeNoMain.Instance.ShowBannerIfPossible(this) != null);
 			}
 
 			_isShowBanner = !_isShowBanner;

@@ -221,7 +221,7 @@ namespace DRARITEC.Config
         {
             var result = new List<string>();
             string fullpath = Application.persistentDataPath + path;
-            foreach (var filePath in Directory.GetFiles(fullpath))
+            foreach (var filePath in Directory.GetFiles(fullpath).OrderBy(f => f, StringComparer.Ordinal))
             {
                 var file = File.ReadAllText(filePath, Encoding.UTF8);
                 result.Add(file);

@@ -1,7 +1,5 @@
 namespace DRARITEC.DormeNo
 {
-    using DRARITEC.DormeNo.Data.RoomSettings;
-    using DRARITEC.DormeNo.Data.UserInputInteractive;
     using DRARITEC.DormeNo.InAppPurchase;
     using DRARITEC.DormeNo.UI;
     using DRARITEC.Model;

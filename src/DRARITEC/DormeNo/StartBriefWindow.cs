@@ -3,11 +3,9 @@ using System.Linq;
 using DRARITEC.DormeNo;
 using DRARITEC.DormeNo.Minigames;
 using DRARITEC.Model;
-using DRARITEC.Tools;
 using DRARITEC.UI;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityUi.Windows;
 
 namespace DRARITEC.DormeNo
 {

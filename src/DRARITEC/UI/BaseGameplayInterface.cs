@@ -1,6 +1,4 @@
 using DRARITEC.Interactivity.Character;
-using DRARITEC.Interactivity.Input;
-using DRARITEC.DormeNo.Experiments;
 using DRARITEC.UserInput;
 using UnityDI;
 using UnityEngine;

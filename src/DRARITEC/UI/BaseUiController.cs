@@ -1,5 +1,4 @@
 using System;
-using DRARITEC.Analytics;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
@@ -7,7 +6,6 @@ using DG.Tweening;
 using UnityEngine.UI;
 
 using DRARITEC.Audio;
-using DRARITEC.Balance;
 using DRARITEC.Banner;
 using DRARITEC.Config;
 using DRARITEC.DormeNo;
@@ -15,12 +13,8 @@ using DRARITEC.DormeNo.UI;
 using UnityEngine;
 using UniRx;
 using UnityDI;
-using DRARITEC.Data;
-using DRARITEC.Services;
 using UnityDI.SceneObjectBinding;
 using DRARITEC.Interactivity;
-using DRARITEC.Simon;
-using DRARITEC.VisualEffects;
 
 namespace DRARITEC.UI
 {

@@ -5,8 +5,6 @@ using UnityEngine;
 using DarkTonic.MasterAudio;
 using DRARITEC.DormeNo.Minigames.Runner;
 using DRARITEC.Model;
-using DRARITEC.Tools.Extensions;
-using DRARITEC.UI.CommonConfigs;
 using UnityEngine.Advertisements;
 using UnityEngine.UI;
 using UnityUi.Localization;

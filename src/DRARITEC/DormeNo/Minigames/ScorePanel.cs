@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 using UniRx;
-using DRARITEC.DormeNo.Localization;
 
 namespace DRARITEC.DormeNo.Minigames
 {

@@ -1,13 +1,9 @@
 using DRARITEC.Audio;
 using DRARITEC.Model;
-using DRARITEC.TechPromo;
-using DRARITEC.UnityUI;
-using DRARITEC.UnityUI.Events;
 using DRARITEC.UI;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityUi.Localization;
-using UnityUi.Video;
 
 namespace DRARITEC.DormeNo.Minigames
 {

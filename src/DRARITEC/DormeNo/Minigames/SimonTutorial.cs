@@ -5,7 +5,6 @@ using DRARITEC.Model;
 using DRARITEC.UI;
 using UnityEngine;
 using UniRx;
-using DRARITEC.UI.CommonConfigs;
 using UnityUi.Localization;
 
 namespace DRARITEC.DormeNo.Minigames

@@ -3,7 +3,6 @@ namespace DRARITEC.DormeNo.Quest
     using UniRx;
     using UnityDI;
     using UnityEngine;
-    using DRARITEC.DormeNo.InteractiveObjects;
     using System;
     using System.Linq;
     using Newtonsoft.Json;

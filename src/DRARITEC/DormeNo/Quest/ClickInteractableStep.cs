@@ -2,7 +2,6 @@ namespace DRARITEC.DormeNo.Quest
 {
     using UnityEngine;
     using UnityEngine.Events;
-    using DRARITEC.DormeNo.InteractiveObjects;
     using UnityDI;
     using UniRx;
     using DRARITEC.Model;

@@ -215,6 +215,8 @@ public class QuestSystem : SceneObject
     {
         if (type.IsPrimitive || type.IsEnum || type == typeof(string))
             return true;
+        if (type == typeof(Vector3))
+            return true;
         if (type.IsArray)
             return IsQuestDataType(type.GetElementType());
         if (type.IsGenericType)
@@ -306,6 +308,8 @@ public class QuestSystem : SceneObject
                 step = Container.Resolve<EnableInteractableObjectTriggerStepLogic>();
             else if (questStepData is ShowRatingStep)
                 step = Container.Resolve<ShowRatingLogic>();
+            else if (questStepData is EnterTriggerStep)
+                step = Container.Resolve<EnterTriggerStepLogic>();
             // A step type with no branch above leaves step null, and Init then throws. Each new
             // QuestStepData type needs its own branch here.
             step.Init(questStepData);

@@ -9,7 +9,6 @@ using DRARITEC.Generic.Monads;
 using DRARITEC.DormeNo.Model;
 using DRARITEC.DormeNo.UI.HUD;
 using DRARITEC.UI;
-using DRARITEC.UI.ExtendedButton;
 using UnityDI;
 using UnityEngine;
 using System.Linq;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using DG.Tweening;
 using DRARITEC.DormeNo.InAppPurchase;
 using DRARITEC.DormeNo.Quest;
-using DRARITEC.UI.ExtendedButton;
 using UnityDI;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -74,8 +73,7 @@ namespace DRARITEC.DormeNo.UI
 
 		IObservable<Unit> ShowFaderAndLoadAlbum(string sceneName)
 		{
-			// Never calls OnCompleted, so the HideFader passed to DoOnCompleted in OpenAlbum never
-			// runs from this path.
+			// Completes once the album window is open.
 			return Observable.Create<Unit> (obs =>
 			{
 				this.CloseLastInterface();
@@ -98,6 +96,8 @@ namespace DRARITEC.DormeNo.UI
 						.AsObservable ()
 						.DoOnCompleted(() => 
 						{
+							// Opens the album window; completes once it is open.
+							Observable.FromCoroutine(this.OpenAlbumCoroutine).DoOnCompleted(obs.OnCompleted).Subscribe();
 						})
 						.Subscribe ();
 				});
@@ -107,8 +107,7 @@ namespace DRARITEC.DormeNo.UI
 
         IObservable<Unit> ShowFaderAndLoadScene(string sceneName, string interfaceName)
 	    {
-	        // Completion is signalled only by the caller's own logic; this observable itself never
-	        // completes.
+	        // Completes once the scene is loaded and its interface shown.
 	        return Observable.Create<Unit>(obs =>
 	        {
 				this.CloseLastInterface();
@@ -121,8 +120,6 @@ namespace DRARITEC.DormeNo.UI
 	            
                 this._loadingInterfacePrefab = ui;
 
-                this._loadingInterfacePrefab = null;
-
                 this.ShowFader(true).OnComplete(() =>
                 {
                     SceneManager.LoadSceneAsync(sceneName)
@@ -130,6 +127,7 @@ namespace DRARITEC.DormeNo.UI
 				    	.DoOnCompleted(() => 
 				    	{
 						    this.ShowOpeningInterface(null);
+						    obs.OnCompleted();
 				    	})
                         .Subscribe();
                 });
@@ -165,10 +163,10 @@ namespace DRARITEC.DormeNo.UI
             {
                 var locName = GameModel.GameState.LastOpenedLocation.ToString();
 
-                // Leopold always counts as unlocked; other characters count only once purchased.
+                // Leo always counts as unlocked; other characters count only once purchased.
                 var notLockCharacters =
                     this.GameModel.GameState.Characters
-                        .Where(character => character.CharacterType == CharacterType.Leopold ||
+                        .Where(character => character.CharacterType == CharacterType.Leo ||
                                             this.InAppPurchases.IsPurchasedCharacter(character.CharacterType))
                         .ToList();
 

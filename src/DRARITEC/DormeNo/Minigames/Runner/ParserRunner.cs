@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using DRARITEC.Generic.Monads;
-using DRARITEC.Generic.Structures;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 

@@ -2,8 +2,6 @@ using System;
 using System.Collections;
 using DG.Tweening;
 using DRARITEC.Audio;
-using DRARITEC.EventConcept.EventDefinition;
-using DRARITEC.Minigames.Pop;
 using UnityEngine;
 using UnityEngine.Purchasing;
 using UnityEngine.UI;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using DG.Tweening;
+using DRARITEC.Audio;
 using UnityEngine;
 using UnityEngine.Experimental.Director;
 

@@ -1,0 +1,8 @@
+namespace DRARITEC.Notifications
+{
+    public enum IosInterval
+    {
+        None,
+        Week
+    }
+}
