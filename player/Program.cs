@@ -88,6 +88,7 @@ namespace DormeNoPlayer
             Commands["load-scene"] = a => UnityEngine.SceneManagement.SceneManager.LoadScene(a[0]);
             Commands["alert-ok"] = a => AndroidDevice.PressAlertOk();
             Commands["permission"] = a => UniAndroidPermission.Answer(a[0] == "allow", a[0] == "deny-always");
+            Commands["prefs-set"] = a => PlayerPrefs.SetString(a[0], string.Join(" ", a.Skip(1).ToArray()));
             Commands["trigger-enter"] = a => Find(a[0]).SendMessage("OnTriggerEnter", Find(a[1]).GetComponent<Collider>(), SendMessageOptions.DontRequireReceiver);
             Commands["trigger-exit"] = a => Find(a[0]).SendMessage("OnTriggerExit", Find(a[1]).GetComponent<Collider>(), SendMessageOptions.DontRequireReceiver);
             Commands["collide"] = a => Find(a[0]).SendMessage("OnCollisionEnter", new Collision(Find(a[1]).GetComponent<Collider>()), SendMessageOptions.DontRequireReceiver);

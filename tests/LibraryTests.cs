@@ -2,8 +2,11 @@ using System.Collections.Generic;
 using DRARITEC.Config;
 using DRARITEC.DormeNo;
 using DRARITEC.DormeNo.Data;
+using DRARITEC.Patrol.TimeManagement;
+using DRARITEC.TimeManagement;
 using DRARITEC.Unity;
 using DRARITEC.Unity.PrefabUtils;
+using UnityDI;
 using UnityEngine;
 using Xunit;
 
@@ -60,5 +63,48 @@ public class LibraryTests
         Assert.Same(prefab, locator.GetPrefab("Enemy"));
         Assert.Null(locator.GetPrefab("Missing"));
         Assert.Null(ScriptableObjectUtils.LoadFromAsset<LocBounds>("Assets/Resources/X.asset"));
+    }
+
+    [Fact]
+    public void ResourceReaderOpensTextAssetsAndOnlyTryOpenAcceptsMissingOnes()
+    {
+        Engine.DataPath = TestWorld.DataPath;
+        var reader = new ResourceReader();
+        Assert.StartsWith("{\"VersionsData\"", reader.OpenFile("Localization/LocalizationVersion").ReadToEnd());
+        Assert.Null(reader.TryOpenFile("Localization/Missing"));
+        Assert.Throws<System.Exception>(() => reader.OpenFile("Localization/Missing"));
+    }
+
+    [Fact]
+    public void RuntimeTimerFiresOnceAfterItsDelayOnTheUnbiasedClockAndCanBeMovedOrCancelled()
+    {
+        var c = new Container();
+        ContainerHolder.Container = c;
+        c.RegisterInstance<ICurrentTimeProvider>(new CurrentTimeProvider());
+        c.RegisterType<IRuntimeTimer, RuntimeTimer>(singleton: true);
+        new GameObject("Timers", typeof(TimerUpdater));
+        var timer = c.Resolve<IRuntimeTimer>();
+        int fired = 0, cancelled = 0;
+        System.Action fire = () => fired++, cancel = () => cancelled++;
+        timer.Invoke(fire, 1f);
+        timer.Invoke(fire, 2f);
+        timer.Invoke(cancel, 1f);
+        timer.Cancel(cancel);
+        Engine.Advance(1.9f);
+        Assert.Equal(0, fired);
+        Engine.Advance(0.2f);
+        Engine.Advance(5f);
+        Assert.Equal(1, fired);
+        Assert.Equal(0, cancelled);
+    }
+
+    [Fact]
+    public void TimeProvidersGiveTheDeviceClockAndAnUnbiasedUtcClockMovedByTheEngine()
+    {
+        Assert.True(System.Math.Abs((new LocalTimeProvider().GetLocalTime() - System.DateTime.Now).TotalSeconds) < 1);
+        var clock = new CurrentTimeProvider();
+        var start = clock.CurrentTimeUtc;
+        Engine.Advance(3600f);
+        Assert.Equal(3600, (clock.CurrentTimeUtc - start).TotalSeconds, 0);
     }
 }

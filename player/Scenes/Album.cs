@@ -77,7 +77,6 @@ namespace DormeNoPlayer
             Player.Commands["stickers"] = a =>
                 Console.WriteLine(string.Join(" ", Object.FindObjectsOfType<StickerView>().Where(v => v.StickerDataModel != null)
                     .Select(v => v.transform.parent.name + ":" + v.StickerDataModel.Data.Id).ToArray()));
-            if (!Player.Commands.ContainsKey("prefs-set")) Player.Commands["prefs-set"] = a => PlayerPrefs.SetString(a[0], string.Join(" ", a.Skip(1).ToArray()));
         }
 
         // Prefabs for the "ui" bundle.

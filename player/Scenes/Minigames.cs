@@ -32,7 +32,6 @@ namespace DormeNoPlayer
             Player.Commands["swipe"] = a => Swipe(a[0]);
             Player.Commands["hit"] = a => Touch(a[0], "OnTriggerEnter");
             Player.Commands["unhit"] = a => Touch(a[0], "OnTriggerExit");
-            if (!Player.Commands.ContainsKey("click")) Player.Commands["click"] = a => PointerInput.Click(Player.Find(a[0]));
         }
 
         public static void Swipe(string direction)

@@ -8,6 +8,7 @@ using DRARITEC.DormeNo;
 using DRARITEC.DormeNo.UI;
 using DRARITEC.Interactivity.Character;
 using DRARITEC.UI;
+using UnityDI;
 using UnityEngine;
 using UnityEngine.AI;
 using UnityEngine.EventSystems;
@@ -53,6 +54,12 @@ namespace DormeNoPlayer
                 GameObject from = Player.Find(a[0]), to = Player.Find(a[1]);
                 PointerInput.Drag(from, PointerInput.ScreenPosition(to) - PointerInput.ScreenPosition(from), to);
             };
+            // quests: opens the debug panel of the location's quests; quests <n>: taps its button n.
+            Player.Commands["quests"] = a =>
+            {
+                if (a.Length == 0) { ContainerHolder.Container.Resolve<BaseUiController>().OpenWindow("RandomQuestsWindow"); Engine.Frame(); }
+                else PointerInput.Click(Object.FindObjectsOfType<Button>().First(b => b.name.StartsWith("QuestButton") && b.GetComponentInChildren<Text>().text == a[0]).gameObject);
+            };
         }
 
         // The ui bundle's quest window, rating window and content prefabs by asset name.
@@ -61,6 +68,14 @@ namespace DormeNoPlayer
             var result = Contents.ToDictionary(kv => kv.Key, kv => (Func<GameObject>)(() => Content(kv.Key, kv.Value)));
             result["QuestWindow"] = QuestWindow;
             result["RattingWindow"] = RattingWindow;
+            result["RandomQuestsWindow"] = () => Prefab("RandomQuestsWindow", go =>
+            {
+                var grid = Go("Grid", go.transform, typeof(RectTransform), typeof(GridLayoutGroup));
+                var button = Go("QuestButton", go.transform, typeof(RectTransform), typeof(Image), typeof(Button));
+                Go("Text", button.transform, typeof(RectTransform), typeof(Text));
+                Add<Window>(go, "_appearingPart", grid);
+                Add<RandomQuestsPanel>(go, "_buttonPattern", button);
+            }, typeof(RectTransform));
             return result;
         }
 
@@ -121,7 +136,8 @@ namespace DormeNoPlayer
             tree.transform.position = new Vector3(-4f, 0f, 6f);
             tree.GetComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null) { name = "Tree" };
             var hint = Go("TapHint", tree.transform);
-            Add<FallTreeUserInputClickInteractiveObject>(tree, "_interactiveObjectId", SceneInteractiveObjects.FallTree,
+            // Taps count only once the quest asks for them: a tree felled early would never report its fall.
+            Add<FallTreeUserInputClickInteractiveObject>(tree, "_interactiveObjectId", SceneInteractiveObjects.FallTree, "_isInteractable", false,
                 "_clicksToComplete", 3, "_uiHelpers", new[] { hint }, "_fallenRotation", new Vector3(0f, 0f, 90f), "_tutorialObjects", new GameObject[0]);
             Add<VisualObject>(tree, "_interactiveObjectId", SceneInteractiveObjects.FallTree,
                 "_highlightedMaterial", new Material((Shader)null) { name = "Tree_Outline" });

@@ -47,6 +47,13 @@ namespace DormeNoPlayer
             UiBundle["GameplayInterface"] = GameplayInterface;
             UiBundle["MinigameInterface"] = () => Prefab("MinigameInterface", null, typeof(RectTransform), typeof(MiniGameInterface));
             AssetBundle.Register("ui", () => UiBundle.ToDictionary(kv => kv.Key, kv => (Object)kv.Value()));
+            // Each location's quest UI bundle (nothing in src/ loads assets from it yet).
+            foreach (var loc in LocationScenes) AssetBundle.Register(loc.ToLower() + "_questsui", () => new Dictionary<string, Object>());
+            Player.Commands["energy"] = a =>
+            {
+                foreach (var v in Object.FindObjectsOfType<EnergyDebugView>())
+                    Console.WriteLine(v.name + " " + v.GetComponentInChildren<Slider>().value.ToString("0.00") + (Get(v, "_enabledIndicator") is Image i && i.color.Equals(Color.green) ? "" : " disabled"));
+            };
         }
 
         static void BuildStart()
@@ -112,7 +119,24 @@ namespace DormeNoPlayer
                 "_milaPrefab", Character(CharacterType.Mila),
                 "_yaraPrefab", Character(CharacterType.Yara),
                 "_cubaPrefab", Character(CharacterType.Kuba));
+            EnergyDebug();
             foreach (var part in LocationParts.Values) part(scene);
+        }
+
+        // The debug panel: EnergyDebugTools' three buttons and an EnergyDebugView per character (see the "energy" command).
+        static void EnergyDebug()
+        {
+            var tools = Go("EnergyDebug", null, typeof(RectTransform), typeof(Canvas), typeof(EnergyDebugTools)).GetComponent<EnergyDebugTools>();
+            foreach (var m in new[] { "Remove", "RemoveAll", "Fill" })
+                Go(m, tools.transform, typeof(RectTransform), typeof(Image), typeof(Button)).GetComponent<Button>().onClick.AddPersistentListener(tools,
+                    m == "Fill" ? "FillEnergyForCurrentCharacter" : m + "EnergyToCurrentCharacter");
+            foreach (CharacterType t in Enum.GetValues(typeof(CharacterType)))
+            {
+                var view = Go("Energy_" + t, tools.transform, typeof(RectTransform));
+                Go("Slider", view.transform, typeof(RectTransform), typeof(Slider));
+                Add<EnergyDebugView>(view, "_characterType", t, "_activeIndicator", Go("Paused", view.transform, typeof(RectTransform), typeof(Image)).GetComponent<Image>(),
+                    "_enabledIndicator", Go("Enabled", view.transform, typeof(RectTransform), typeof(Image)).GetComponent<Image>());
+            }
         }
 
         // Child 0 is the zone a character can be touched in; "Graphics" holds what shows.
