@@ -16,41 +16,23 @@ using UnityEngine.Purchasing;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static TestWorld;
 using Object = UnityEngine.Object;
 
 public class AlbumTests
 {
-    static string DataPath()
-    {
-        for (var d = new DirectoryInfo(AppContext.BaseDirectory); d != null; d = d.Parent)
-            if (File.Exists(Path.Combine(d.FullName, "src", "Game.csproj"))) return Path.Combine(d.FullName, "src");
-        throw new DirectoryNotFoundException("src");
-    }
-
     // A fresh persistent folder holding the given PlayerPrefs.
-    static void Fresh(Dictionary<string, object> prefs = null)
-    {
-        var dir = Path.Combine(Path.GetTempPath(), "album-" + Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(dir);
-        File.WriteAllText(Path.Combine(dir, "PlayerPrefs.json"), JsonConvert.SerializeObject(prefs ?? new Dictionary<string, object>()));
-        Environment.SetEnvironmentVariable("DORMENO_PERSISTENT", dir);
-    }
+    static void Fresh(Dictionary<string, object> prefs = null) => TestWorld.Fresh(prefs);
 
     static string AlbumPrefs(IEnumerable<string> stuck, IEnumerable<string> unstuck, int duplicates = 0) =>
         JsonConvert.SerializeObject(new { StickerPacksStack = new object[0], Stuck = stuck, Unstuck = unstuck, Duplicates = duplicates });
 
     static IEnumerable<string> Ids => AlbumPages.Load().Stickers.Select(s => s.Id);
 
-    static void Until(Func<bool> done, float seconds = 60f)
-    {
-        for (float t = 0; t < seconds && !done(); t += 0.1f) Engine.Advance(0.1f);
-        Assert.True(done());
-    }
-
     // Starts the game and waits for the location's gameplay interface.
     static void Boot()
     {
-        Player.Start(DataPath());
+        Player.Start(TestWorld.DataPath);
         Until(() => Object.FindObjectOfType<GameplayInterface>() != null && !Ui.FaderIsVisible && !Ui.IsSceneLoading);
     }
 
@@ -207,7 +189,7 @@ public class AlbumTests
     static AlbumState NewAlbum()
     {
         Engine.ResetAll();
-        Engine.DataPath = DataPath();
+        Engine.DataPath = TestWorld.DataPath;
         var c = new Container();
         c.RegisterType<AlbumState>(singleton: true);
         c.RegisterType<StickersPack, RandomStickerPack>("RandomStickerPack");

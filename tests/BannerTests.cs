@@ -16,6 +16,7 @@ using UnityEngine.Purchasing;
 using UnityEngine.UI;
 using UnityUi.Localization;
 using Xunit;
+using static TestWorld;
 using Object = UnityEngine.Object;
 
 // J19 cross-promo banners (NormeNo) and J20 the ads and banner policy, through the first commit's code.
@@ -30,29 +31,16 @@ public class BannerTests : IDisposable
 
     bool Logged(string text) => _logs.Any(l => l.Contains(text));
 
-    static readonly string Repo = FindRepo();
-    static readonly string Banners = Path.Combine(Repo, "tests", "data", "banners");
+    static readonly string Banners = Path.Combine(TestWorld.Repo, "tests", "data", "banners");
     static readonly string[] BannerHosts = { "cdn.example", "cdn.promo-banners.example", "ads.promo-banners.example" };
 
-    static string FindRepo()
-    {
-        var d = new DirectoryInfo(AppContext.BaseDirectory);
-        while (!File.Exists(Path.Combine(d.FullName, "src", "Game.csproj"))) d = d.Parent;
-        return d.FullName;
-    }
-
-    static string TempDir()
-    {
-        var dir = Path.Combine(Path.GetTempPath(), "dormeno-banner-" + Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(dir);
-        return dir;
-    }
+    
 
     // A fresh world whose persistent folder is new and whose given hosts serve the folder.
     static void Fresh(string folder, params string[] hosts)
     {
         Engine.ResetAll();
-        Application.persistentDataPath = TempDir();
+        Application.persistentDataPath = TestWorld.TempDir();
         foreach (var h in hosts) WWW.Hosts[h] = folder;
     }
 
@@ -215,7 +203,7 @@ public class BannerTests : IDisposable
     [Fact]
     public void ConfigTakesTheMostSpecificUsableTemplate()
     {
-        var root = TempDir();
+        var root = TestWorld.TempDir();
         Fresh(root, "cdn.promo-banners.example");
         Directory.CreateDirectory(Path.Combine(root, "com.example.game", "android"));
         Directory.CreateDirectory(Path.Combine(root, "dormeno"));
@@ -245,23 +233,15 @@ public class BannerTests : IDisposable
     // J20 through the player: the game's own joins from the return to a location down to the banner's link.
     static UIController Ui => Object.FindObjectOfType<UIController>();
 
-    static void Until(Func<bool> done, float seconds = 60f)
-    {
-        for (float t = 0; t < seconds && !done(); t += 0.1f) Engine.Advance(0.1f);
-        Assert.True(done());
-    }
-
     static void Click(string name) => Assert.True(PointerInput.Click(Player.Find(name)));
 
     static bool InLocation() => Object.FindObjectOfType<GameplayInterface>() != null && !Ui.FaderIsVisible && !Ui.IsSceneLoading;
 
     static void Boot(Dictionary<string, object> prefs)
     {
-        var dir = TempDir();
-        File.WriteAllText(Path.Combine(dir, "PlayerPrefs.json"), JsonConvert.SerializeObject(prefs));
-        Environment.SetEnvironmentVariable("DORMENO_PERSISTENT", dir);
+        TestWorld.Fresh(prefs);
         Environment.SetEnvironmentVariable("DORMENO_HOSTS", string.Join(";", BannerHosts.Select(h => h + "=" + Banners).ToArray()));
-        try { Player.Start(Path.Combine(Repo, "src")); }
+        try { Player.Start(TestWorld.DataPath); }
         finally { Environment.SetEnvironmentVariable("DORMENO_HOSTS", null); }
         Until(InLocation);
     }

@@ -21,8 +21,8 @@ public class CharactersTests
 
     static void StartGame(Action device = null)
     {
-        Environment.SetEnvironmentVariable("DORMENO_PERSISTENT", Path.Combine(Path.GetTempPath(), "dormeno-chars-" + Guid.NewGuid().ToString("N")));
-        Player.Start(Path.Combine(AppContext.BaseDirectory, "..", "..", "..", "..", "src"));
+        TestWorld.Fresh();
+        Player.Start(TestWorld.DataPath);
         device?.Invoke();
         WaitForLocation();
     }

@@ -18,33 +18,18 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using UniRx;
 using Xunit;
+using static TestWorld;
 using Object = UnityEngine.Object;
 
 public class MinigamesTests
 {
-    static string DataPath()
-    {
-        for (var d = new DirectoryInfo(AppContext.BaseDirectory); d != null; d = d.Parent)
-            if (File.Exists(Path.Combine(d.FullName, "src", "Game.csproj"))) return Path.Combine(d.FullName, "src");
-        throw new DirectoryNotFoundException("src");
-    }
-
-    static void Until(Func<bool> done, float seconds = 60f)
-    {
-        for (float t = 0; t < seconds && !done(); t += 0.1f) Engine.Advance(0.1f);
-        Assert.True(done());
-    }
-
     static UIController Ui => Object.FindObjectOfType<UIController>();
 
     // Starts the game on fresh PlayerPrefs and waits for the location; then loads the mini-game.
     static void Boot(string minigame, params string[] prefsKeys)
     {
-        var dir = Path.Combine(Path.GetTempPath(), "mini-" + Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(dir);
-        File.WriteAllText(Path.Combine(dir, "PlayerPrefs.json"), JsonConvert.SerializeObject(prefsKeys.ToDictionary(k => k, k => (object)1)));
-        Environment.SetEnvironmentVariable("DORMENO_PERSISTENT", dir);
-        Player.Start(DataPath());
+        TestWorld.Fresh(prefsKeys.ToDictionary(k => k, k => (object)1));
+        Player.Start(TestWorld.DataPath);
         Simon.IsStoped = true;
         Until(() => Object.FindObjectOfType<GameplayInterface>() != null && !Ui.FaderIsVisible && !Ui.IsSceneLoading);
         if (minigame == null) return;

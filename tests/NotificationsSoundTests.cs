@@ -14,6 +14,7 @@ using DRARITEC.Notifications;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
+using static TestWorld;
 using AudioSettings = DRARITEC.Audio.AudioSettings;
 using Localization = UnityUi.Localization.Localization;
 using Object = UnityEngine.Object;
@@ -21,35 +22,25 @@ using Object = UnityEngine.Object;
 // J21 notifications, J22 sound, J23 SoundBuilder, J25 the small behaviours.
 public class NotificationsSoundTests : IDisposable
 {
-    static string DataPath()
-    {
-        for (var d = new DirectoryInfo(AppContext.BaseDirectory); d != null; d = d.Parent)
-            if (File.Exists(Path.Combine(d.FullName, "src", "Game.csproj"))) return Path.Combine(d.FullName, "src");
-        throw new DirectoryNotFoundException("src");
-    }
-
-    static string TempDir()
-    {
-        var dir = Path.Combine(Path.GetTempPath(), "notif-" + Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(dir);
-        return dir;
-    }
-
     static void Start(string scene)
     {
-        Environment.SetEnvironmentVariable("DORMENO_PERSISTENT", TempDir());
-        Player.Start(DataPath(), scene);
+        TestWorld.Fresh();
+        Player.Start(TestWorld.DataPath, scene);
     }
 
     // The reminders read the wall clock: this makes DateTime.Now show the given local hour.
     static void LocalHour(int hour)
     {
-        var cache = typeof(TimeZoneInfo).GetField("s_cachedData", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-        var zone = TimeZoneInfo.CreateCustomTimeZone("test", TimeSpan.FromHours((hour - DateTime.UtcNow.Hour + 36) % 24 - 12), "test", "test");
-        cache.GetType().GetField("_localTimeZone", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(cache, zone);
+        var offset = (hour - DateTime.UtcNow.Hour + 36) % 24 - 12;
+        Environment.SetEnvironmentVariable("TZ", offset == 0 ? "Etc/GMT" : "Etc/GMT" + (offset > 0 ? "-" : "+") + Math.Abs(offset));
+        TimeZoneInfo.ClearCachedData();
     }
 
-    public void Dispose() => TimeZoneInfo.ClearCachedData();
+    public void Dispose()
+    {
+        Environment.SetEnvironmentVariable("TZ", null);
+        TimeZoneInfo.ClearCachedData();
+    }
 
     static List<ScheduledNotification> Scheduled => NotificationService.Scheduled;
 
@@ -59,12 +50,6 @@ public class NotificationsSoundTests : IDisposable
     {
         Start("Behaviours");
         return new GameObject("Notifications").AddComponent<NotificationManager>();
-    }
-
-    static void Until(Func<bool> done, float seconds = 60f)
-    {
-        for (float t = 0; t < seconds && !done(); t += 0.1f) Engine.Advance(0.1f);
-        Assert.True(done());
     }
 
     [Fact]
@@ -183,9 +168,9 @@ public class NotificationsSoundTests : IDisposable
     public void SoundBuilderRewritesTheShippedEnumUnchangedAndAddsNewGroups()
     {
         Start("Behaviours");
-        var dir = TempDir();
+        var dir = TestWorld.TempDir();
         Directory.CreateDirectory(Path.Combine(dir, "Assets/Scripts/Audio"));
-        var shipped = File.ReadAllText(Path.Combine(DataPath(), "Assets/Scripts/Audio/Sound.cs"));
+        var shipped = File.ReadAllText(Path.Combine(TestWorld.DataPath, "Assets/Scripts/Audio/Sound.cs"));
         File.WriteAllText(Path.Combine(dir, "Assets/Scripts/Audio/Sound.cs"), shipped);
         Assert.Equal(shipped, BuildSounds(dir));
         Player.Run("sound-group add Splash");
@@ -196,7 +181,7 @@ public class NotificationsSoundTests : IDisposable
     public void SoundBuilderKeepsNumbersDropsGoneGroupsAndNeverReusesNumbers()
     {
         Start("Behaviours");
-        var dir = TempDir();
+        var dir = TestWorld.TempDir();
         Assert.Equal("None=-1, AlbumComplete=0, AlbumPage=1, ChestOpen=2, Close=3, RunMedium=4, TreeFall=5", Body(BuildSounds(dir)));
         foreach (var cmd in new[] { "remove TreeFall", "remove ChestOpen", "add Splash", "add Wind" }) Player.Run("sound-group " + cmd);
         Assert.Equal("None=-1, AlbumComplete=0, AlbumPage=1, Close=3, RunMedium=4, Splash=6, Wind=7", Body(BuildSounds(dir)));
