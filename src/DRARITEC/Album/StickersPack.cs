@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using DRARITEC.DormeNo;
+using DRARITEC.Generic.Extensions;
 using UnityEngine;
 
 namespace DRARITEC.Album
@@ -23,7 +24,7 @@ namespace DRARITEC.Album
 
         protected static List<string> DrawRandom(IList<string> from, int count)
         {
-            return Enumerable.Range(0, count).Select(_ => from[Random.Range(0, from.Count)]).ToList();
+            return Enumerable.Range(0, count).Select(_ => from.RandomElement()).ToList();
         }
     }
 

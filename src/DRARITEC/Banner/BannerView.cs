@@ -57,7 +57,7 @@ namespace DRARITEC.Banner
 
 			Open();
 			UIController.InterfaceOpened += UiControllerOnInterfaceOpened;
-			StartCoroutine(ShowBtnClose(_timeShowBtnClose = NormeNoSystem.ShowTimeBtnClose));
+			StartCoroutine(ShowBtnClose(NormeNoSystem.ShowTimeBtnClose));
 		}
 
 		private IEnumerator ShowBtnClose(float time)

@@ -10,7 +10,6 @@ using DRARITEC.DormeNo.Quest;
 using DRARITEC.DormeNo.UI;
 using DRARITEC.Model;
 using DRARITEC.Notifications;
-using DRARITEC.Patrol.TimeManagement;
 using DRARITEC.TimeManagement;
 using DRARITEC.UI;
 using DRARITEC.Unity;
@@ -31,7 +30,6 @@ namespace DRARITEC.DormeNo
             c.RegisterInstance<BaseUiController>(FindObjectOfType<UIController>());
             // One clock for everything: characters' energy reads GameModel's.
             c.RegisterInstance(GameModel.TimeProvider);
-            c.RegisterType<ILocalTimeProvider, LocalTimeProvider>(singleton: true);
             c.RegisterType<IRuntimeTimer, RuntimeTimer>(singleton: true);
             c.RegisterType<GameModel>(singleton: true);
             c.RegisterType<RemoteConfigSystem>(singleton: true);

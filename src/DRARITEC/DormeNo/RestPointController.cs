@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using DRARITEC.DormeNo.Data;
+using DRARITEC.Generic.Extensions;
 using DRARITEC.Model;
 using UnityDI;
 using UnityEngine;
@@ -42,7 +43,7 @@ namespace DRARITEC.DormeNo
                     c.IsVisible = false;
                     continue;
                 }
-                var point = free[Random.Range(0, free.Count)];
+                var point = free.RandomElement();
                 free.Remove(point);
                 c.Location = location;
                 c.Position = point;

@@ -1,11 +1,7 @@
-using System.IO;
-
 namespace DRARITEC.Generic
 {
+    // ResourceReader's interface; nothing reads files through it.
     public interface IFileReader
     {
-        TextReader OpenFile(string filename);
-
-        TextReader TryOpenFile(string filename);
     }
 }

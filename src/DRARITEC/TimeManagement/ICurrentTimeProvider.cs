@@ -4,8 +4,6 @@ namespace DRARITEC.TimeManagement
 {
     public interface ICurrentTimeProvider
     {
-        event Action<long> OnOffsetChange;
-
         DateTime CurrentTimeUtc { get; }
     }
 }

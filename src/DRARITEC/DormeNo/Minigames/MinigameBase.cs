@@ -76,23 +76,23 @@ namespace DRARITEC.DormeNo
 
         private static void GivePack(BaseMinigameConfig.ScoreToChest step)
         {
-            var album = ContainerHolder.Container.Resolve<AlbumState>();
+            var container = ContainerHolder.Container;
             StickersPack pack;
             switch (step.Chest)
             {
                 case StickerPackTypes.Premium:
-                    pack = album.Container.Resolve<StickersPack>("PremiumStickerPack");
+                    pack = container.Resolve<StickersPack>("PremiumStickerPack");
                     break;
                 case StickerPackTypes.Perdefined:
-                    var staticPack = (StaticStickerPack) album.Container.Resolve<StickersPack>("StaticStickerPack");
+                    var staticPack = (StaticStickerPack) container.Resolve<StickersPack>("StaticStickerPack");
                     staticPack.Init(step.PredefinedStickers);
                     pack = staticPack;
                     break;
                 default:
-                    pack = album.Container.Resolve<StickersPack>("RandomStickerPack");
+                    pack = container.Resolve<StickersPack>("RandomStickerPack");
                     break;
             }
-            album.AddStickerPack(pack, null);
+            container.Resolve<AlbumState>().AddStickerPack(pack, null);
         }
     }
 }

@@ -208,7 +208,7 @@ public class QuestSystem : SceneObject
     }
 
     /// <summary>
-    /// Allows primitives, enums and strings, arrays of allowed types, System.Collections.Generic
+    /// Allows primitives, enums, strings and Vector3, arrays of allowed types, System.Collections.Generic
     /// generics whose arguments are all allowed, and any type from the quest data assembly.
     /// </summary>
     private static bool IsQuestDataType(Type type)

@@ -139,7 +139,7 @@ namespace DRARITEC.DormeNo.UI
 
 		void PlayTutorialSound()
 		{
-			string audioToPlay = UnityUi.Localization.Localization.Get("SND_ALBUM_TUTOR_2");
+			string audioToPlay = Localization.Get("SND_ALBUM_TUTOR_2");
 			MasterAudio.PlaySound(audioToPlay, 1.0f);
 			PlayerPrefs.SetString("AlbumTutor2Complete", "true");
 		}

@@ -51,7 +51,7 @@ namespace DRARITEC.DormeNo.UI
 
 		void PlayTutorialSound()
 		{
-			string audioToPlay = UnityUi.Localization.Localization.Get("SND_ALBUM_TUTOR_3");
+			string audioToPlay = Localization.Get("SND_ALBUM_TUTOR_3");
 			MasterAudio.PlaySound(audioToPlay, 1.0f);
 			PlayerPrefs.SetString("AlbumTutor3Complete", "true");
 		}

@@ -96,7 +96,6 @@ namespace DRARITEC.DormeNo.UI
 						.AsObservable ()
 						.DoOnCompleted(() => 
 						{
-							// Opens the album window; completes once it is open.
 							Observable.FromCoroutine(this.OpenAlbumCoroutine).DoOnCompleted(obs.OnCompleted).Subscribe();
 						})
 						.Subscribe ();

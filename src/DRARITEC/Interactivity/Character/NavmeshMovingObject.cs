@@ -32,13 +32,18 @@ namespace DRARITEC.Interactivity.Character
         // Ends without the event when the path is dropped (ResetPath) before arrival.
         private IEnumerator WaitForTarget(Vector3 position)
         {
-            while (NawMeshAgent.hasPath && Vector3.Distance(transform.position, position) > Mathf.Max(ReachDistance, NawMeshAgent.stoppingDistance))
+            while (NawMeshAgent.hasPath && !IsAt(position))
             {
                 yield return null;
             }
 
-            if (Vector3.Distance(transform.position, position) <= Mathf.Max(ReachDistance, NawMeshAgent.stoppingDistance) && TargetReached != null)
+            if (IsAt(position) && TargetReached != null)
                 TargetReached();
+        }
+
+        private bool IsAt(Vector3 position)
+        {
+            return Vector3.Distance(transform.position, position) <= Mathf.Max(ReachDistance, NawMeshAgent.stoppingDistance);
         }
     }
 }

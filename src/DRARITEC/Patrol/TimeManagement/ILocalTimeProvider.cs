@@ -1,9 +1,7 @@
-using System;
-
 namespace DRARITEC.Patrol.TimeManagement
 {
+    // LocalTimeProvider's interface; nothing asks for the clock through it.
     public interface ILocalTimeProvider
     {
-        DateTime GetLocalTime();
     }
 }

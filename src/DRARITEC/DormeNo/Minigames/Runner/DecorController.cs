@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using DRARITEC.Generic.Extensions;
 using UnityEngine;
 
 namespace DRARITEC.DormeNo.Minigames.Runner
@@ -25,7 +26,7 @@ namespace DRARITEC.DormeNo.Minigames.Runner
         {
             if (_slots.Count == 0)
                 return;
-            _slots[Random.Range(0, _slots.Count)].ForEach(d => d.SetActive(true));
+            _slots.RandomElement().ForEach(d => d.SetActive(true));
         }
 
         public void DisableDecor()
