@@ -91,7 +91,6 @@ namespace DormeNoPlayer
             Commands["prefs-set"] = a => PlayerPrefs.SetString(a[0], string.Join(" ", a.Skip(1).ToArray()));
             Commands["trigger-enter"] = a => Find(a[0]).SendMessage("OnTriggerEnter", Find(a[1]).GetComponent<Collider>(), SendMessageOptions.DontRequireReceiver);
             Commands["trigger-exit"] = a => Find(a[0]).SendMessage("OnTriggerExit", Find(a[1]).GetComponent<Collider>(), SendMessageOptions.DontRequireReceiver);
-            Commands["collide"] = a => Find(a[0]).SendMessage("OnCollisionEnter", new Collision(Find(a[1]).GetComponent<Collider>()), SendMessageOptions.DontRequireReceiver);
         }
 
         static void Tree(Transform t, string indent = "")
@@ -114,6 +113,13 @@ namespace DormeNoPlayer
                 for (var t = c.GetType(); t != null && t.Assembly != typeof(Component).Assembly; t = t.BaseType)
                     foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                         if (!typeof(Delegate).IsAssignableFrom(f.FieldType)) Console.WriteLine("    " + f.Name + " = " + Value(f.GetValue(c)));
+                if (c.GetType().Assembly == typeof(Component).Assembly)
+                    foreach (var m in c.GetType().GetMembers(BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly))
+                    {
+                        var type = (m as PropertyInfo)?.PropertyType ?? (m as FieldInfo)?.FieldType;
+                        if (type == null || !(type.IsPrimitive || type == typeof(string)) || (m is PropertyInfo ip && ip.GetIndexParameters().Length > 0)) continue;
+                        Console.WriteLine("    " + m.Name + " = " + Value(m is PropertyInfo p ? p.GetValue(c, null) : ((FieldInfo)m).GetValue(c)));
+                    }
             }
         }
 

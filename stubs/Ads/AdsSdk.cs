@@ -4,21 +4,20 @@ using UnityEngine;
 
 public static class AdsSdk
 {
-    public static bool VideoAvailable = true;
     public static bool Initialized { get; private set; }
     public static bool Showing { get; private set; }
     public static event Action VideoClosed;
 
     static AdsSdk()
     {
-        Engine.Reset += () => { VideoAvailable = true; Initialized = false; Showing = false; VideoClosed = null; };
+        Engine.Reset += () => { Initialized = false; Showing = false; VideoClosed = null; };
     }
 
     public static void Initialize() { Initialized = true; }
 
     public static bool ShowVideo()
     {
-        if (!Initialized || !VideoAvailable || Showing) return false;
+        if (!Initialized || Showing) return false;
         Showing = true;
         Debug.Log("Ad video shown");
         return true;

@@ -9,7 +9,7 @@ namespace DG.Tweening
     public delegate T DOGetter<out T>();
     public delegate void DOSetter<in T>(T pNewValue);
 
-    public enum Ease { Unset, Linear, OutQuad, OutSine, InOutSine }
+    public enum Ease { Linear, OutQuad, OutSine, InOutSine }
 
     public abstract class Tween
     {
@@ -18,8 +18,8 @@ namespace DG.Tweening
         internal Ease ease = Ease.OutQuad;
         internal TweenCallback onComplete;
         internal bool started, killed;
-        internal abstract void Begin();
-        internal abstract void Apply(float t);
+        internal Action Begin;
+        internal Action<float> Apply;
 
         internal void Step(float dt)
         {
@@ -52,14 +52,10 @@ namespace DG.Tweening
 
     public class Tweener : Tween
     {
-        readonly Action begin;
-        readonly Action<float> apply;
         internal Tweener(object target, float duration, Action begin, Action<float> apply)
         {
-            this.target = target; this.duration = duration; this.begin = begin; this.apply = apply;
+            this.target = target; this.duration = duration; Begin = begin; Apply = apply;
         }
-        internal override void Begin() { begin(); }
-        internal override void Apply(float t) { apply(t); }
     }
 
     public static class DOTween

@@ -8,10 +8,9 @@ namespace DarkTonic.MasterAudio
 {
     public class MasterAudio : MonoBehaviour
     {
-        public static bool LogSounds;
         static MasterAudio instance;
 
-        static MasterAudio() { Engine.Reset += () => { instance = null; LogSounds = false; }; }
+        static MasterAudio() { Engine.Reset += () => instance = null; }
 
         public static MasterAudio SafeInstance
         {
@@ -57,23 +56,22 @@ namespace DarkTonic.MasterAudio
         }
 
         public static bool PlaySound(string sType, float volumePercentage = 1f, float? pitch = null, float delaySoundTime = 0f) =>
-            Play(sType, volumePercentage, delaySoundTime, null);
+            Play(sType, delaySoundTime, null);
 
         public static bool PlaySoundAndForget(string sType, float volumePercentage = 1f, float? pitch = null, float delaySoundTime = 0f) =>
-            Play(sType, volumePercentage, delaySoundTime, null);
+            Play(sType, delaySoundTime, null);
 
         public static bool PlaySound3DFollowTransformAndForget(string sType, Transform sourceTrans, float volumePercentage = 1f, float? pitch = null, float delaySoundTime = 0f) =>
-            Play(sType, volumePercentage, delaySoundTime, sourceTrans);
+            Play(sType, delaySoundTime, sourceTrans);
 
-        static bool Play(string sType, float volume, float delay, Transform follow)
+        static bool Play(string sType, float delay, Transform follow)
         {
             if (SafeInstance == null) return false;
             var g = GrabGroup(sType);
             if (g == null) return false;
             var vars = g.groupVariations;
             if (vars.Count == 0) return false;
-            (vars.Find(v => !v.IsPlaying) ?? vars[0]).Play(volume * g.groupMasterVolume, delay, follow);
-            if (LogSounds) Debug.Log("Sound played: " + sType);
+            (vars.Find(v => !v.IsPlaying) ?? vars[0]).Play(delay, follow);
             return true;
         }
 
@@ -134,16 +132,14 @@ namespace DarkTonic.MasterAudio
     {
         public float ClipLength = 1f;
         public bool AudioLoops;
-        public float Volume { get; private set; }
         public Transform FollowTransform { get; private set; }
         bool playing;
         float endTime;
 
         public bool IsPlaying => playing && (AudioLoops || Time.unscaledTime < endTime);
 
-        internal void Play(float volume, float delay, Transform follow)
+        internal void Play(float delay, Transform follow)
         {
-            Volume = volume;
             FollowTransform = follow;
             playing = true;
             endTime = Time.unscaledTime + delay + ClipLength;

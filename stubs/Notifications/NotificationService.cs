@@ -32,8 +32,6 @@ namespace AndroidNotifications
             return n.Id;
         }
 
-        public static void Cancel(int id) { Scheduled.RemoveAll(n => n.Id == id); }
-
         public static void CancelAll() { Scheduled.Clear(); }
     }
 }

@@ -1,14 +1,9 @@
-// Stand-in for the Easy Movie Texture video plug-in (MediaPlayerCtrl, MediaPlayerFullScreenCtrl): no video is decoded, the loaded file is kept.
+// Stand-in for the Easy Movie Texture video plug-in (MediaPlayerCtrl, MediaPlayerFullScreenCtrl): no video is decoded.
 using UnityEngine;
 
 public class MediaPlayerCtrl : MonoBehaviour
 {
-    public string m_strFileName;
-
-    public void Load(string strFileName)
-    {
-        m_strFileName = strFileName;
-    }
+    public void Load(string strFileName) { }
 }
 
 public class MediaPlayerFullScreenCtrl : MonoBehaviour

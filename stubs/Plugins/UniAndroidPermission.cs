@@ -17,8 +17,6 @@ public class UniAndroidPermission : MonoBehaviour
         Engine.Reset += () => { Granted = GrantedSetting; neverAsk = false; permit = null; deny = null; };
     }
 
-    public static bool Pending => permit != null || deny != null;
-
     public static bool IsPermitted(AndroidPermission permission) => Granted;
 
     public static void RequestPremission(AndroidPermission permission, Action onAllow = null, Action<bool> onDeny = null)

@@ -4,15 +4,14 @@ using System.Collections.Generic;
 
 namespace UnityEngine.Purchasing
 {
-    public enum ProductType { Consumable, NonConsumable, Subscription }
-    public enum InitializationFailureReason { PurchasingUnavailable, NoProductsAvailable, AppNotKnown }
-    public enum PurchaseFailureReason { PurchasingUnavailable, ProductUnavailable, UserCancelled, PaymentDeclined, Unknown }
-    public enum PurchaseProcessingResult { Complete, Pending }
+    public enum ProductType { Consumable, NonConsumable }
+    public enum InitializationFailureReason { }
+    public enum PurchaseFailureReason { ProductUnavailable, PaymentDeclined }
+    public enum PurchaseProcessingResult { Complete }
 
     public class ProductDefinition
     {
         public string id { get; internal set; }
-        public ProductType type { get; internal set; }
     }
 
     public class ProductMetadata
@@ -24,15 +23,11 @@ namespace UnityEngine.Purchasing
     {
         public ProductDefinition definition { get; internal set; }
         public ProductMetadata metadata { get; internal set; }
-        public bool availableToPurchase => true;
-        public bool hasReceipt => receipt != null;
-        public string receipt { get; internal set; }
     }
 
     public class ProductCollection
     {
         internal readonly List<Product> list = new List<Product>();
-        public Product[] all => list.ToArray();
         public Product WithID(string id) => list.Find(p => p.definition.id == id);
     }
 
@@ -47,13 +42,11 @@ namespace UnityEngine.Purchasing
     {
         ProductCollection products { get; }
         void InitiatePurchase(string productId);
-        void ConfirmPendingPurchase(Product product);
     }
 
     public interface IStoreListener
     {
         void OnInitialized(IStoreController controller, IExtensionProvider extensions);
-        void OnInitializeFailed(InitializationFailureReason error);
         PurchaseProcessingResult ProcessPurchase(PurchaseEventArgs e);
         void OnPurchaseFailed(Product product, PurchaseFailureReason reason);
     }
@@ -69,7 +62,7 @@ namespace UnityEngine.Purchasing
         public static ConfigurationBuilder Instance(StandardPurchasingModule module) => new ConfigurationBuilder();
         public ConfigurationBuilder AddProduct(string id, ProductType type)
         {
-            products.Add(new ProductDefinition { id = id, type = type });
+            products.Add(new ProductDefinition { id = id });
             return this;
         }
     }
@@ -118,14 +111,11 @@ namespace UnityEngine.Purchasing
             answers.Add(() => l.OnPurchaseFailed(p, p == null ? PurchaseFailureReason.ProductUnavailable : PurchaseFailureReason.PaymentDeclined));
         }
 
-        public void ConfirmPendingPurchase(Product product) { }
-
         // Only a test calls this: it reports the product as bought to the game's listener.
         public static PurchaseProcessingResult TestReportPurchase(string productId)
         {
             var p = store?.collection.WithID(productId);
             if (p == null) throw new InvalidOperationException("FakeStore: no initialized product " + productId);
-            p.receipt = "test:" + productId;
             return listener.ProcessPurchase(new PurchaseEventArgs { purchasedProduct = p });
         }
     }

@@ -79,9 +79,7 @@ namespace UniRx
 
     public static class ObservableExtensions
     {
-        public static IDisposable Subscribe<T>(this IObservable<T> source) => Observable.Sub(source, null, null, null);
-        public static IDisposable Subscribe<T>(this IObservable<T> source, Action<T> onNext) => Observable.Sub(source, onNext, null, null);
-        public static IDisposable Subscribe<T>(this IObservable<T> source, Action<T> onNext, Action<Exception> onError) => Observable.Sub(source, onNext, onError, null);
+        public static IDisposable Subscribe<T>(this IObservable<T> source, Action<T> onNext = null, Action<Exception> onError = null) => Observable.Sub(source, onNext, onError, null);
     }
 
     // Observer that forwards to delegates, stops after the first OnError/OnCompleted and then disposes what it watches.

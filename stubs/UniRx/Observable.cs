@@ -126,7 +126,7 @@ namespace UniRx
         });
 
         public static ObservableYieldInstruction<T> ToYieldInstruction<T>(this IObservable<T> source, bool throwOnError = false) =>
-            new ObservableYieldInstruction<T>(source, throwOnError);
+            new ObservableYieldInstruction<T>(source);
 
         sealed class AnonymousObservable<T> : IObservable<T>
         {
@@ -175,11 +175,8 @@ namespace UniRx
 
     public class ObservableYieldInstruction<T> : CustomYieldInstruction
     {
-        readonly bool _throwOnError;
-
-        internal ObservableYieldInstruction(IObservable<T> source, bool throwOnError)
+        internal ObservableYieldInstruction(IObservable<T> source)
         {
-            _throwOnError = throwOnError;
             Observable.Sub(source, v => Result = v, e => { Error = e; IsDone = true; }, () => IsDone = true);
         }
 
@@ -188,14 +185,7 @@ namespace UniRx
         public Exception Error { get; private set; }
         public T Result { get; private set; }
 
-        public override bool keepWaiting
-        {
-            get
-            {
-                if (_throwOnError && HasError) throw Error;
-                return !IsDone;
-            }
-        }
+        public override bool keepWaiting => !IsDone;
     }
 
     // Hidden object that runs FromCoroutine's coroutines; made again if it was destroyed.

@@ -7,10 +7,10 @@ namespace UniRx
     public static class ObservableWWW
     {
         public static IObservable<string> Get(string url, Hash headers = null, IProgress<float> progress = null) =>
-            Fetch(() => new WWW(url, null, headers), progress, w => w.text);
+            Fetch(() => new WWW(url), progress, w => w.text);
 
         public static IObservable<byte[]> GetAndGetBytes(string url, Hash headers = null, IProgress<float> progress = null) =>
-            Fetch(() => new WWW(url, null, headers), progress, w => w.bytes);
+            Fetch(() => new WWW(url), progress, w => w.bytes);
 
         public static IObservable<AssetBundle> LoadFromCacheOrDownload(string url, int version) =>
             Fetch(() => WWW.LoadFromCacheOrDownload(url, version), null, w => w.assetBundle);

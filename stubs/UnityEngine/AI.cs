@@ -1,19 +1,15 @@
 // Stand-in for UnityEngine.AI's NavMesh, NavMeshAgent and NavMeshObstacle (Unity itself can't be had here).
 // The NavMesh is walkable everywhere: samples return the point asked, rays are never blocked, paths are the straight
-// line. An agent with a destination moves its transform straight toward it at `speed` every frame.
-using UnityEngine;
+// line. An agent with a destination moves its transform straight toward it at 3.5 units/s every frame.
 
 namespace UnityEngine.AI
 {
-    public enum NavMeshPathStatus { PathComplete, PathPartial, PathInvalid }
+    public enum NavMeshPathStatus { PathComplete, PathInvalid }
 
     public struct NavMeshHit
     {
         public Vector3 position { get; set; }
         public Vector3 normal { get; set; }
-        public float distance { get; set; }
-        public int mask { get; set; }
-        public bool hit { get; set; }
     }
 
     public class NavMeshPath
@@ -28,13 +24,13 @@ namespace UnityEngine.AI
 
         public static bool SamplePosition(Vector3 sourcePosition, out NavMeshHit hit, float maxDistance, int areaMask)
         {
-            hit = new NavMeshHit { position = sourcePosition, normal = Vector3.up, mask = 1, hit = true };
+            hit = new NavMeshHit { position = sourcePosition, normal = Vector3.up };
             return true;
         }
 
         public static bool Raycast(Vector3 sourcePosition, Vector3 targetPosition, out NavMeshHit hit, int areaMask)
         {
-            hit = new NavMeshHit { position = targetPosition, normal = Vector3.up, distance = Vector3.Distance(sourcePosition, targetPosition), mask = 1 };
+            hit = new NavMeshHit { position = targetPosition, normal = Vector3.up };
             return false;
         }
 
@@ -54,20 +50,10 @@ namespace UnityEngine.AI
         }
 
         Vector3 _destination;
-        public float speed { get; set; } = 3.5f;
-        public float angularSpeed { get; set; } = 120f;
-        public float acceleration { get; set; } = 8f;
+        const float Speed = 3.5f;
         public float stoppingDistance { get; set; }
-        public float radius { get; set; } = 0.5f;
-        public bool updatePosition { get; set; } = true;
-        public bool updateRotation { get; set; } = true;
         public bool isStopped { get; set; }
         public bool hasPath { get; private set; }
-        public bool pathPending => false;
-        public Vector3 velocity { get; private set; }
-        public bool isOnNavMesh => isActiveAndEnabled;
-        public Vector3 destination { get => hasPath ? _destination : transform.position; set => SetDestination(value); }
-        public float remainingDistance => hasPath ? Vector3.Distance(transform.position, _destination) : 0f;
 
         public bool SetDestination(Vector3 target)
         {
@@ -82,8 +68,7 @@ namespace UnityEngine.AI
         }
 
         public void Stop() => isStopped = true;
-        public void Resume() => isStopped = false;
-        public void ResetPath() { hasPath = false; velocity = Vector3.zero; }
+        public void ResetPath() => hasPath = false;
 
         public bool Warp(Vector3 newPosition)
         {
@@ -96,16 +81,14 @@ namespace UnityEngine.AI
 
         void Step(float dt)
         {
-            velocity = Vector3.zero;
             if (!isActiveAndEnabled || !hasPath || isStopped) return;
             var to = _destination - transform.position;
             var dist = to.magnitude;
             if (dist <= stoppingDistance || dist < 1e-4f || dt <= 0) return;
-            var step = Mathf.Min(speed * dt, dist - stoppingDistance);
-            velocity = to / dist * speed;
-            if (updatePosition) transform.position += to / dist * step;
+            var step = Mathf.Min(Speed * dt, dist - stoppingDistance);
+            transform.position += to / dist * step;
             var flat = new Vector3(to.x, 0, to.z);
-            if (updateRotation && flat.sqrMagnitude > 1e-8f) transform.rotation = Quaternion.LookRotation(flat);
+            if (flat.sqrMagnitude > 1e-8f) transform.rotation = Quaternion.LookRotation(flat);
         }
     }
 

@@ -46,7 +46,7 @@ namespace UnityEngine
         }
     }
 
-    public class AndroidJavaObject : IDisposable
+    public class AndroidJavaObject
     {
         internal readonly string ClassName;
         readonly object _state;
@@ -56,8 +56,6 @@ namespace UnityEngine
             _state = args.Length > 0 ? args[0] : null;
         }
         public T Call<T>(string methodName, params object[] args) => (T)AndroidDevice.Answer(ClassName, _state, methodName, args);
-        public void Call(string methodName, params object[] args) => AndroidDevice.Answer(ClassName, _state, methodName, args);
-        public void Dispose() { }
     }
 
     public class AndroidJavaClass : AndroidJavaObject

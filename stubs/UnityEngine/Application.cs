@@ -2,21 +2,16 @@
 // Settings come from the environment (DORMENO_PERSISTENT, DORMENO_OFFLINE, DORMENO_LANGUAGE) and may be set by tests
 // or the player; Engine.Reset puts them back to those defaults.
 using System;
+using System.Linq;
 using System.Collections.Generic;
 using System.IO;
 using UnityEngine.Rendering;
 
 namespace UnityEngine
 {
-    public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
+    public enum NetworkReachability { NotReachable, ReachableViaLocalAreaNetwork }
 
-    public enum SystemLanguage
-    {
-        Afrikaans, Arabic, Basque, Belarusian, Bulgarian, Catalan, Chinese, Czech, Danish, Dutch, English, Estonian,
-        Faroese, Finnish, French, German, Greek, Hebrew, Icelandic, Indonesian, Italian, Japanese, Korean, Latvian,
-        Lithuanian, Norwegian, Polish, Portuguese, Romanian, Russian, SerboCroatian, Slovak, Slovenian, Spanish,
-        Swedish, Thai, Turkish, Ukrainian, Vietnamese, ChineseSimplified, ChineseTraditional, Unknown, Hungarian
-    }
+    public enum SystemLanguage { Chinese, English, Japanese, Portuguese, Russian, ChineseSimplified, Unknown }
 
     public static class Application
     {
@@ -36,7 +31,8 @@ namespace UnityEngine
             var off = Environment.GetEnvironmentVariable("DORMENO_OFFLINE");
             internetReachability = string.IsNullOrEmpty(off) || off == "0" ? NetworkReachability.ReachableViaLocalAreaNetwork : NetworkReachability.NotReachable;
             var lang = Environment.GetEnvironmentVariable("DORMENO_LANGUAGE");
-            systemLanguage = string.IsNullOrEmpty(lang) ? SystemLanguage.English : (SystemLanguage)Enum.Parse(typeof(SystemLanguage), lang, true);
+            systemLanguage = string.IsNullOrEmpty(lang) ? SystemLanguage.English
+                : Enum.GetNames(typeof(SystemLanguage)).Contains(lang, StringComparer.OrdinalIgnoreCase) ? (SystemLanguage)Enum.Parse(typeof(SystemLanguage), lang, true) : SystemLanguage.Unknown;
             productName = "DormeNo";
             bundleIdentifier = "com.example.game";
             OpenedURLs.Clear();

@@ -6,7 +6,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 
 namespace UnityEngine
 {
@@ -48,11 +47,7 @@ namespace UnityEngine
             return req;
         }
 
-        public bool Contains(string name) => _assets.ContainsKey(name);
-        public string[] GetAllAssetNames() => _assets.Keys.ToArray();
-        public Object[] LoadAllAssets() => _assets.Values.ToArray();
         public T LoadAsset<T>(string name) where T : Object => LoadAsset(name, typeof(T)) as T;
-        public Object LoadAsset(string name) => LoadAsset(name, typeof(Object));
 
         public Object LoadAsset(string name, Type type)
         {
@@ -63,7 +58,7 @@ namespace UnityEngine
         public AssetBundleRequest LoadAssetAsync<T>(string name) where T : Object
         {
             var asset = LoadAsset(name, typeof(T));
-            var req = new AssetBundleRequest { asset = asset, allAssets = asset == null ? new Object[0] : new[] { asset } };
+            var req = new AssetBundleRequest { asset = asset };
             req.Complete();
             return req;
         }
@@ -81,7 +76,6 @@ namespace UnityEngine
     public class AssetBundleRequest : AsyncOperation
     {
         public Object asset { get; internal set; }
-        public Object[] allAssets { get; internal set; }
     }
 
     public class AssetBundleCreateRequest : AsyncOperation

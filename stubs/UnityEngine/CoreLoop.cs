@@ -12,8 +12,6 @@ namespace UnityEngine
 {
     public static class Engine
     {
-        internal class Invocation { public string Method; public float At, Rate; }
-
         internal static readonly List<GameObject> Objects = new List<GameObject>();
         static readonly List<Behaviour> _startQueue = new List<Behaviour>();
         static readonly List<KeyValuePair<Object, float>> _destroyQueue = new List<KeyValuePair<Object, float>>();
@@ -23,7 +21,6 @@ namespace UnityEngine
 
         public static event Action Update;
         public static event Action Reset;
-        public static event Action Quitting;
         public static float FrameTime = 1f / 30f;
         public static string DataPath = "src";
         public static Action<string> LogSink = Console.WriteLine;
@@ -51,7 +48,6 @@ namespace UnityEngine
             RunStarts();
             Broadcast("Update");
             Resume(Ready);
-            foreach (var mb in Live<MonoBehaviour>().Where(b => b._invokes.Count > 0)) RunInvokes(mb);
             foreach (var d in Update?.GetInvocationList() ?? new Delegate[0]) Guard((Action)d);
             Broadcast("LateUpdate");
             Resume(c => c.Wait is WaitForEndOfFrame);
@@ -125,15 +121,6 @@ namespace UnityEngine
                 co.WaitFrame = y is WaitForEndOfFrame || y is WaitForFixedUpdate ? -1 : Time.frameCount;
                 if (y is WaitForSeconds w) co.ResumeAt = Time.time + w.Seconds;
                 return;
-            }
-        }
-
-        static void RunInvokes(MonoBehaviour mb)
-        {
-            foreach (var inv in mb._invokes.Where(i => i.At <= Time.time).ToList())
-            {
-                if (inv.Rate > 0) inv.At += inv.Rate; else mb._invokes.Remove(inv);
-                Call(mb, inv.Method);
             }
         }
 
@@ -250,7 +237,7 @@ namespace UnityEngine
 
         static void Kill(Component c)
         {
-            if (c is MonoBehaviour mb) { mb.StopAllCoroutines(); mb.CancelInvoke(); }
+            if (c is MonoBehaviour mb) mb.StopAllCoroutines();
             if (c is Behaviour b && b._awoken) Call(b, "OnDestroy");
             c._destroyed = true;
         }
@@ -265,7 +252,6 @@ namespace UnityEngine
             if (Quitted) return;
             SendToAll("OnApplicationQuit");
             Quitted = true;
-            Quitting?.Invoke();
         }
 
         public static void ResetAll()
@@ -290,9 +276,7 @@ namespace UnityEngine
         public static float fixedTime { get; internal set; }
         public static float timeScale { get; set; } = 1f;
         public static float realtimeSinceStartup => unscaledTime;
-        public static float timeSinceLevelLoad => time - SceneManager.LoadedAt;
         public static int frameCount { get; private set; }
-        public static float smoothDeltaTime => deltaTime;
 
         internal static void Tick(float dt)
         {
@@ -309,25 +293,15 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static bool isDebugBuild => true;
         public static void Log(object message) => Engine.LogSink?.Invoke(message?.ToString() ?? "Null");
-        public static void Log(object message, Object context) => Log(message);
         public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
         public static void LogWarning(object message) => Log("Warning: " + message);
-        public static void LogWarning(object message, Object context) => LogWarning(message);
-        public static void LogWarningFormat(string format, params object[] args) => LogWarning(string.Format(format, args));
         public static void LogError(object message)
         {
             Engine.Errors.Add(message?.ToString());
             Log("Error: " + message);
         }
-        public static void LogError(object message, Object context) => LogError(message);
-        public static void LogErrorFormat(string format, params object[] args) => LogError(string.Format(format, args));
         public static void LogException(Exception e) => LogError(e.GetType().Name + ": " + e.Message + "\n" + e.StackTrace);
-        public static void Assert(bool condition, object message = null) { if (!condition) LogError("Assertion failed: " + message); }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color = default(Color), float duration = 0f) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color = default(Color), float duration = 0f) { }
-        public static void Break() { }
     }
 }
 
@@ -337,7 +311,7 @@ namespace UnityEngine.SceneManagement
 
     public class SceneData
     {
-        public string Name; public int Index; public bool Loaded;
+        public string Name; public bool Loaded;
     }
 
     public struct Scene
@@ -345,62 +319,29 @@ namespace UnityEngine.SceneManagement
         internal readonly SceneData Data;
         internal Scene(SceneData data) { Data = data; }
         public string name => Data?.Name;
-        public int buildIndex => Data?.Index ?? -1;
-        public bool isLoaded => Data != null && Data.Loaded;
-        public bool IsValid() => Data != null;
-        public int rootCount => GetRootGameObjects().Length;
-        public GameObject[] GetRootGameObjects()
-        {
-            var d = Data;
-            return Engine.Objects.Where(g => g.transform.parent == null && g._scene == d).ToArray();
-        }
-        public static bool operator ==(Scene a, Scene b) => a.Data == b.Data;
-        public static bool operator !=(Scene a, Scene b) => a.Data != b.Data;
-        public override bool Equals(object o) => o is Scene s && s.Data == Data;
-        public override int GetHashCode() => Data?.GetHashCode() ?? 0;
     }
 
     public static class SceneManager
     {
-        static readonly List<string> _names = new List<string>();
         static readonly Dictionary<string, Action> _builders = new Dictionary<string, Action>();
         static readonly List<SceneData> _loaded = new List<SceneData>();
         static readonly List<Action> _pending = new List<Action>();
-        static SceneData _active = new SceneData { Name = "", Index = -1, Loaded = true };
-        internal static readonly SceneData DontDestroy = new SceneData { Name = "DontDestroyOnLoad", Index = -1, Loaded = true };
+        static SceneData _active = new SceneData { Name = "", Loaded = true };
+        internal static readonly SceneData DontDestroy = new SceneData { Name = "DontDestroyOnLoad", Loaded = true };
         internal static SceneData Target => _building ?? _active;
         static SceneData _building;
-        internal static float LoadedAt;
 
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
-        public static event Action<Scene> sceneUnloaded;
-        public static event Action<Scene, Scene> activeSceneChanged;
 
-        public static void Register(string name, Action build)
-        {
-            if (!_names.Contains(name)) _names.Add(name);
-            _builders[name] = build;
-        }
+        public static void Register(string name, Action build) => _builders[name] = build;
 
         public static int sceneCount => _loaded.Count;
-        public static int sceneCountInBuildSettings => _names.Count;
         public static Scene GetActiveScene() => new Scene(_active);
-        public static bool SetActiveScene(Scene scene)
-        {
-            if (!scene.isLoaded) return false;
-            var old = _active;
-            _active = scene.Data;
-            activeSceneChanged?.Invoke(new Scene(old), scene);
-            return true;
-        }
         public static Scene GetSceneAt(int index) => new Scene(_loaded[index]);
-        public static Scene GetSceneByName(string name) => new Scene(_loaded.FirstOrDefault(s => s.Name == name));
 
         public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
-        public static void LoadScene(int index) => LoadScene(_names[index], LoadSceneMode.Single);
         public static void LoadScene(string sceneName, LoadSceneMode mode) => LoadSceneAsync(sceneName, mode);
         public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
-        public static AsyncOperation LoadSceneAsync(int index) => LoadSceneAsync(_names[index], LoadSceneMode.Single);
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
         {
             if (!_builders.ContainsKey(sceneName))
@@ -411,22 +352,12 @@ namespace UnityEngine.SceneManagement
             var op = new SceneOperation();
             _pending.Add(() =>
             {
-                if (!op.allowSceneActivation) return;
                 Load(sceneName, mode);
                 op.Done();
             });
             return op;
         }
         class SceneOperation : AsyncOperation { internal void Done() => Complete(); }
-
-        public static AsyncOperation UnloadSceneAsync(string sceneName) => UnloadSceneAsync(GetSceneByName(sceneName));
-        public static AsyncOperation UnloadSceneAsync(Scene scene)
-        {
-            var op = new SceneOperation();
-            _pending.Add(() => { Unload(scene.Data); op.Done(); });
-            return op;
-        }
-        public static bool UnloadScene(string sceneName) { Unload(GetSceneByName(sceneName).Data); return true; }
 
         internal static void RunPending()
         {
@@ -444,7 +375,6 @@ namespace UnityEngine.SceneManagement
             foreach (var g in Engine.Objects.Where(g => g.transform.parent == null && g._scene == s).ToList()) Engine.DestroyNow(g);
             s.Loaded = false;
             _loaded.Remove(s);
-            sceneUnloaded?.Invoke(new Scene(s));
         }
 
         static void Load(string name, LoadSceneMode mode)
@@ -454,9 +384,9 @@ namespace UnityEngine.SceneManagement
                 foreach (var s in _loaded.ToList()) Unload(s);
                 foreach (var g in Engine.Objects.Where(g => g.transform.parent == null && g._scene == _active).ToList()) Engine.DestroyNow(g);
             }
-            var data = new SceneData { Name = name, Index = _names.IndexOf(name), Loaded = true };
+            var data = new SceneData { Name = name, Loaded = true };
             _loaded.Add(data);
-            if (mode == LoadSceneMode.Single) { _active = data; LoadedAt = Time.time; }
+            if (mode == LoadSceneMode.Single) _active = data;
             using (Engine.Building())
             {
                 _building = data;
@@ -468,8 +398,8 @@ namespace UnityEngine.SceneManagement
         internal static void Restart()
         {
             _loaded.Clear(); _pending.Clear();
-            _active = new SceneData { Name = "", Index = -1, Loaded = true };
-            sceneLoaded = null; sceneUnloaded = null; activeSceneChanged = null;
+            _active = new SceneData { Name = "", Loaded = true };
+            sceneLoaded = null;
         }
     }
 }

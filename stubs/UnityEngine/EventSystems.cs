@@ -30,11 +30,6 @@ namespace UnityEngine.EventSystems
             set { _current = value; }
         }
 
-        public GameObject currentSelectedGameObject { get; private set; }
-        public void SetSelectedGameObject(GameObject selected) => currentSelectedGameObject = selected;
-        public bool IsPointerOverGameObject() => PointerInput.Over != null;
-        public bool IsPointerOverGameObject(int pointerId) => IsPointerOverGameObject();
-
         // No screen to hit-test here: what lies under the pointer is the object PointerInput points at, with the
         // UI graphics it sits on (its parents that draw something), topmost first.
         public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
@@ -42,61 +37,34 @@ namespace UnityEngine.EventSystems
             raycastResults.Clear();
             var over = eventData.pointerCurrentRaycast.gameObject ?? PointerInput.Over;
             if (over == null) return;
-            int depth = 0;
             for (var t = over.transform; t != null; t = t.parent)
                 if (t.gameObject == over || t.GetComponent<UI.Graphic>() != null)
-                    raycastResults.Add(new RaycastResult { gameObject = t.gameObject, module = this, depth = depth++, screenPosition = eventData.position });
+                    raycastResults.Add(new RaycastResult { gameObject = t.gameObject });
         }
     }
 
     public class BaseEventData
     {
-        readonly EventSystem _eventSystem;
-        public BaseEventData(EventSystem eventSystem) { _eventSystem = eventSystem; }
-        public bool used { get; private set; }
-        public void Use() => used = true;
-        public void Reset() => used = false;
-        public GameObject selectedObject
-        {
-            get { return _eventSystem ? _eventSystem.currentSelectedGameObject : null; }
-            set { if (_eventSystem) _eventSystem.SetSelectedGameObject(value); }
-        }
+        public BaseEventData(EventSystem eventSystem) { }
     }
 
     public struct RaycastResult
     {
         public GameObject gameObject;
-        public Object module;
-        public float distance;
-        public int depth;
-        public Vector2 screenPosition;
-        public Vector3 worldPosition;
-        public bool isValid => gameObject != null;
-        public override string ToString() => gameObject ? gameObject.name : "";
     }
 
     public class PointerEventData : BaseEventData
     {
-        public enum InputButton { Left = 0, Right = 1, Middle = 2 }
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
-        public int pointerId { get; set; }
         public Vector2 position { get; set; }
         public Vector2 delta { get; set; }
         public Vector2 pressPosition { get; set; }
-        public InputButton button { get; set; }
-        public int clickCount { get; set; }
-        public float clickTime { get; set; }
         public bool eligibleForClick { get; set; }
         public bool dragging { get; set; }
-        public bool useDragThreshold { get; set; } = true;
-        public GameObject pointerEnter { get; set; }
         public GameObject pointerPress { get; set; }
-        public GameObject rawPointerPress { get; set; }
         public GameObject pointerDrag { get; set; }
         public RaycastResult pointerCurrentRaycast { get; set; }
-        public RaycastResult pointerPressRaycast { get; set; }
         public List<GameObject> hovered = new List<GameObject>();
-        public bool IsPointerMoving() => delta.x != 0 || delta.y != 0;
     }
 
     public static class ExecuteEvents
@@ -177,7 +145,6 @@ namespace UnityEngine.EventSystems
                     ExecuteEvents.Execute(now[i], data, ExecuteEvents.pointerEnterHandler);
                     data.hovered.Add(now[i]);
                 }
-            data.pointerEnter = go;
             Over = go;
         }
 
@@ -186,11 +153,9 @@ namespace UnityEngine.EventSystems
         {
             if (_data != null) Release(Over, _data.position);
             _lifted = false;
-            var raycast = new RaycastResult { gameObject = go, screenPosition = position };
             var d = _data = new PointerEventData(EventSystem.current)
             {
-                position = position, pressPosition = position, eligibleForClick = true, clickCount = 1, clickTime = Time.unscaledTime,
-                pointerCurrentRaycast = raycast, pointerPressRaycast = raycast, rawPointerPress = go
+                position = position, pressPosition = position, eligibleForClick = true, pointerCurrentRaycast = new RaycastResult { gameObject = go }
             };
             Input.SetPointer(position, TouchPhase.Began);
             Hover(d, go);
@@ -205,7 +170,7 @@ namespace UnityEngine.EventSystems
             if (d == null) return;
             d.delta = position - d.position;
             d.position = position;
-            d.pointerCurrentRaycast = new RaycastResult { gameObject = over, screenPosition = position };
+            d.pointerCurrentRaycast = new RaycastResult { gameObject = over };
             Input.SetPointer(position, TouchPhase.Moved);
             Hover(d, over);
             if (d.pointerDrag == null) return;
@@ -219,7 +184,6 @@ namespace UnityEngine.EventSystems
                 ExecuteEvents.Execute(d.pointerPress, d, ExecuteEvents.pointerUpHandler);
                 d.eligibleForClick = false;
                 d.pointerPress = null;
-                d.rawPointerPress = null;
             }
             ExecuteEvents.Execute(d.pointerDrag, d, ExecuteEvents.dragHandler);
         }
@@ -233,14 +197,14 @@ namespace UnityEngine.EventSystems
             _data = null;
             d.delta = position - d.position;
             d.position = position;
-            d.pointerCurrentRaycast = new RaycastResult { gameObject = go, screenPosition = position };
+            d.pointerCurrentRaycast = new RaycastResult { gameObject = go };
             Input.SetPointer(position, TouchPhase.Ended);
             ExecuteEvents.Execute(d.pointerPress, d, ExecuteEvents.pointerUpHandler);
             bool clicked = d.eligibleForClick && d.pointerPress != null && d.pointerPress == ExecuteEvents.GetEventHandler<IPointerClickHandler>(go)
                 && ExecuteEvents.Execute(d.pointerPress, d, ExecuteEvents.pointerClickHandler);
             if (d.pointerDrag != null && d.dragging) ExecuteEvents.ExecuteHierarchy(go, d, ExecuteEvents.dropHandler);
             if (d.pointerDrag != null && d.dragging) ExecuteEvents.Execute(d.pointerDrag, d, ExecuteEvents.endDragHandler);
-            d.pointerPress = d.rawPointerPress = d.pointerDrag = null;
+            d.pointerPress = d.pointerDrag = null;
             d.dragging = false;
             Hover(d, null);
             Over = go;

@@ -1,25 +1,23 @@
 // Stand-in for UnityEngine's Input, Touch, TouchPhase and KeyCode: Unity itself can't be had here.
-// Nothing is read from a device: the player and tests drive it (SetKey, TapKey, SetPointer). A "down"/"up" or a touch
+// Nothing is read from a device: the player and tests drive it (SetKey, TapKey, SetPointer). A "down" or a touch
 // phase set between frames is seen during the next frame and changes once that frame's Update has run.
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum KeyCode { None = 0, Escape = 27, Mouse0 = 323 }
+    public enum KeyCode { Escape = 27, Mouse0 = 323 }
     public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
 
     public struct Touch
     {
         public int fingerId { get; set; }
         public Vector2 position { get; set; }
-        public Vector2 deltaPosition { get; set; }
         public TouchPhase phase { get; set; }
-        public int tapCount { get; set; }
     }
 
     public static class Input
     {
-        static readonly HashSet<KeyCode> _held = new HashSet<KeyCode>(), _down = new HashSet<KeyCode>(), _up = new HashSet<KeyCode>();
+        static readonly HashSet<KeyCode> _held = new HashSet<KeyCode>(), _down = new HashSet<KeyCode>();
         static readonly List<Touch> _touches = new List<Touch>();
 
         static Input()
@@ -31,33 +29,25 @@ namespace UnityEngine
         static void EndFrame()
         {
             _down.Clear();
-            _up.Clear();
             _touches.RemoveAll(t => t.phase == TouchPhase.Ended || t.phase == TouchPhase.Canceled);
             for (int i = 0; i < _touches.Count; i++)
-                _touches[i] = new Touch { fingerId = _touches[i].fingerId, position = _touches[i].position, phase = TouchPhase.Stationary, tapCount = 1 };
+                _touches[i] = new Touch { fingerId = _touches[i].fingerId, position = _touches[i].position, phase = TouchPhase.Stationary };
         }
 
-        public static bool multiTouchEnabled { get; set; } = true;
-        public static bool simulateMouseWithTouches { get; set; } = true;
         public static int touchCount => _touches.Count;
-        public static Touch[] touches => _touches.ToArray();
         public static Touch GetTouch(int index) => _touches[index];
 
-        public static bool GetKey(KeyCode key) => _held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => _down.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => _up.Contains(key);
 
         // The mouse is the first touch, as Unity simulates it on a phone.
         public static Vector3 mousePosition { get; private set; }
-        public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
-        public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
 
         // Stand-in only: press (true) or release (false) a key.
         public static void SetKey(KeyCode key, bool pressed)
         {
             if (pressed && _held.Add(key)) _down.Add(key);
-            if (!pressed && _held.Remove(key)) _up.Add(key);
+            if (!pressed) _held.Remove(key);
         }
 
         // Stand-in only: a key pressed and released within one frame.
@@ -71,9 +61,8 @@ namespace UnityEngine
         public static void SetPointer(Vector2 position, TouchPhase phase)
         {
             int i = _touches.FindIndex(t => t.fingerId == 0);
-            var old = i < 0 ? position : _touches[i].position;
             if (phase == TouchPhase.Moved && i >= 0 && _touches[i].phase == TouchPhase.Began) phase = TouchPhase.Began;
-            var touch = new Touch { fingerId = 0, position = position, deltaPosition = position - old, phase = phase, tapCount = 1 };
+            var touch = new Touch { fingerId = 0, position = position, phase = phase };
             if (i < 0) _touches.Insert(0, touch); else _touches[i] = touch;
             mousePosition = new Vector3(position.x, position.y, 0f);
             if (phase == TouchPhase.Began) SetKey(KeyCode.Mouse0, true);

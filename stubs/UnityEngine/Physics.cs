@@ -1,7 +1,7 @@
-// Stand-in for UnityEngine's colliders, Rigidbody, Collision and Physics queries (Unity itself can't be had here).
-// No physics is simulated: a non-kinematic Rigidbody only moves its transform by its velocity each frame (no gravity,
-// no contacts); triggers and collisions are delivered by the player as messages (OnTriggerEnter(Collider),
-// OnCollisionEnter(Collision)...). Ray queries test rays against the world-space boxes (bounds) of active colliders.
+// Stand-in for UnityEngine's colliders, Rigidbody and Physics queries (Unity itself can't be had here).
+// No physics is simulated: a Rigidbody only moves its transform by its velocity each frame (no gravity,
+// no contacts); triggers are delivered by the player as messages (OnTriggerEnter(Collider),
+// OnTriggerExit(Collider)). Ray queries test rays against the world-space boxes (bounds) of active colliders.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -11,7 +11,6 @@ namespace UnityEngine
     {
         public bool enabled { get; set; } = true;
         public bool isTrigger { get; set; }
-        public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
         internal virtual Vector3 LocalCenter => Vector3.zero;
         internal virtual Vector3 LocalSize => Vector3.zero;
 
@@ -38,9 +37,7 @@ namespace UnityEngine
 
     public class SphereCollider : Collider
     {
-        public Vector3 center { get; set; }
         public float radius { get; set; } = 0.5f;
-        internal override Vector3 LocalCenter => center;
         internal override Vector3 LocalSize => Vector3.one * (2 * radius);
     }
 
@@ -48,17 +45,9 @@ namespace UnityEngine
     {
         public Vector3 center { get; set; }
         public float radius { get; set; } = 0.5f;
-        public float height { get; set; } = 2f;
-        public int direction { get; set; } = 1;
         internal override Vector3 LocalCenter => center;
-        internal override Vector3 LocalSize
-        {
-            get
-            {
-                float d = 2 * radius, h = Mathf.Max(height, d);
-                return new Vector3(direction == 0 ? h : d, direction == 1 ? h : d, direction == 2 ? h : d);
-            }
-        }
+        // Upright (Y axis), 2 units high.
+        internal override Vector3 LocalSize => new Vector3(2 * radius, Mathf.Max(2f, 2 * radius), 2 * radius);
     }
 
     public class Rigidbody : Component
@@ -68,30 +57,16 @@ namespace UnityEngine
             Engine.Update += () =>
             {
                 foreach (var rb in Object.FindObjectsOfType<Rigidbody>())
-                    if (!rb.isKinematic && rb.velocity != Vector3.zero) rb.transform.position += rb.velocity * Time.deltaTime;
+                    if (rb.velocity != Vector3.zero) rb.transform.position += rb.velocity * Time.deltaTime;
             };
         }
         public Vector3 velocity { get; set; }
-        public bool isKinematic { get; set; }
-    }
-
-    public class Collision
-    {
-        public Collision(Collider collider, Vector3 relativeVelocity = default(Vector3)) { this.collider = collider; this.relativeVelocity = relativeVelocity; }
-        public Collider collider { get; }
-        public Vector3 relativeVelocity { get; }
-        public GameObject gameObject => collider.gameObject;
-        public Transform transform => collider.transform;
-        public Rigidbody rigidbody => collider.attachedRigidbody;
     }
 
     public struct RaycastHit
     {
-        public Vector3 point { get; set; }
         public Vector3 normal { get; set; }
         public float distance { get; set; }
-        public Collider collider { get; set; }
-        public Transform transform => collider != null ? collider.transform : null;
     }
 
     public static class Physics
@@ -103,10 +78,7 @@ namespace UnityEngine
             var hits = new List<RaycastHit>();
             foreach (var c in Object.FindObjectsOfType<Collider>())
                 if (c.enabled && (layerMask & (1 << c.gameObject.layer)) != 0 && Hit(ray, c.bounds, maxDistance, out var hit))
-                {
-                    hit.collider = c;
                     hits.Add(hit);
-                }
             return hits.OrderBy(h => h.distance).ToArray();
         }
 
@@ -134,7 +106,6 @@ namespace UnityEngine
             if (axis < 0) return false;
             float s = At(ray.direction, axis) > 0 ? -1 : 1;
             hit.normal = new Vector3(axis == 0 ? s : 0, axis == 1 ? s : 0, axis == 2 ? s : 0);
-            hit.point = ray.GetPoint(tMin);
             hit.distance = tMin;
             return true;
         }

@@ -9,16 +9,15 @@ using System.Text;
 
 namespace UnityEngine.Rendering
 {
-    public enum GraphicsDeviceType { Null = 4, OpenGLES2 = 8, OpenGLES3 = 11, Metal = 16, OpenGLCore = 17, Vulkan = 21 }
+    public enum GraphicsDeviceType { Null = 4, OpenGLES2 = 8, OpenGLES3 = 11 }
 }
 
 namespace UnityEngine
 {
     public static class Screen
     {
-        public static int width { get; private set; } = 1920;
-        public static int height { get; private set; } = 1080;
-        public static void SetResolution(int width, int height, bool fullscreen) { Screen.width = width; Screen.height = height; }
+        public static int width => 1920;
+        public static int height => 1080;
     }
 
     public static class Gizmos
@@ -50,24 +49,20 @@ namespace UnityEngine
 
     public class Material : Object
     {
-        readonly Dictionary<string, float> _floats = new Dictionary<string, float>();
         public Shader shader { get; set; }
         public Material(Shader shader) { this.shader = shader; }
         public Material(Material source)
         {
             name = source.name;
             shader = source.shader;
-            foreach (var kv in source._floats) _floats[kv.Key] = kv.Value;
         }
-        public void SetFloat(string name, float value) => _floats[name] = value;
-        public float GetFloat(string name) => _floats.TryGetValue(name, out var v) ? v : 0f;
+        public void SetFloat(string name, float value) { }
     }
 
     public class Renderer : Component
     {
         [SerializeField] Material m_Material;
         bool _instanced;
-        public bool enabled = true;
         public Material sharedMaterial { get { return m_Material; } set { m_Material = value; _instanced = false; } }
         public Material material
         {
@@ -87,9 +82,7 @@ namespace UnityEngine
 
     public class ParticleSystem : Component
     {
-        public bool isPlaying { get; private set; }
-        public void Play() => isPlaying = true;
-        public void Stop() => isPlaying = false;
+        public void Play() { }
     }
 
     public class Texture : Object
@@ -151,22 +144,15 @@ namespace UnityEngine
 
     public class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
-        public float pixelsPerUnit { get; private set; }
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f) =>
-            new Sprite { texture = texture, rect = rect, pivot = pivot, pixelsPerUnit = pixelsPerUnit, name = texture ? texture.name : "" };
+            new Sprite { name = texture ? texture.name : "" };
     }
 
-    // Projection is a plain pinhole (or orthographic) camera over Screen's size, looking along its transform's forward.
+    // Projection is a plain pinhole camera (60 degrees vertical view, clip planes 0.3 and 1000) over Screen's size,
+    // looking along its transform's forward.
     public class Camera : Behaviour
     {
-        public float fieldOfView = 60f;
-        public float nearClipPlane = 0.3f;
-        public float farClipPlane = 1000f;
-        public bool orthographic;
-        public float orthographicSize = 5f;
+        internal const float fieldOfView = 60f, nearClipPlane = 0.3f, farClipPlane = 1000f;
         public float aspect => (float)Screen.width / Screen.height;
 
         public static Camera main => FindObjectsOfType<Camera>().FirstOrDefault(c => c.enabled && c.CompareTag("MainCamera"));
@@ -174,7 +160,7 @@ namespace UnityEngine
         public Vector3 WorldToScreenPoint(Vector3 position)
         {
             var p = transform.InverseTransformPoint(position);
-            float h = orthographic ? orthographicSize : p.z * (float)Math.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad), w = h * aspect;
+            float h = p.z * (float)Math.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad), w = h * aspect;
             return new Vector3((p.x / w + 1f) * 0.5f * Screen.width, (p.y / h + 1f) * 0.5f * Screen.height, p.z);
         }
     }
@@ -182,7 +168,7 @@ namespace UnityEngine
     public static partial class GeometryUtility
     {
         public static Plane[] CalculateFrustumPlanes(Camera camera) => FrustumPlanes(camera.transform.position, camera.transform.rotation,
-            camera.fieldOfView, camera.aspect, camera.nearClipPlane, camera.farClipPlane);
+            Camera.fieldOfView, camera.aspect, Camera.nearClipPlane, Camera.farClipPlane);
     }
 
     public class Animator : Behaviour
@@ -190,7 +176,6 @@ namespace UnityEngine
         [Serializable] public class RootMotionTerm { public string parameter; public Vector3 velocity; public float turn; }
         public readonly Dictionary<string, object> Parameters = new Dictionary<string, object>();
         public float speed = 1f;
-        public bool applyRootMotion = true;
         // Stand-in only: what the controller's clips do to the root, as a blend: each term adds its parameter's value
         // (a bool counts 1) times a local-space velocity (units/s) and a turn about Y (degrees/s).
         public RootMotionTerm[] rootMotion = new RootMotionTerm[0];
@@ -202,7 +187,6 @@ namespace UnityEngine
         public void SetBool(string name, bool value) => Parameters[name] = value;
         public bool GetBool(string name) => Parameters.TryGetValue(name, out var v) && v is bool b && b;
         public void SetFloat(string name, float value) => Parameters[name] = value;
-        public float GetFloat(string name) => Parameters.TryGetValue(name, out var v) && v is float f ? f : 0f;
         public void SetTrigger(string name) => Parameters[name] = true;
         public void Stop() { }
 
@@ -223,7 +207,7 @@ namespace UnityEngine
             rootRotation = t.rotation * Quaternion.Euler(0f, turn * dt, 0f);
             var receivers = GetComponents<MonoBehaviour>().Where(m => m.enabled && Engine.Method(m.GetType(), "OnAnimatorMove") != null).ToList();
             foreach (var m in receivers) Engine.Call(m, "OnAnimatorMove");
-            if (receivers.Count == 0 && applyRootMotion) { t.position = rootPosition; t.rotation = rootRotation; }
+            if (receivers.Count == 0) { t.position = rootPosition; t.rotation = rootRotation; }
         }
 
         public override string ToString() => base.ToString() + " {" + string.Join(", ", Parameters.Select(kv => kv.Key + "=" + kv.Value).ToArray()) + "}";

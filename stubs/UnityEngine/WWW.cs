@@ -9,14 +9,13 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Net;
 using System.Text;
 using System.Threading;
 
 namespace UnityEngine
 {
-    public class WWW : CustomYieldInstruction, IDisposable
+    public class WWW : CustomYieldInstruction
     {
         public static Dictionary<string, string> Hosts;
         static WWW() { Defaults(); Engine.Reset += Defaults; }
@@ -37,15 +36,11 @@ namespace UnityEngine
         bool _bundleOpened;
 
         public string url { get; }
-        public Dictionary<string, string> responseHeaders { get; private set; } = new Dictionary<string, string>();
 
-        public WWW(string url) : this(url, null, null) { }
-        public WWW(string url, byte[] postData) : this(url, postData, null) { }
-
-        public WWW(string url, byte[] postData, Dictionary<string, string> headers)
+        public WWW(string url)
         {
             this.url = url;
-            try { Start(postData, headers); }
+            try { Start(); }
             catch (Exception e) { Finish(null, e.Message); }
         }
 
@@ -77,8 +72,6 @@ namespace UnityEngine
             }
         }
 
-        public void Dispose() { }
-
         void Finish(byte[] data, string error)
         {
             _bytes = data ?? new byte[0];
@@ -86,7 +79,7 @@ namespace UnityEngine
             _done = true;
         }
 
-        void Start(byte[] postData, Dictionary<string, string> headers)
+        void Start()
         {
             var uri = new Uri(url);
             if (uri.Scheme == "file") { ReadFile(uri.LocalPath); return; }
@@ -101,7 +94,7 @@ namespace UnityEngine
                 uri = new Uri(new Uri(target), uri.PathAndQuery);
             }
             if (!uri.IsLoopback) { Finish(null, "Cannot resolve destination host"); return; }
-            new Thread(() => Request(uri, postData, headers)) { IsBackground = true }.Start();
+            new Thread(() => Request(uri)) { IsBackground = true }.Start();
         }
 
         void ReadFile(string path)
@@ -110,22 +103,12 @@ namespace UnityEngine
             else Finish(null, url.StartsWith("file:") ? "Couldn't open file " + path : "404 Not Found");
         }
 
-        void Request(Uri uri, byte[] postData, Dictionary<string, string> headers)
+        void Request(Uri uri)
         {
             try
             {
                 var req = (HttpWebRequest)WebRequest.Create(uri);
                 req.Proxy = null;
-                req.Method = postData == null ? "GET" : "POST";
-                if (headers != null)
-                    foreach (var h in headers)
-                        if (h.Key.Equals("Content-Type", StringComparison.OrdinalIgnoreCase)) req.ContentType = h.Value;
-                        else req.Headers[h.Key] = h.Value;
-                if (postData != null)
-                {
-                    if (req.ContentType == null) req.ContentType = "application/x-www-form-urlencoded";
-                    using (var s = req.GetRequestStream()) s.Write(postData, 0, postData.Length);
-                }
                 HttpWebResponse resp;
                 string error = null;
                 try { resp = (HttpWebResponse)req.GetResponse(); }
@@ -142,9 +125,6 @@ namespace UnityEngine
                         var buf = new byte[8192];
                         for (int n; (n = s.Read(buf, 0, buf.Length)) > 0;) ms.Write(buf, 0, n);
                     }
-                    var rh = resp.Headers.AllKeys.ToDictionary(k => k.ToUpperInvariant(), k => resp.Headers[k]);
-                    rh["STATUS"] = "HTTP/" + resp.ProtocolVersion + " " + (int)resp.StatusCode + " " + resp.StatusDescription;
-                    responseHeaders = rh;
                     Finish(ms.ToArray(), error);
                 }
             }
