@@ -70,6 +70,17 @@ public class NotificationsSoundTests : IDisposable
     }
 
     [Fact]
+    public void QuitAfterPauseKeepsTheRemindersHandedOver()
+    {
+        LocalHour(14);
+        var manager = Manager();
+        manager.CreateNotification(new NotificationItem("APP_NAME_BASE", "PUSH_OFFER", 90));
+        Engine.Pause(true);
+        Engine.Quit();
+        Assert.Equal(Localization.Get("PUSH_OFFER"), Scheduled.Single().Message);
+    }
+
+    [Fact]
     public void AtNightRemindersMoveToTheMorningAndOnlyTheLastTwoStay()
     {
         LocalHour(23);

@@ -78,7 +78,7 @@ namespace DRARITEC.Notifications
 
                 }
 
-                RemoveAllNotifications();
+                NotificationAndroidService.CancelAllScheduledNotifications();
                 InitTimeNotifications(showTime);               
             }
         }
