@@ -202,7 +202,7 @@ public class QuestTests
         Run("trigger-enter ExitToForest Leo(Clone)", "wait 10", "click Stone1", "click Stone2", "click Stone3");
         Near(new Vector3(2f, 0f, 6f), Player.Find("Crystal").transform.position);
         Run("drag Treasure 40 40", "drag Nest 10 0", "drag Nest 10 0", "trigger-enter ExitToCave Leo(Clone)", "wait 10");
-        Assert.Equal(1, PlayerPrefs.GetInt("TreasureFound"));
+        Assert.Equal(1, PlayerPrefs.GetInt("Treasure"));
         Assert.True(Player.Find("Lantern/Light").GetComponent<Animator>().GetBool("IsLit"));
         Run("trigger-enter CaveZone Leo(Clone)", "trigger-exit CaveMouth Leo(Clone)", "trigger-enter ExitToHills Leo(Clone)", "wait 15");
         Near(new Vector3(4f, 0f, 8f), Player.Find("Pandiga").transform.position);

@@ -189,7 +189,7 @@ namespace DormeNoPlayer
             treasure.transform.position = new Vector3(6f, 0f, 8f);
             Go("Chest", treasure.transform);
             Add<CustomUserInputDragInteractiveObject>(treasure, "_interactiveObjectId", SceneInteractiveObjects.Treasure,
-                "_isInteractable", false, "_name", "TreasureFound");
+                "_isInteractable", false, "_name", "Treasure");
 
             var nest = Go("Nest", root);
             nest.transform.position = new Vector3(-6f, 2f, 4f);
