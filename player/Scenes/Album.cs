@@ -88,7 +88,6 @@ namespace DormeNoPlayer
             { "BuyChestWindow", BuyChestWindow() },
             { "BuyMeWindow", BuyMeWindow() },
             { "LoadingCircle", Prefab("LoadingCircle", go => Add<AnimatedProgress>(go, "_progressIcon", Go("Icon", go.transform, typeof(RectTransform), typeof(Image)).GetComponent<Image>()), typeof(RectTransform), typeof(Image), typeof(LoadingWindow)) },
-            { "Alert", AlertWindow() },
             { "RewardWindow", RewardWindow() },
             { "DailyRewardContent", Content("DailyRewardContent") },
             { "MultiRewardContent", Content("MultiRewardContent") }
@@ -237,13 +236,6 @@ namespace DormeNoPlayer
                 portrait.SetActive(false);
                 Set(buy, "_" + n.ToLower(), portrait);
             }
-        }, typeof(RectTransform), typeof(Image));
-
-        static GameObject AlertWindow() => Prefab("Alert", go =>
-        {
-            var alert = go.AddComponent<Alert>();
-            Set(alert, "_message", Label("Message", go.transform));
-            ButtonTo("OkButton", go.transform, alert, "Close");
         }, typeof(RectTransform), typeof(Image));
 
         static GameObject RewardWindow() => Prefab("RewardWindow", go =>

@@ -92,16 +92,11 @@ namespace DormeNoPlayer
             Add<CharacterView>(go, "CharacterType", type);
         }, typeof(CapsuleCollider), typeof(NavMeshAgent), typeof(Animator), typeof(PlayerAgent), typeof(BaseAnimationController)).GetComponent<CharacterView>();
 
-        // A location's own character objects: its characters, rest points at the settings' positions, exits, shadow
+        // A location's own character objects: rest points at the settings' positions, exits, shadow
         // receivers, what low quality switches off, and the device info panel.
         public static void LocationObjects(string scene)
         {
             var location = (Locations)Enum.Parse(typeof(Locations), scene);
-            var view = Object.FindObjectOfType<LocationView>();
-            if (view != null)
-                foreach (var type in Types)
-                    Set(view, "_" + (type == CharacterType.Kuba ? "cuba" : type.ToString().ToLower()) + "Prefab", CharacterPrefab(type));
-
             var points = Resources.Load<GameSettings>("GameSettings").CharacterLocPoints.FirstOrDefault(p => p.Location == location);
             var rest = Go("RestPoints");
             if (points != null)

@@ -8,11 +8,9 @@ using DRARITEC.Config;
 using DRARITEC.DormeNo;
 using DRARITEC.DormeNo.UI;
 using DRARITEC.DormeNo.View;
-using DRARITEC.Interactivity.Character;
 using DRARITEC.UI;
 using DRARITEC.UserInput;
 using UnityEngine;
-using UnityEngine.AI;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
@@ -114,11 +112,11 @@ namespace DormeNoPlayer
             ground.GetComponent<BoxCollider>().size = new Vector3(200f, 1f, 200f);
             ground.transform.position = new Vector3(0f, -0.5f, 0f);
             Add<LocationView>(Go("LocationView"),
-                "_leoPrefab", Character(CharacterType.Leo),
-                "_tigPrefab", Character(CharacterType.Tig),
-                "_milaPrefab", Character(CharacterType.Mila),
-                "_yaraPrefab", Character(CharacterType.Yara),
-                "_cubaPrefab", Character(CharacterType.Kuba));
+                "_leoPrefab", Characters.CharacterPrefab(CharacterType.Leo),
+                "_tigPrefab", Characters.CharacterPrefab(CharacterType.Tig),
+                "_milaPrefab", Characters.CharacterPrefab(CharacterType.Mila),
+                "_yaraPrefab", Characters.CharacterPrefab(CharacterType.Yara),
+                "_cubaPrefab", Characters.CharacterPrefab(CharacterType.Kuba));
             EnergyDebug();
             foreach (var part in LocationParts.Values) part(scene);
         }
@@ -138,14 +136,5 @@ namespace DormeNoPlayer
                     "_enabledIndicator", Go("Enabled", view.transform, typeof(RectTransform), typeof(Image)).GetComponent<Image>());
             }
         }
-
-        // Child 0 is the zone a character can be touched in; "Graphics" holds what shows.
-        static CharacterView Character(CharacterType type) => Prefab(type.ToString(), go =>
-        {
-            Go("InteractiveZone", go.transform, typeof(SphereCollider));
-            var graphics = Go("Graphics", go.transform, typeof(SkinnedMeshRenderer), typeof(Projector));
-            graphics.GetComponent<SkinnedMeshRenderer>().sharedMaterial = new Material(Shader.Find("Character")) { name = type.ToString() };
-            Add<CharacterView>(go, "CharacterType", type);
-        }, typeof(CapsuleCollider), typeof(NavMeshAgent), typeof(Animator), typeof(PlayerAgent)).GetComponent<CharacterView>();
     }
 }
