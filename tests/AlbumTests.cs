@@ -236,6 +236,18 @@ public class AlbumTests
         Assert.Equal(new[] { "leo_1", "tig_1" }, album.Data.Unstuck);
     }
 
+    // A static pack drops ids the album lacks, so every sticker the shipped quest lines name must be an album sticker.
+    [Fact]
+    public void ShippedQuestRewardsNameAlbumStickers()
+    {
+        Fresh();
+        var named = Directory.GetDirectories(Path.Combine(DataPath, "Resources", "Quests")).SelectMany(Directory.GetFiles)
+            .SelectMany(f => Newtonsoft.Json.Linq.JArray.Parse(File.ReadAllText(f)))
+            .SelectMany(step => step["PredefinedStickers"] ?? new Newtonsoft.Json.Linq.JArray()).Select(t => (string)t).ToList();
+        Assert.NotEmpty(named);
+        Assert.Empty(named.Except(Ids));
+    }
+
     [Fact]
     public void DuplicatesFillTheMeterAndGiveAFreePack()
     {
