@@ -87,6 +87,8 @@ public class CharactersTests
     public void J8_AComicGuardsTheExitOnceThenTheCharacterArrivesAtThePortal()
     {
         StartGame();
+        Run("trigger-enter Zone_BetweenGladeAndForest Leo(Clone)");
+        Assert.Null(Object.FindObjectOfType<BuddyPopUp>());
         Run("trigger-enter Exit_Forest Leo(Clone)");
         Assert.NotNull(Object.FindObjectOfType<ChallengeWindow>());
         Run("click Challenge_PopUp(Clone)/Content/ConfimButton");
@@ -147,7 +149,8 @@ public class CharactersTests
     }
 
     // A passed, an unguarded and an already played exit are free; a mini-game exit of a character not bought asks
-    // for the purchase (unpaid: nothing starts), one of a bought character shows the mini-game's brief.
+    // for the purchase (unpaid: nothing starts), one of a bought character shows the mini-game's brief. That
+    // character's buddy shows while the active one is inside the passage's zone, unless it is bought.
     [Fact]
     public void ExitRules_WhichExitsAreFree()
     {
@@ -159,6 +162,10 @@ public class CharactersTests
         Assert.Null(Object.FindObjectOfType<ChallengeWindow>());
         WaitForLocation();
         Assert.Equal(Locations.LOC_Cave2, Model.CurrentLocation);
+        Run("trigger-enter Zone_BetweenHillsAndCave Leo(Clone)");
+        Assert.NotNull(Object.FindObjectOfType<BuddyPopUp>());
+        Run("trigger-exit Zone_BetweenHillsAndCave Leo(Clone)", "frames 1");
+        Assert.Null(Object.FindObjectOfType<BuddyPopUp>());
 
         UnityEngine.Purchasing.FakeStore.TestReportPurchase("com.draritec.dormeno.mila");
         Run("frames 1", "trigger-enter Exit_Hills Leo(Clone)", "click Challenge_PopUp(Clone)/Content/ConfimButton");

@@ -135,6 +135,7 @@ namespace DormeNoPlayer
                 holder = Go("Zone_" + e.Transition, null, typeof(SphereCollider));
                 holder.transform.position = e.Position;
                 holder.GetComponent<SphereCollider>().radius = 2f;
+                holder.GetComponent<SphereCollider>().isTrigger = true;
                 var pics = Types.Select(t => Go("Pic_" + t, holder.transform)).ToArray();
                 var passed = Go("OpenPath", holder.transform);
                 foreach (var p in pics) p.SetActive(false);

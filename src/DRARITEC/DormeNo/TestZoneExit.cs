@@ -218,6 +218,17 @@ namespace DRARITEC.DormeNo
             }
         }
 
+        // The zone's own trigger is the approach: the buddy of a character not bought shows while inside it.
+        private void OnTriggerEnter(Collider other)
+        {
+            ChallengeExit();
+        }
+
+        private void OnTriggerExit(Collider other)
+        {
+            LeaveChallenge();
+        }
+
         public void LeaveChallenge()
         {
             // Falls back to a scene search when the controller holds no buddy reference.
