@@ -50,12 +50,15 @@ public class CharactersTests
 
     static Vector3 At(string name) => Player.Find(name).transform.position;
 
+    // The active character falls asleep and runs off; a bought, awake one is tapped, confirmed and runs in.
     [Fact]
     public void J6_TappingARestingCharacterConfirmsAndTheNewOneRunsIn()
     {
         StartGame();
         var leoWasAt = At("Leo(Clone)");
         FakeStore.TestReportPurchase("com.draritec.dormeno.tig");
+        TireOut();
+        Engine.Advance(6f);
         Run("click Tig(Clone)/InteractiveZone");
         Assert.NotNull(Object.FindObjectOfType<ConfimWindow>());
         Run("click ConfimCharacterWindow(Clone)/Content/ConfimButton");
@@ -81,6 +84,14 @@ public class CharactersTests
         var point = Object.FindObjectsOfType<HomePosition>().Single(p => p.transform.position == tig.Position);
         Assert.True(point.GetComponent<NavMeshObstacle>().enabled);
         Assert.False(Player.Find("Tig(Clone)").GetComponent<DRARITEC.Interactivity.Character.PlayerAgent>().enabled);
+        // Switched to, Tig leaves the point free and steers; the camera follows him.
+        FakeStore.TestReportPurchase("com.draritec.dormeno.tig");
+        Run("click Tig(Clone)/InteractiveZone", "click ConfimCharacterWindow(Clone)/Content/ConfimButton", "wait 6");
+        start = At("Tig(Clone)");
+        Run("touch 960 1080", "wait 1", "touch-up", "wait 1");
+        Assert.False(point.GetComponent<NavMeshObstacle>().enabled);
+        Assert.True(At("Tig(Clone)").z - start.z > 2f, At("Tig(Clone)").ToString());
+        Assert.True(Vector3.Distance(At("Camera"), At("Tig(Clone)")) < 1f);
     }
 
     [Fact]
@@ -124,7 +135,7 @@ public class CharactersTests
     {
         StartGame();
         TireOut();
-        Object.FindObjectOfType<UIController>().LoadLocation("LOC_Glade");
+        Run("trigger-enter ExitToForest Leo(Clone)");
         for (int i = 0; i < 40 && Object.FindObjectOfType<SelectCharacterWindow>() == null; i++) Engine.Advance(0.5f);
         Engine.Advance(1f);
         var window = Object.FindObjectOfType<SelectCharacterWindow>();

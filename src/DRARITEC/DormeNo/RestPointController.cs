@@ -26,9 +26,8 @@ namespace DRARITEC.DormeNo
             var settings = GameSettings.CharacterLocPoints.FirstOrDefault(p => p.Location == location);
             var free = settings == null ? new List<Vector3>() : new List<Vector3>(settings.Positions);
             var state = GameModel.GameState;
-            var lead = state.Characters.FirstOrDefault(c => c.IsActive) ?? GameModel.GetCharacterModelByType(state.LastActiveCharacter);
-            if (lead != null)
-                free.RemoveAll(p => Vector3.Distance(p, lead.Position) < 1f);
+            var lead = GameModel.ActiveCharacter;
+            free.RemoveAll(p => Vector3.Distance(p, lead.Position) < 1f);
 
             var idle = state.Characters.Where(c => c != lead && c.IsEnabled && !c.IsActive).ToList();
             var placed = idle.Where(c => c.Location == location && free.Contains(c.Position)).ToList();

@@ -26,9 +26,10 @@ namespace DRARITEC.Model
 
         public Locations CurrentLocation { get; set; }
 
+        // The active character, or the last active one while it sleeps.
         public CharacterModel ActiveCharacter
         {
-            get { return GameState.Characters.FirstOrDefault(c => c.IsActive); }
+            get { return GameState.Characters.FirstOrDefault(c => c.IsActive) ?? GetCharacterModelByType(GameState.LastActiveCharacter); }
         }
 
         public event Action<CharacterType> CharacterChanging;
@@ -100,25 +101,23 @@ namespace DRARITEC.Model
         public void ChangeCharacter(CharacterType newCharacter)
         {
             var previous = ActiveCharacter;
-            var oldType = previous != null ? previous.CharacterType : GameState.LastActiveCharacter;
-            if (previous != null)
-            {
-                GameState.LastActiveCharacterPosition = previous.Position;
-                GameState.LastActiveCharacterLocation = previous.Location;
-                previous.IsActive = false;
-                previous.Disable();
-            }
+            GameState.LastActiveCharacterPosition = previous.Position;
+            GameState.LastActiveCharacterLocation = previous.Location;
+            previous.IsActive = false;
+            previous.Disable();
 
             var character = GetCharacterModelByType(newCharacter);
             character.Enable();
             character.Location = CurrentLocation;
-            character.Position = GameState.LastActiveCharacterPosition;
             character.IsActive = true;
             GameState.LastActiveCharacter = newCharacter;
-            Save();
 
+            // Raised while the new character still holds its rest point, so the views free that point.
             if (CharacterChanged != null)
-                CharacterChanged(oldType, newCharacter);
+                CharacterChanged(previous.CharacterType, newCharacter);
+
+            character.Position = GameState.LastActiveCharacterPosition;
+            Save();
         }
 
         public void Pause()
@@ -132,8 +131,7 @@ namespace DRARITEC.Model
         {
             foreach (var character in GameState.Characters)
                 character.IsPaused = false;
-            if (ActiveCharacter != null)
-                ActiveCharacter.Enable();
+            ActiveCharacter.Enable();
         }
 
         // <EnergySettings TimeToSleep="seconds" TimeToRecover="seconds" />
