@@ -96,9 +96,13 @@ public class BannerTests : IDisposable
         Assert.True(Logged("track/click?bid=101") && !Logged("Error sending tracking request"));
         Assert.Null(view.Shown);
 
-        // Within the interval nothing shows; the countdown is saved on pause and holds after a restart.
+        // Within the interval nothing shows; the countdown is saved on pause, and on a quit without one, and holds
+        // after a restart.
         Assert.Null(main.ShowBannerIfPossible(gate));
         Engine.Pause(true);
+        Assert.InRange(PlayerPrefs.GetInt("normeno.timeout"), 55, 60);
+        PlayerPrefs.DeleteKey("normeno.timeout");
+        Engine.Quit();
         Assert.InRange(PlayerPrefs.GetInt("normeno.timeout"), 55, 60);
         Assert.False(new BannerTimer(new Config()).TimeToShowBanner());
     }

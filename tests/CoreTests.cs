@@ -229,17 +229,23 @@ public class CoreTests : IDisposable
     public void J5_TheActiveCharacterDrainsSleepsAndRecoversOnTheDebugPanel()
     {
         Start();
+        // What is spent stays after a quit, and after a pause and a killed process (a new start without a quit).
+        Engine.Advance(450f);
+        Player.Run("quit");
+        Start(resume: true);
+        Near(0.75f, Model.ActiveCharacter.Energy.Amount);
+        Engine.Advance(450f);
+        Player.Run("pause");
+        Start(resume: true);
         var leo = Model.ActiveCharacter;
-        var full = leo.Energy.Amount;
-        Engine.Advance(900f);
-        Near(full - 0.5f, leo.Energy.Amount);
+        Near(0.5f, leo.Energy.Amount);
         Player.Run("click EnergyDebug/Remove");
         Engine.Frames(2);
-        Near(full - 0.6f, leo.Energy.Amount);
+        Near(0.4f, leo.Energy.Amount);
         Near(leo.Energy.Amount, Player.Find("Energy_Leo/Slider").GetComponent<Slider>().value);
         Player.Run("click EnergyDebug/Fill");
         Engine.Frames(2);
-        Near(0.5f, leo.Energy.Amount);
+        Near(1f, leo.Energy.Amount);
         Player.Run("click EnergyDebug/RemoveAll");
         Engine.Frames(2);
         Assert.True(leo.IsSleeping);

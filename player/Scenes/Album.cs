@@ -1,8 +1,6 @@
 // The album's scene and prefabs as the Unity editor held them: AlbumScene, the "album" bundle (AlbumWindowNew_ and
-// "Sticker"), the windows of chests, purchases and rewards for the "ui" bundle (UiPrefabs), the store's prices, and
-// ClipEvents, the stand-in for the animation clips whose events the album windows wait for.
+// "Sticker"), the windows of chests, purchases and rewards for the "ui" bundle (UiPrefabs), and the store's prices.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using DRARITEC.Album;
@@ -18,36 +16,6 @@ using static DormeNoPlayer.Build;
 
 namespace DormeNoPlayer
 {
-    // The clips of an Animator: when the controller takes a trigger (or enters its first state, trigger ""), the
-    // clip's events call their methods on this object after their times.
-    public class ClipEvents : MonoBehaviour
-    {
-        [Serializable]
-        public class Clip { public string Trigger; public float Time; public string Method; }
-
-        public Clip[] Clips = new Clip[0];
-
-        void OnEnable() => Play("");
-
-        void Update()
-        {
-            var animator = GetComponent<Animator>();
-            foreach (var trigger in Clips.Select(c => c.Trigger).Where(t => t != "").Distinct().ToList())
-                if (animator.GetBool(trigger)) { animator.Parameters.Remove(trigger); Play(trigger); }
-        }
-
-        void Play(string trigger)
-        {
-            foreach (var clip in Clips.Where(c => c.Trigger == trigger)) StartCoroutine(Fire(clip));
-        }
-
-        IEnumerator Fire(Clip clip)
-        {
-            yield return new WaitForSeconds(clip.Time);
-            SendMessage(clip.Method, null, SendMessageOptions.DontRequireReceiver);
-        }
-    }
-
     public static class AlbumScenes
     {
         // The store's catalog: its prices by product.

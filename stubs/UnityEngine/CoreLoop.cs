@@ -251,6 +251,8 @@ namespace UnityEngine
         {
             if (Quitted) return;
             SendToAll("OnApplicationQuit");
+            // Then every object is destroyed, as Unity does when the player closes.
+            foreach (var g in Objects.Where(g => g.transform.parent == null).ToList()) DestroyNow(g);
             Quitted = true;
         }
 

@@ -177,8 +177,12 @@ namespace DRARITEC.Model
 
             private void OnApplicationPause(bool paused)
             {
-                if (paused)
-                    Model.Save();
+                if (!paused)
+                    return;
+                // Setting IsPaused again is a state change: each CharacterEnergy snapshots its energy for the save.
+                foreach (var character in Model.GameState.Characters)
+                    character.IsPaused = character.IsPaused;
+                Model.Save();
             }
 
             private void OnApplicationQuit()
