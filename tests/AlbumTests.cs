@@ -47,6 +47,8 @@ public class AlbumTests
         Until(() => Open<AlbumWindow>() != null && !Ui.FaderIsVisible);
     }
 
+    static bool KubaShown() => Player.Find("Kuba(Clone)").transform.Find("Graphics").gameObject.activeSelf;
+
     static StaticStickerPack Pack(params string[] ids)
     {
         var pack = (StaticStickerPack)Album.Container.Resolve<StickersPack>("StaticStickerPack");
@@ -60,6 +62,9 @@ public class AlbumTests
         var ids = Ids.ToList();
         Fresh(new Dictionary<string, object> { { "AlbumState", AlbumPrefs(ids.Take(39), new[] { ids[39] }) } });
         Boot();
+        // Kuba waits off the rest points for the filled album; Tig, not bought, stands on one.
+        Assert.False(KubaShown());
+        Assert.True(Player.Find("Tig(Clone)/Graphics").activeSelf);
         OpenAlbum();
         Assert.Equal("AlbumScene", SceneManager.GetActiveScene().name);
         Assert.Equal(6, Open<AlbumWindow>().GetComponentsInChildren<PageView>().Length);
@@ -86,6 +91,13 @@ public class AlbumTests
         Click("CloseButton");
         Until(() => Open<AlbumWindow>() == null && Open<GameplayInterface>() != null && !Ui.IsSceneLoading && !Ui.FaderIsVisible);
         Assert.StartsWith("LOC_", SceneManager.GetActiveScene().name);
+        // The filled album's gift stands on a point and is chosen like a bought character.
+        Assert.True(KubaShown());
+        Click("Kuba(Clone)/InteractiveZone");
+        Assert.Null(Open<BuyCharacter>());
+        Click("ConfimCharacterWindow(Clone)/Content/ConfimButton");
+        Engine.Advance(6f);
+        Assert.Equal(CharacterType.Kuba, ContainerHolder.Container.Resolve<DRARITEC.Model.GameModel>().ActiveCharacter.CharacterType);
         OpenAlbum();
         Assert.Equal("40/40", Player.Find("StickerText").GetComponent<Text>().text);
     }

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using DRARITEC.Album;
 using DRARITEC.DormeNo.Data;
 using DRARITEC.Generic.Extensions;
 using DRARITEC.Model;
@@ -18,9 +19,13 @@ namespace DRARITEC.DormeNo
         [Dependency]
         public GameSettings GameSettings { get; set; }
 
+        [Dependency]
+        public AlbumState AlbumState { get; set; }
+
         // Idle means enabled and neither active nor the one about to be restored as active. One keeps its
-        // point when it already stands on a point of this location; the others get a random free point,
-        // at most MaxActiveCharacter of them in all. Those left without a point are hidden.
+        // point, and is shown, when it already stands on a point of this location; the others get a random
+        // free point, at most MaxActiveCharacter of them in all. Those left without a point are hidden, and
+        // so is Kuba until the album is filled.
         public void GenerateFreePoints(Locations location)
         {
             var settings = GameSettings.CharacterLocPoints.FirstOrDefault(p => p.Location == location);
@@ -30,9 +35,18 @@ namespace DRARITEC.DormeNo
             free.RemoveAll(p => Vector3.Distance(p, lead.Position) < 1f);
 
             var idle = state.Characters.Where(c => c != lead && c.IsEnabled && !c.IsActive).ToList();
+            var kuba = AlbumState.IsFilled ? null : idle.Find(c => c.CharacterType == CharacterType.Kuba);
+            if (kuba != null)
+            {
+                kuba.IsVisible = false;
+                idle.Remove(kuba);
+            }
             var placed = idle.Where(c => c.Location == location && free.Contains(c.Position)).ToList();
             foreach (var c in placed)
+            {
                 free.Remove(c.Position);
+                c.IsVisible = true;
+            }
 
             var max = settings == null ? 0 : settings.MaxActiveCharacter;
             foreach (var c in idle.Except(placed))

@@ -1,10 +1,11 @@
 using System;
+using DRARITEC.Album;
 using UnityDI;
 
 namespace DRARITEC.DormeNo.InAppPurchase
 {
-    // What the game asks about purchases. Leo comes with the game; the other characters are bought one
-    // by one or all together.
+    // What the game asks about purchases. Leo comes with the game, Kuba with the filled album; the other
+    // characters are bought one by one or all together.
     public class InAppPurchases : IInAppPurchases
     {
         [Dependency]
@@ -12,6 +13,9 @@ namespace DRARITEC.DormeNo.InAppPurchase
 
         [Dependency]
         public InAppSettings InAppSettings { get; set; }
+
+        [Dependency]
+        public AlbumState AlbumState { get; set; }
 
         public bool IsPricesLoaded
         {
@@ -21,6 +25,7 @@ namespace DRARITEC.DormeNo.InAppPurchase
         public bool IsPurchasedCharacter(CharacterType character)
         {
             if (character == CharacterType.Leo) return true;
+            if (character == CharacterType.Kuba) return AlbumState.IsFilled;
             InAppType type;
             return PurchaseProcessor.IsBought(InAppSettings.StoreIds[InAppType.All])
                 || TryType(character, out type) && PurchaseProcessor.IsBought(InAppSettings.StoreIds[type]);
