@@ -27,7 +27,11 @@ public class AlbumTests
     static string AlbumPrefs(IEnumerable<string> stuck, IEnumerable<string> unstuck, int duplicates = 0) =>
         JsonConvert.SerializeObject(new { StickerPacksStack = new object[0], Stuck = stuck, Unstuck = unstuck, Duplicates = duplicates });
 
-    static IEnumerable<string> Ids => AlbumPages.Load().Stickers.Select(s => s.Id);
+    // Read before Fresh() sets the resources path, so it sets it itself.
+    static IEnumerable<string> Ids
+    {
+        get { Engine.DataPath = TestWorld.DataPath; return AlbumPages.Load().Stickers.Select(s => s.Id); }
+    }
 
     // Starts the game and waits for the location's gameplay interface.
     static void Boot()

@@ -107,6 +107,11 @@ public class CharactersTests
         Assert.Equal(Locations.LOC_Forest, Model.CurrentLocation);
         Assert.Equal(new Vector3(-20, 0, 0), At("Leo(Clone)"));
         Assert.Equal(1, PlayerPrefs.GetInt("BetweenGladeAndForestIsPassed"));
+        // Hidden Kuba keeps the spot he stands on: the others are shown on three other points.
+        var idle = new[] { "Tig(Clone)", "Yara(Clone)", "Mila(Clone)" };
+        Assert.All(idle, n => Assert.True(Child(n, "Graphics").activeSelf));
+        Assert.False(Child("Kuba(Clone)", "Graphics").activeSelf);
+        Assert.Equal(4, idle.Concat(new[] { "Kuba(Clone)" }).Select(At).Distinct().Count());
         // Passed: the way back is free.
         Run("trigger-enter Exit_Glade Leo(Clone)");
         Assert.Null(Object.FindObjectOfType<ChallengeWindow>());

@@ -25,7 +25,7 @@ namespace DRARITEC.DormeNo
         // Idle means enabled and neither active nor the one about to be restored as active. One keeps its
         // point, and is shown, when it already stands on a point of this location; the others get a random
         // free point, at most MaxActiveCharacter of them in all. Those left without a point are hidden, and
-        // so is Kuba until the album is filled.
+        // so is Kuba until the album is filled; no one is given the spot where he stands.
         public void GenerateFreePoints(Locations location)
         {
             var settings = GameSettings.CharacterLocPoints.FirstOrDefault(p => p.Location == location);
@@ -40,6 +40,7 @@ namespace DRARITEC.DormeNo
             {
                 kuba.IsVisible = false;
                 idle.Remove(kuba);
+                free.RemoveAll(p => Vector3.Distance(p, kuba.Position) < 1f);
             }
             var placed = idle.Where(c => c.Location == location && free.Contains(c.Position)).ToList();
             foreach (var c in placed)
