@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using DormeNoPlayer;
@@ -149,6 +150,12 @@ public class AlbumTests
         Boot();
         Assert.Single(Album.Data.StickerPacksStack);
         Assert.Equal(1, PlayerPrefs.GetInt("ChestsGained"));
+
+        // The device's region changes: the day saved before still reads as today.
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("th-TH");
+        try { Boot(); } finally { CultureInfo.CurrentCulture = culture; }
+        Assert.Single(Album.Data.StickerPacksStack);
     }
 
     [Fact]
@@ -180,9 +187,14 @@ public class AlbumTests
         Application.SetReachability(true);
         var buy = Ui.OpenWindow("BuyMeWindow").GetComponent<BuyCharacter>();
         buy.Init(CharacterType.Tig, FromInAppChar.SelectChar);
+        // A double tap hands the same window back to be initialised again: one click still starts one purchase.
+        Ui.OpenWindow("BuyMeWindow").GetComponent<BuyCharacter>().Init(CharacterType.Tig, FromInAppChar.SelectChar);
+        var started = 0;
+        buy.ConfirmBuy += () => started++;
         Assert.Equal("$1.99", Player.Find("BuyCharacter/Price").GetComponent<Text>().text);
         Assert.Equal("$4.99", Player.Find("BuyAll/Price").GetComponent<Text>().text);
         Click("BuyCharacter/BuyButton");
+        Assert.Equal(1, started);
         Assert.NotNull(Open<LoadingWindow>());
         Engine.Frames(2);
         Assert.Null(Open<LoadingWindow>());

@@ -117,6 +117,12 @@ public class CharactersTests
         Assert.Null(Object.FindObjectOfType<ChallengeWindow>());
         WaitForLocation();
         Assert.Equal(Locations.LOC_Glade, Model.CurrentLocation);
+        // A comic of Tig, bought, passes once on confirm.
+        FakeStore.TestReportPurchase("com.draritec.dormeno.tig");
+        var passes = 0;
+        ContainerHolder.Container.Resolve<RelocationController>().GoToComics(Comics.Comics_Tig, Comics.Comics_Tig, () => passes++);
+        Run("click Challenge_PopUp(Clone)/Content/ConfimButton");
+        Assert.Equal(1, passes);
     }
 
     [Fact]

@@ -4,6 +4,7 @@ using DRARITEC.Statistics;
 using DRARITEC.TimeManagement;
 using DRARITEC.UI;
 using System;
+using System.Globalization;
 using UnityDI;
 using UnityEngine;
 
@@ -38,7 +39,10 @@ namespace DRARITEC.DormeNo
             {
                 string lastLoadTimeString = PlayerPrefs.GetString("LastLoadTime");
 
-                var lastTime = DateTime.Parse(lastLoadTimeString);
+                // Kept in the invariant format, so a change of the device's region reads the same day;
+                // a time that does not read (saved before in the device's own format) counts as an earlier day.
+                DateTime lastTime;
+                DateTime.TryParse(lastLoadTimeString, CultureInfo.InvariantCulture, DateTimeStyles.None, out lastTime);
 
                 if (lastTime.Date < TimeProvider.CurrentTimeUtc.Date)
                 {
@@ -46,7 +50,7 @@ namespace DRARITEC.DormeNo
                 }
             }
 
-            PlayerPrefs.SetString("LastLoadTime", TimeProvider.CurrentTimeUtc.ToString());
+            PlayerPrefs.SetString("LastLoadTime", TimeProvider.CurrentTimeUtc.ToString(CultureInfo.InvariantCulture));
         }
 
         private void GiveReward()

@@ -152,8 +152,8 @@ namespace DRARITEC.DormeNo
             _afterPassAction = afterPassAction;           
             _onCancelAction = onCancelAction;                   
             _minigame = minigame;
-            _characterType = _minigameConfig.CharacterType;
-            if (isSimpleStart)
+            _characterType = _minigameConfig != null ? _minigameConfig.CharacterType : _characterType;
+            if (isSimpleStart && _minigameConfig != null)
             {
                 StartMiniGame();
                 return;
@@ -209,8 +209,8 @@ namespace DRARITEC.DormeNo
        
         public void ChallengeGoConfim()
         {          
-            _cuurentCV.PlayerAgent.PauseFromUI(false);
-            if (_characterType == CharacterType.Tig)
+            PauseActiveCharacter(false);
+            if (_characterType == CharacterType.Tig && !IInAppPurchases.IsPurchasedCharacter(_characterType))
             {
                 if (_isComics)
                 {
@@ -253,7 +253,7 @@ namespace DRARITEC.DormeNo
                 _buyWin.ConfirmBuy -= _challengeWin.StopPurchaseSound;
             }
             
-            _cuurentCV.PlayerAgent.PauseFromUI(false);
+            PauseActiveCharacter(false);
             if (_onCancelAction != null)
             {
                 _onCancelAction();

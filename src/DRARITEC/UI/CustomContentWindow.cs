@@ -46,9 +46,12 @@ namespace DRARITEC.UI
         public override void Close()
         {
             base.Close();
-            // Disposing stops content from being put into a window that has closed; it throws if
-            // SetContent was never called.
-            _disposable.Dispose();
+            // Disposing stops content from being put into a window that has closed; there is
+            // nothing to dispose if SetContent was never called.
+            if (_disposable != null)
+            {
+                _disposable.Dispose();
+            }
         }
 
         protected virtual void ContentResourceLoaded()
@@ -72,6 +75,11 @@ namespace DRARITEC.UI
 
         public virtual void SetContent(string contentPrefabPath)
         {
+            // A load still pending from an earlier call is dropped, so only the last content is put in.
+            if (_disposable != null)
+            {
+                _disposable.Dispose();
+            }
             var uiController = UIController as UIController;
             // UIController must be a UIController with BundleUi loaded.
             _request = uiController.BundleUi.LoadAssetAsync<GameObject>(contentPrefabPath);

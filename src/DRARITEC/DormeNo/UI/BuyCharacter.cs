@@ -63,9 +63,12 @@ namespace DRARITEC.DormeNo.UI
                 {
                     _buyCharacter.Init(price.LocalizedPrice);
                     var allprice = InAppPurchases.GetPriceInfoByType(InAppType.All);
-                    // The all-characters price is shown only when the single character's price
-                    // exists.
-                    _buyAll.Init(allprice.LocalizedPrice);
+                    // The all-characters price is shown only when it and the single character's
+                    // price exist.
+                    if (allprice != null)
+                    {
+                        _buyAll.Init(allprice.LocalizedPrice);
+                    }
                 }
                 else
                 {
@@ -77,6 +80,9 @@ namespace DRARITEC.DormeNo.UI
                 Debug.LogWarning("Price not loaded");
             }
 
+            // A window handed back again (a double tap) is initialised again: one handler each.
+            _buyCharacter.BuyClick -= Buy;
+            _buyAll.BuyClick -= BuyAll;
             _buyCharacter.BuyClick += Buy;
             _buyAll.BuyClick += BuyAll;
         }

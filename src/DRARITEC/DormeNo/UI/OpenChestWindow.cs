@@ -90,7 +90,7 @@ namespace DRARITEC.DormeNo.UI
 
 		public override void Show(bool isInvercedDirection = false)
 		{
-			base.Show();
+			base.Show(isInvercedDirection);
 			_fader.gameObject.SetActive(true);
             _duplicatesSlider.value = AlbumState.DuplicatesProgress;
             // Opening the pack changes album state, so the duplicates slider is read first to show
@@ -126,7 +126,7 @@ namespace DRARITEC.DormeNo.UI
 
 		private void StickerViewClicked(StickerView stickerView)
 		{
-			stickerView.Opened -= StickerViewClicked;
+			stickerView.Clicked -= StickerViewClicked;
 			_openedStickers++;
 			stickerView.StickerDataModel.ProcessAfterOpening();
 
