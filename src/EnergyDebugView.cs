@@ -26,13 +26,12 @@ public class EnergyDebugView : SceneObject
     }
 
     /// <summary>
-    /// The active indicator shows IsPaused rather than IsActive, and this is polled every frame
-    /// instead of subscribing to events.
+    /// The indicators are polled every frame instead of subscribing to events.
     /// </summary>
     void Update()
     {
         _slider.value = _characterModel.Energy.Amount;
-        _activeIndicator.color = _characterModel.IsPaused ? Color.green : Color.gray;
+        _activeIndicator.color = _characterModel.IsActive ? Color.green : Color.gray;
         _enabledIndicator.color = _characterModel.IsEnabled ? Color.green : Color.gray;
     }
 }

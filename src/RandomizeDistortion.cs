@@ -64,6 +64,8 @@ public class RandomizeDistortion : MonoBehaviour {
     private void OnDisable() {
         Shader.DisableKeyword("DISTORTION_ON");
         Shader.EnableKeyword("DISTORTION_OFF");
+        // Deactivation stops a running transition; the next one may start once enabled again.
+        _TransitionFinished = true;
     }
 
 }

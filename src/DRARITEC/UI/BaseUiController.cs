@@ -253,9 +253,9 @@ namespace DRARITEC.UI
 
         private void OnWindowClosed(Window wnd)
         {
-            // Any window closing resumes the player, even if other windows are still open.
+            // The player resumes once no window that pauses it (any but a BuddyPopUp) is still open.
             var opened = OpenedInterface as GameplayInterface;
-            if (opened != null && opened.PlayerAgent != null)
+            if (opened != null && opened.PlayerAgent != null && _openedWindows.All(w => w is BuddyPopUp))
             {
                 opened.PlayerAgent.PauseFromUI(false);
             }
@@ -438,11 +438,11 @@ namespace DRARITEC.UI
             {
                 var buff = new Stack<Window>();
                 // Pops into a buffer until the match, then pushes the buffer back so the other
-                // windows keep their order. The match is by name substring.
+                // windows keep their order.
                 while (_openedWindows.Count > 0)
                 {
                     var wnd = _openedWindows.Pop();
-                    if (window.name.Contains(wnd.name))
+                    if (wnd == window)
                     {
                         Destroy(wnd.gameObject);
                         break;
@@ -560,8 +560,10 @@ namespace DRARITEC.UI
         public void HideFader()
         {
             if (_currentFader == null) return;
-            _currentFader.Hide().OnComplete(
-                () => _currentFader.gameObject.SetActive(false)
+            // The fader being hidden is kept: another may be shown before this hide completes.
+            var fader = _currentFader;
+            fader.Hide().OnComplete(
+                () => fader.gameObject.SetActive(false)
             );
         }
 
@@ -767,12 +769,12 @@ namespace DRARITEC.UI
 
         private IEnumerator LoadUiAssetBundles()
         {
-            float time = 0f;
+            float time = Time.time;
 
             yield return LoadLocalAssetCoroutine();
             
-            time += Time.deltaTime;
-            // Pads loading so the logo shows for at least _showLogoTime; only one frame's delta is
+            time = Time.time - time;
+            // Pads loading so the logo shows for at least _showLogoTime; the time the load took is
             // subtracted.
             yield return new WaitForSeconds(Mathf.Max(0f, _showLogoTime - time));
         }

@@ -31,9 +31,12 @@ namespace DRARITEC.Unity
             }
 
             // Reading renderer.material already makes a per-renderer instance; copying it once
-            // more gives this component a material it owns outright.
-            _materialCopy = new Material(thisRenderer.material);
+            // more gives this component a material it owns outright, and the instance, replaced
+            // at once, is destroyed.
+            var instance = thisRenderer.material;
+            _materialCopy = new Material(instance);
             thisRenderer.material = _materialCopy;
+            Destroy(instance);
         }
 
         /// <summary>

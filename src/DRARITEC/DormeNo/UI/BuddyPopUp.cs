@@ -58,6 +58,7 @@ namespace DRARITEC.DormeNo.UI
 
         public override void Close()
         {
+            UIController.InterfaceLoadingStarted -= UiControllerOnInterfaceLoadingStarted;
             PurchaseProcessor.ProductPurchased -= AfterPurchase;
             _init = false;
             base.Close();

@@ -45,5 +45,10 @@ namespace DRARITEC.DormeNo.UI
             }
             InAppPurchases.StartBuyingInApp(InAppType.Chest);
         }
+
+        public void OnDestroy()
+        {
+            PurchaseProcessor.ProductPurchased -= OnEndPurchase;
+        }
     }
 }

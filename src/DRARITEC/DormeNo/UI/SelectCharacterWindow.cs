@@ -103,7 +103,7 @@ namespace DRARITEC.DormeNo.UI
 		    // buy button turns into the confirm button without reopening the window.
 		    this.PurchaseProcessor.ProductPurchased += CheckLock;
 
-            // Unsubscribed again in Close; OnDestroy only drops the purchase handler.
+            // Unsubscribed again in Close, and in OnDestroy for a window destroyed without closing.
             foreach (var ch in GameModel.GameState.Characters)
                 ch.WokeUp += ChaOnWokeUp;
 
@@ -457,6 +457,8 @@ namespace DRARITEC.DormeNo.UI
 		{
 		    StopAllCoroutines();
 		    PurchaseProcessor.ProductPurchased -= CheckLock;
+		    foreach (var ch in GameModel.GameState.Characters)
+		        ch.WokeUp -= ChaOnWokeUp;
 		}
 	}
 }
