@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using DormeNoPlayer;
 using DRARITEC.DormeNo;
@@ -128,6 +129,45 @@ public class QuestTests
     }
 
     [Fact]
+    public void J9_ALoneSideQuestIsPickedAgainAndNoSideQuestLoadsNothing()
+    {
+        Start(new Dictionary<string, object> { { "LOC_GladeQuestsCompleted", 1 }, { "LOC_GladeQuestsLastLoadTime", Ago(0) } });
+        var dir = Application.persistentDataPath + "/Quests/LOC_Glade/";
+        Run("quit");
+        File.Delete(dir + "2_Bell.txt");
+        PlayerPrefs.SetString("LOC_Glade_PrevRandomQuest", File.ReadAllText(dir + "1_Berries.txt"));
+        PlayerPrefs.SetString("LOC_GladeQuestsLastLoadTime", Ago(5));
+        Restart();
+        Assert.True(Shown("Glade_Berries(Clone)"));
+        Run("quit");
+        File.Delete(dir + "1_Berries.txt");
+        PlayerPrefs.DeleteKey("LOC_GladeQuests");
+        PlayerPrefs.SetString("LOC_GladeQuestsLastLoadTime", Ago(5));
+        Restart();
+        Assert.DoesNotContain(Engine.Errors, e => e != null && e.Contains("OutOfRange"));
+        Assert.False(Quests.HasActiveQuest());
+    }
+
+    [Fact]
+    public void J9_ALineLeftBeforeItsFirstStepGivesWayToTheNextLocation()
+    {
+        StartAt("LOC_Glade", ("LOC_Glade", "[" + S("WaitForBreafingIsHided", "\"Npc\":\"Leo\",\"WindowContent\":\"Glade_Briefing\"") + "]"),
+            ("LOC_Forest", Line(S("ChangeObjectTransformStep", "\"ObjectToChange\":\"FallTree\""),
+                S("ClickInteractableStep", "\"InteractableObjectId\":\"Berry\""), Marker("Forest_Map"))));
+        Run("trigger-enter ExitToForest Leo(Clone)", "wait 10");
+        Assert.True(Shown("Forest_Map(Clone)"));
+    }
+
+    [Fact]
+    public void J9_ALineWaitingPastALoadedInterfaceGoesOnAtALaterListedExit()
+    {
+        var exit = S("ExitFromLocationStep", "\"Locations\":[\"LOC_Forest\"]");
+        StartAt("LOC_Glade", ("LOC_Glade", Line(exit, S("WaitForInterfaceIsLoaded", "\"InterfaceName\":\"GameplayInterface\""), exit, Marker("Forest_Map"))));
+        Run("trigger-enter ExitToForest Leo(Clone)", "wait 10", "trigger-enter ExitToCave Leo(Clone)", "wait 10", "trigger-enter ExitToForest Leo(Clone)", "wait 10");
+        Assert.True(Shown("Forest_Map(Clone)"));
+    }
+
+    [Fact]
     public void J9_SavedDataWithAnUnknownTypeIsRefused()
     {
         var bad = "[{\"$type\":\"System.IO.DirectoryInfo, System.Private.CoreLib\",\"OriginalPath\":\"x\"}]";
@@ -171,6 +211,20 @@ public class QuestTests
         Assert.Contains(log, l => l.Contains("Quest_Test_Done"));
         Assert.True(Shown("Glade_Reward(Clone)"));
         Assert.Equal(1, PlayerPrefs.GetInt("LOC_GladeQuestsCompleted"));
+    }
+
+    [Fact]
+    public void J10_WaitingStepsOutlastOtherWindowsAndMinigames()
+    {
+        var loaded = S("WaitForInterfaceIsLoaded", "\"InterfaceName\":\"GameplayInterface\"");
+        StartAt("LOC_Glade", ("LOC_Glade", Line(Marker("Forest_Map"), S("WaitForCustomContentWindowClose", "\"WindowContentName\":\"Forest_Map\""),
+            loaded, S("WaitForMinigameToCompleteStep", "\"Minigame\":\"Simon_Mila\""), loaded,
+            S("WaitForBreafingIsHided", "\"Npc\":\"Leo\",\"WindowContent\":\"Glade_Briefing\""), Marker("Glade_Intro"))));
+        Run("click Tig(Clone)/InteractiveZone", "wait 1", "key Escape", "wait 1", "key Escape", "wait 1");
+        foreach (var game in new[] { "Runner_Yara", "Runner_Yara", "Simon_Mila" }) Run("minigame " + game, "wait 5", "key Escape", "wait 10");
+        Assert.True(Shown("Glade_Briefing(Clone)"));
+        Run("click NpcWindow", "frames 2");
+        Assert.True(Shown("Glade_Intro(Clone)"));
     }
 
     [Fact]
@@ -261,7 +315,7 @@ public class QuestTests
         Assert.True(Shown("Glade_Intro(Clone)"));
         StartAt("LOC_Forest", ("LOC_Forest", Line(
             S("DragWithProgressStep", "\"InteractiveObject\":\"Nest\",\"DragCountToComplete\":2,\"RegressStep\":2,\"RegressStepPeriod\":1.0"), Marker("Forest_Map"))));
-        Run("drag Nest 10 0", "drag Nest 10 0", "wait 1.2", "drag Nest 10 0", "drag Nest 10 0");
+        Run("drag Nest 10 0", "wait 1.2", "drag Nest 10 0");
         Assert.False(Shown("Forest_Map(Clone)"));
         Run("drag Nest 10 0");
         Assert.True(Shown("Forest_Map(Clone)"));

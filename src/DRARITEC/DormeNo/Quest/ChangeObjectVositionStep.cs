@@ -49,8 +49,8 @@ namespace DRARITEC.DormeNo.Quest
                 {
                     var objectsToChange = UnityEngine.Object.FindObjectsOfType<VisualObject>()
                             .Where(io => io.InteractiveObjectId == _data.ObjectToChange);
-                    // OnCompleted is signalled after the first match; if nothing matches it is
-                    // never signalled.
+                    // OnCompleted is signalled once every match has moved, also when nothing
+                    // matches.
                     foreach (var objectToChange in objectsToChange)
                     {
                         objectToChange.transform.position = _data.NewPosition;
@@ -61,8 +61,8 @@ namespace DRARITEC.DormeNo.Quest
                             _data.IsCompleted = true;
                             objectToChange.SaveState();
                         }
-                        obs.OnCompleted();
                     }
+                    obs.OnCompleted();
                 }
 
                 return Disposable.Empty;

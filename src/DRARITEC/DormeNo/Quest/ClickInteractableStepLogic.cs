@@ -35,8 +35,9 @@ namespace DRARITEC.DormeNo.Quest
                 _numberToComplete = _data.NumberToComplete > 0 ? _data.NumberToComplete : _clickInteractiveObjects.Count; 
                 _observable = obs;
                 // A step already done restores the end state (objects hidden and made
-                // non-interactive if configured) and finishes without waiting for input.
-                if (_data.IsCompleted)
+                // non-interactive if configured) and finishes without waiting for input, as does
+                // a step with nothing to click.
+                if (_data.IsCompleted || _numberToComplete == 0)
                 {
                     if (_data.DisableAfterInteraction)
                     {

@@ -69,9 +69,8 @@ namespace DRARITEC.DormeNo.Quest
         private void InteractiveObjectOnDragged(UserInputDragInteractiveObject userInputDragInteractiveObject, Vector2 vector2)
         {
             _dragCounter++;
-            // Strictly greater than, so DragCountToComplete 10 needs an 11th drag; progress can
-            // therefore exceed 1 just before completion.
-            if (_dragCounter > _data.DragCountToComplete)
+            // DragCountToComplete 10 completes on the 10th drag, when progress reaches 1.
+            if (_dragCounter >= _data.DragCountToComplete)
             {
                 // Stops the decay timer before completing, so the counter no longer changes once
                 // the step is done.

@@ -35,7 +35,7 @@ namespace DRARITEC.DormeNo.Quest
                 _observer = obs;
                 var objectsToInteract =
                     UnityEngine.Object.FindObjectsOfType<UserInputDragInteractiveObject>()
-                        .Where(io => io.InteractiveObjectId == _data.ObjectToDrop);
+                        .Where(io => io.InteractiveObjectId == _data.ObjectToDrop).ToList();
                 foreach (var io in objectsToInteract)
                 {
                     // The completed check is inside the loop, so a finished step with no matching
@@ -51,16 +51,16 @@ namespace DRARITEC.DormeNo.Quest
                         io.Dropped += DroppableObjectOnDropped;
                     }
                 }
-                return Disposable.Empty;
+                // The drop handlers are removed when the step completes or is disposed.
+                return Disposable.Create(() => { foreach (var io in objectsToInteract) io.Dropped -= DroppableObjectOnDropped; });
             });
         }
 
         private void DroppableObjectOnDropped(UserInputInteractiveObject droppedObject, UserInputInteractiveObject droppedOn)
         {
-            // Every drop is counted, including drops onto the wrong target, but the step completes
-            // only on a drop onto ObjectToDropOn.
-            _numberOfDrops++;
-            if (droppedOn.InteractiveObjectId == _data.ObjectToDropOn && _numberOfDrops >= _data.NumberOfDropsToCompleteStep)
+            // Only drops onto ObjectToDropOn are counted, and the step completes on the one that
+            // reaches NumberOfDropsToCompleteStep.
+            if (droppedOn.InteractiveObjectId == _data.ObjectToDropOn && ++_numberOfDrops >= _data.NumberOfDropsToCompleteStep)
             {
                 droppedObject.Disable();
                 droppedOn.Disable();

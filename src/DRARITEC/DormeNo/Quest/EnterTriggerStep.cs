@@ -46,17 +46,19 @@ namespace DRARITEC.DormeNo.Quest
                 else
                 {
                     var sceneInteractiveZones = UnityEngine.Object.FindObjectsOfType<SceneInteractiveZone>()
-                        .Where(io => io.InteractiveObjectId == _data.InteractableZoneId);
+                        .Where(io => io.InteractiveObjectId == _data.InteractableZoneId).ToList();
+                    Action entered = () =>
+                    {
+                        _data.IsCompleted = true;
+                        obs.OnCompleted();
+                    };
                     foreach (var sceneInteractiveZone in sceneInteractiveZones)
                     {
-                        // Any one matching zone completes the step; the handlers are never
-                        // removed.
-                        sceneInteractiveZone.Entered += () =>
-                        {
-                            _data.IsCompleted = true;
-                            obs.OnCompleted();
-                        };
+                        // Any one matching zone completes the step; the handlers are removed when
+                        // the step completes or is disposed.
+                        sceneInteractiveZone.Entered += entered;
                     }
+                    return Disposable.Create(() => sceneInteractiveZones.ForEach(z => z.Entered -= entered));
                 }
 
                 return Disposable.Empty;

@@ -49,14 +49,13 @@ namespace DRARITEC.DormeNo.Quest
         private void OnLocationChanged(Locations loc)
         {
             // A null list accepts any location, while an empty list accepts none; the handler
-            // unsubscribes after the first change either way, so an unlisted location leaves the
-            // step waiting forever.
+            // stays until a listed location is reached.
             if (_data.Locations == null || (_data.Locations.Length > 0 && _data.Locations.Contains(loc.ToString())))
             {
+                RelocationController.LocationChanged -= OnLocationChanged;
                 _data.IsCompleted = true;
                 _observer.OnCompleted();
             }
-            RelocationController.LocationChanged -= OnLocationChanged;
         }
     }
 }

@@ -55,6 +55,13 @@ namespace DRARITEC.DormeNo.Quest
                     io1.Interacted += Io1_Interacted;
                     io2.Interacted += Io2_Interacted;
                     io3.Interacted += Io3_Interacted;
+                    // The click handlers are removed when the step completes or is disposed.
+                    return Disposable.Create(() =>
+                    {
+                        io1.Interacted -= Io1_Interacted;
+                        io2.Interacted -= Io2_Interacted;
+                        io3.Interacted -= Io3_Interacted;
+                    });
                 }
                 return Disposable.Empty;
             });

@@ -102,15 +102,16 @@ public class QuestSystem : SceneObject
             }
             else
             {
-                // Last throws if no step is completed. This branch is only reached when at least
-                // one step is incomplete, but it also needs at least one completed step.
-                var lastCompletedStep = currLoadedQuests.Last(q => q.IsCompleted);
+                // With no step completed yet there is no last completed step, and the new
+                // location starts straight away.
+                var lastCompletedStep = currLoadedQuests.LastOrDefault(q => q.IsCompleted);
                 var uncompletedSteps = currLoadedQuests.Where(q => !q.IsCompleted).ToArray();
                 // While the previous location's line is still running past a
                 // WaitForInterfaceIsLoaded step, the switch is put off until that line finishes,
                 // so two sequences never run at once.
                 if (lastCompletedStep is WaitForInterfaceIsLoaded)
                 {
+                    QuestSequenceCompleted -= PreviousLocationQuestsCompleted;
                     QuestSequenceCompleted += PreviousLocationQuestsCompleted;
                 }
                 else
@@ -170,7 +171,8 @@ public class QuestSystem : SceneObject
 
     public void Run()
     {
-        _stepsSequence.Subscribe();
+        ClearCurrentSequence();
+        RunLoadedQuests();
     }
 
     private bool _isLastSequenceCompleted = true;
@@ -243,6 +245,7 @@ public class QuestSystem : SceneObject
         }
 
         List<IObservable<Unit>> steps = new List<IObservable<Unit>>();
+        _steps.Clear();
         foreach (var questStepData in _questsData)
         {
             IQuestStep step = null;
@@ -331,6 +334,7 @@ public class QuestSystem : SceneObject
 
     public void ForceCompleteCurrentQuestLine()
     {
+        ClearCurrentSequence();
         OnQuestSequenceCompleted();
     }
 
@@ -344,11 +348,11 @@ public class QuestSystem : SceneObject
 
     /// <summary>
     /// This keeps picking until the quest differs from the previous one. With only one candidate,
-    /// index 1, it recurses forever.
+    /// index 1, that one is taken again.
     /// </summary>
     private string GetRandomQuest(string randomQuest)
     {
-        if (_currentRandomQuest.Equals(randomQuest))
+        if (_currentRandomQuest.Equals(randomQuest) && _currentLocationQuests.Count > 2)
             return GetRandomQuest(LoadLocalQuestConfig(true));
 
         _currentRandomQuest = randomQuest;
@@ -370,11 +374,11 @@ public class QuestSystem : SceneObject
 
     UniRx.IObservable<UniRx.Unit> _currentSequence;
     private List<QuestStepData> _questsData;
-    private UniRx.IObservable<UniRx.Unit> _stepsSequence;
 
     /// <summary>
     /// Sources checked in order: saved progress, then entry 0 of the config while the main line is
-    /// unfinished, then a random quest no sooner than four hours after the last load.
+    /// unfinished, then a random quest (if the location has one) no sooner than four hours after the
+    /// last load.
     /// </summary>
     private void LoadQuests()
     {
@@ -402,8 +406,8 @@ public class QuestSystem : SceneObject
             var pref = PlayerPrefs.GetString(lastLoadTimeKey);
             var lastRandomQuestTime = DateTime.Parse(pref);
             // Example: 3 hours after the last load, 10800 is under 14400, so nothing loads and the
-            // NPC icon is hidden.
-            if ((TimeProvider.CurrentTimeUtc - lastRandomQuestTime).TotalSeconds < _secondsToRandomQuest)
+            // NPC icon is hidden. A location with no side quest loads nothing either.
+            if ((TimeProvider.CurrentTimeUtc - lastRandomQuestTime).TotalSeconds < _secondsToRandomQuest || _currentLocationQuests.Count < 2)
             {
                 CloseNpcWindow();
                 return;

@@ -20,6 +20,8 @@ namespace DRARITEC.DormeNo.Quest
 
         private NpcWindow _npcWindow;
 
+        private System.IDisposable _interfaceWait;
+
         /// <summary>
         /// Read from PlayerPrefs in Init. It is true only when the stored flag equals 1.
         /// </summary>
@@ -157,18 +159,21 @@ namespace DRARITEC.DormeNo.Quest
         }
 
         /// <summary>
-        /// Both wait handlers are removed first, so the briefing is shown at most once per trigger.
+        /// All wait handlers are removed first, so the briefing is shown at most once per trigger.
         /// </summary>
         private void ShowNpcWindow()
         {
             NormeNoSystem.Closed -= NormeNoSystemOnClosed;
             UiController.WindowClosed -= UiControllerOnWindowClosed;
+            if (_interfaceWait != null) _interfaceWait.Dispose();
 
             var gameplayInterface = UiController.OpenedInterface as DRARITEC.DormeNo.UI.GameplayInterface;
-            // With no gameplay interface open, this returns without completing, and the step stays
-            // pending.
+            // With no gameplay interface open (a mini-game, or one still opening), the step waits
+            // until a gameplay interface is open and shows the briefing then.
             if (gameplayInterface == null)
             {
+                _interfaceWait = UiController.ObserveEveryValueChanged(c => c.OpenedInterface)
+                    .Subscribe(i => { if (i as DRARITEC.DormeNo.UI.GameplayInterface != null) ShowNpcWindow(); });
                 return;
             }
 
@@ -237,7 +242,7 @@ namespace DRARITEC.DormeNo.Quest
             _data.IsCompleted = true;
             _observer.OnCompleted();
 
-            if (npcWindow != null && npcWindow.ContentName == _npcWindow.ContentName)
+            if (npcWindow != null && npcWindow.ContentName.Contains(_data.WindowContent))
             {
                 npcWindow.BriefingHided -= NpcWindowOnBriefingHided;
                 PlayerPrefs.DeleteKey(_data.WindowContent);

@@ -50,16 +50,15 @@ namespace DRARITEC.DormeNo.Quest
         }
 
         /// <summary>
-        /// Unsubscribes on the first window close, even one that does not match. If the first
-        /// window closed is another window, the step stays pending with no handler attached.
+        /// Unsubscribes when the awaited window closes; other windows closing before it keep the
+        /// step waiting.
         /// </summary>
         private void UiControllerOnWindowClosed(Window w)
         {
-            UiController.WindowClosed -= UiControllerOnWindowClosed;
-
             var win = w as CustomContentWindow;
             // Substring match, so the name "Intro" also matches content named "IntroPart2".
             if (win != null && win.ContentName.Contains(_data.WindowContentName)) {
+                UiController.WindowClosed -= UiControllerOnWindowClosed;
                 _data.IsCompleted = true;
                 _observer.OnCompleted();
             }

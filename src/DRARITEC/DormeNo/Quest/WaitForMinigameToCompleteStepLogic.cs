@@ -30,8 +30,9 @@ namespace DRARITEC.DormeNo.Quest
         }
 
         /// <summary>
-        /// The step starts watching for a mini-game on the next MinigameLoaded event. A mini-game
-        /// loaded earlier is not seen.
+        /// The step starts watching for a mini-game on the next MinigameLoaded event, and keeps
+        /// watching each later load until the awaited one ends. A mini-game loaded earlier is not
+        /// seen.
         /// </summary>
         public IObservable<Unit> RunStep ()
         {
@@ -49,11 +50,8 @@ namespace DRARITEC.DormeNo.Quest
 
         private void MinigameLoadedEventRaised()
         {
-            // Only the first load after subscribing is tracked.
-            UiController.MinigameLoaded -= MinigameLoadedEventRaised;
-
-            // Takes the first MinigameBase found in the scene. If there is none, the step stays
-            // pending with no handler attached.
+            // Takes the first MinigameBase found in the scene. If there is none, the step waits
+            // for the next load.
             var mg = UnityEngine.Object.FindObjectOfType<MinigameBase> ();
             if (mg != null) {
                 mg.MinigameCompleted += Minigame_MinigameCompleted;
@@ -62,16 +60,15 @@ namespace DRARITEC.DormeNo.Quest
         }
 
         /// <summary>
-        /// A replay completes the step in the same way as a completion. Both handlers are removed
-        /// first, so a later run of the same mini-game is not tracked.
+        /// A replay completes the step in the same way as a completion. Both handlers of this
+        /// mini-game are removed first; a later load is tracked by MinigameLoadedEventRaised.
         /// </summary>
         private void MinigameOnMinigameReplied(MinigameBase mg)
         {
             mg.MinigameReplied -= MinigameOnMinigameReplied;
             mg.MinigameCompleted -= Minigame_MinigameCompleted;
 
-            // If the game does not match, the handlers are already gone and the step stays
-            // pending.
+            // If the game does not match, the step waits for the next mini-game load.
             if (mg.CurrentGame == _data.Minigame) {
                 CompleteStep ();
             }
@@ -90,6 +87,7 @@ namespace DRARITEC.DormeNo.Quest
         private void CompleteStep()
         {
             UnityEngine.Debug.Log ("Minigame completed step is done");
+            UiController.MinigameLoaded -= MinigameLoadedEventRaised;
             _data.IsCompleted = true;
             _observer.OnCompleted ();
         }

@@ -48,9 +48,9 @@ namespace DRARITEC.DormeNo.Quest
                         // The zone must have a Collider set as a trigger, or OnTriggerEnter never
                         // fires.
                         var collider = myInteractiveObject.GetComponent<Collider>();
-                        // Any collider entering counts. The subscription is never disposed, so
-                        // later entries call OnCompleted again.
-                        collider.OnTriggerEnterAsObservable().Subscribe(collider1 =>
+                        // Any collider entering counts. The subscription is disposed when the step
+                        // completes or is disposed.
+                        return collider.OnTriggerEnterAsObservable().Subscribe(collider1 =>
                         {
                             _data.IsCompleted = true;
                             obs.OnCompleted();
