@@ -2,6 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using DormeNoPlayer;
 using DRARITEC.Config;
 using DRARITEC.DormeNo;
@@ -216,11 +219,40 @@ public class CoreTests : IDisposable
         Assert.Contains("\"LOC_Glade/2_Bell\": 2", Saved("Quests/QuestsVersion.txt"));
         Assert.Contains("WaitForQuestSystemInitialized", Saved("Quests/LOC_Glade/3_Fresh.txt"));
         Assert.False(File.Exists(Path.Combine(_persistent, "Quests", "LOC_Glade", "4_Broken.txt")));
+        Assert.DoesNotContain("4_Broken", Saved("Quests/QuestsVersion.txt"));
 
+        // A localization file that can't be had leaves its version, so the next start fetches it.
         File.WriteAllText(Path.Combine(update, "Localization", "LocalizationVersionUnicode.txt"), "{\"VersionsData\":{\"Localization\":3}}");
+        File.Move(Path.Combine(update, "Localization.txt"), Path.Combine(update, "Later.txt"));
+        Player.Run("quit");
+        Start(server, resume: true);
+        File.Move(Path.Combine(update, "Later.txt"), Path.Combine(update, "Localization.txt"));
         Player.Run("quit");
         Start(server, resume: true);
         Assert.Equal("Same version", Localization.Get("APP_NAME_BASE"));
+    }
+
+    // A server that takes a second to answer (an ordinary mobile connection) is still read.
+    [Fact]
+    public void ASlowAnswerIsStillRead()
+    {
+        var free = new TcpListener(IPAddress.Loopback, 0);
+        free.Start();
+        var url = "http://127.0.0.1:" + ((IPEndPoint)free.LocalEndpoint).Port + "/";
+        free.Stop();
+        using var http = new HttpListener();
+        http.Prefixes.Add(url);
+        http.Start();
+        var asked = http.BeginGetContext(null, null);
+        Environment.SetEnvironmentVariable("DORMENO_HOSTS", "cdn.studio.example=" + url);
+        _persistent = TestWorld.Fresh();
+        Player.Start(TestWorld.DataPath);
+        Assert.True(asked.AsyncWaitHandle.WaitOne(10000));
+        Engine.Advance(1f);
+        var answer = File.ReadAllBytes(Path.Combine(Update1, "Localization", "LocalizationVersionUnicode.txt"));
+        http.EndGetContext(asked).Response.Close(answer, false);
+        for (int i = 0; i < 100 && !_log.Any(l => l.Contains("{Localization:2}")); i++) { Thread.Sleep(10); Engine.Frame(); }
+        Assert.Contains(_log, l => l.Contains("Server localization version: {Localization:2}"));
     }
 
     static void Near(float expected, float actual) => Assert.InRange(actual, expected - 0.01f, expected + 0.01f);

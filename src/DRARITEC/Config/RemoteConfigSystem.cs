@@ -22,7 +22,7 @@ namespace DRARITEC.Config
     public class RemoteConfigSystem : IDependent
     {
         private const string QuestVersionsKey = "QuestVersionsLocal";
-        private const string WebRecourcePatch = "http://cdn.studio.example/com.publisher.dormeno/Update1/";
+        private const string WebRecourcePatch = "https://cdn.studio.example/com.publisher.dormeno/Update1/";
 
         [Dependency]
         public NotificationManager NotificationManager { get; set; }
@@ -34,7 +34,7 @@ namespace DRARITEC.Config
         {
         }
 
-        private ObservableYieldInstruction<string> GetDataFromRemote(string path, int timeOut = 500)
+        private ObservableYieldInstruction<string> GetDataFromRemote(string path, int timeOut = 10000)
         {
             var progress = new Progress<float>(p => { Debug.Log(p); });
 
@@ -48,7 +48,7 @@ namespace DRARITEC.Config
             return request;
         }
 
-        private ObservableYieldInstruction<byte[]> GetDataBytesFromRemote(string path, int timeOut = 500)
+        private ObservableYieldInstruction<byte[]> GetDataBytesFromRemote(string path, int timeOut = 10000)
         {
             var progress = new Progress<float>(p => { Debug.Log(p); });
 
@@ -90,13 +90,17 @@ namespace DRARITEC.Config
             // Version check
             if (localLocVer.Value < serverLocVer.Value)
             {
-                Debug.Log("[RemoteConfig] Saving localization version to persistent memory");
-
-                this.SaveDataToPersistent("/Localization/LocalizationVersion", Encoding.UTF8.GetBytes(locVer.Result));
-
                 var localizationData = GetDataBytesFromRemote(serverLocVer.Key + ".txt");
 
                 yield return localizationData;
+
+                // The new version is kept only with its file, so a failed download is tried again.
+                if (localizationData.HasError)
+                    yield break;
+
+                Debug.Log("[RemoteConfig] Saving localization version to persistent memory");
+
+                this.SaveDataToPersistent("/Localization/LocalizationVersion", Encoding.UTF8.GetBytes(locVer.Result));
 
                 Debug.Log("[RemoteConfig] Saving localization to persistent memory");
 
@@ -166,6 +170,29 @@ namespace DRARITEC.Config
                 }
             }
 
+            //Дальше скачиваем сами квесты
+            foreach (var keyToDownload in versionsToDownload.Versions.Keys)
+            {
+
+                Debug.Log("Downloading quest data: https://cdn.studio.example/com.publisher.dormeno/Update1/Quests/" + keyToDownload + ".txt");
+
+                var questData = GetDataBytesFromRemote("Quests/" + keyToDownload + ".txt");
+                yield return questData;
+                try
+                {
+                    QuestSystem.EnsureKnownQuestTypes(Encoding.UTF8.GetString(questData.Result));
+                    JsonUtils.GetObjectFromJson<List<QuestStepData>>(Encoding.UTF8.GetString(questData.Result), Newtonsoft.Json.TypeNameHandling.All);
+                }
+                catch
+                {
+                    // Its version is not claimed, so the next start downloads it again.
+                    localVersions.Versions.Remove(keyToDownload);
+                    continue;
+                }
+
+                this.SaveDataToPersistent("/Quests/" + keyToDownload, questData.Result);
+            }
+
             //Если есть версии для скачивания
             if (hasNewVersion)
             {
@@ -173,26 +200,6 @@ namespace DRARITEC.Config
                 var json = JsonUtils.GetJsonString(localVersions, Newtonsoft.Json.TypeNameHandling.All,
                     new Newtonsoft.Json.Serialization.DefaultContractResolver());
                 this.SaveDataToPersistent("/Quests/QuestsVersion", Encoding.UTF8.GetBytes(json));
-            }
-
-            //Дальше скачиваем сами квесты
-            foreach (var keyToDownload in versionsToDownload.Versions.Keys)
-            {
-
-                Debug.Log("Downloading quest data: http://cdn.studio.example/com.publisher.dormeno/Update1/Quests/" + keyToDownload + ".txt");
-
-                var questData = GetDataBytesFromRemote("Quests/" + keyToDownload + ".txt");
-                yield return questData;
-                try
-                {
-                    JsonUtils.GetObjectFromJson<List<QuestStepData>>(Encoding.UTF8.GetString(questData.Result), Newtonsoft.Json.TypeNameHandling.All);
-                }
-                catch
-                {
-                    break;
-                }
-
-                this.SaveDataToPersistent("/Quests/" + keyToDownload, questData.Result);
             }
         }
 
@@ -315,6 +322,7 @@ namespace DRARITEC.Config
 
         private T GetDataFromJsonSerializedStr<T>(string dataStr)
         {
+            QuestSystem.EnsureKnownQuestTypes(dataStr);
             T data = JsonUtils.GetObjectFromJson<T>(dataStr, Newtonsoft.Json.TypeNameHandling.All);
             return data;
         }

@@ -187,7 +187,7 @@ public class QuestSystem : SceneObject
         return questList;
     }
 
-    private static void EnsureKnownQuestTypes(string serializedQuests)
+    internal static void EnsureKnownQuestTypes(string serializedQuests)
     {
         if (string.IsNullOrEmpty(serializedQuests))
             return;
