@@ -88,7 +88,8 @@ public class BannerTests : IDisposable
         Assert.Equal(2, view.Shown.height);
         Assert.True(Logged("Sending tracking request: https://ads.promo-banners.example/track/show?bid=101"));
         view.Tap();
-        Assert.Equal(1, gate.Asked);
+        view.Tap();
+        Assert.Equal(2, gate.Asked);
         Assert.Empty(Application.OpenedURLs);
         gate.Confirm();
         Engine.Frames(2);
@@ -180,8 +181,30 @@ public class BannerTests : IDisposable
         Assert.Equal(4, view.Shown.height);
         view.CloseTap();
         Assert.Equal("101", main.ShowBannerIfPossible(null));
-        Assert.Contains("102:", PlayerPrefs.GetString("normeno.show_counters"));
-        Assert.DoesNotContain("102:40", PlayerPrefs.GetString("normeno.show_counters"));
+        Assert.Contains("\"102\":", PlayerPrefs.GetString("normeno.show_counters"));
+        Assert.DoesNotContain("\"102\":40", PlayerPrefs.GetString("normeno.show_counters"));
+    }
+
+    // An id that is no plain name keeps its show time when the next metadata arrives; an older save that wrote it
+    // unquoted starts again from 0.
+    [Fact]
+    public void ShowTimesOfAnyIdAreKept()
+    {
+        var root = TestWorld.TempDir();
+        Fresh(root, "ads.promo-banners.example");
+        WWW.Hosts["cdn.example"] = Banners;
+        Directory.CreateDirectory(Path.Combine(root, "www", "delivery"));
+        File.WriteAllText(Path.Combine(root, "www", "delivery", "jzbl.php"), File.ReadAllText(Path.Combine(Banners, "www", "delivery", "jzbl.php"))
+            .Replace("\"101\"", "\"leo-1\"").Replace("ads.promo-banners", "cdn"));
+        PlayerPrefs.SetInt("normeno.show_banner_interval", 0);
+        PlayerPrefs.SetString("normeno.show_counters", "{leo-1:5}");
+        var view = new GameObject("View").AddComponent<TestView>();
+        var main = InitNormeNo(view);
+        Engine.Frames(20);
+        Assert.Equal("leo-1", main.ShowBannerIfPossible(null));
+        main.Init("dormeno_android", view.gameObject, false);
+        Engine.Frames(20);
+        Assert.Equal("102", main.ShowBannerIfPossible(null));
     }
 
     [Fact]
@@ -293,6 +316,12 @@ public class BannerTests : IDisposable
         Assert.Equal("https://play.example/store/apps/details?id=com.example.leo", Application.OpenedURLs.Single());
         Assert.False(system.BannerVisible || NormeNoSystem.AppPause);
         Assert.Null(Object.FindObjectOfType<BannerView>());
+        // A banner hidden before any interface opens leaves no handler on the UI controller.
+        var view = Object.Instantiate(NormeNoMain.Instance.BannerPrefab).GetComponent<BannerView>();
+        view.Show(new Texture2D(2, 2));
+        view.Hide();
+        var opened = (Delegate)typeof(DRARITEC.UI.BaseUiController).GetField("InterfaceOpened", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(Ui);
+        Assert.DoesNotContain(opened?.GetInvocationList() ?? new Delegate[0], d => d.Target is BannerView);
 
         ReturnFromMinigame();
         Assert.True(AdsSdk.Showing);

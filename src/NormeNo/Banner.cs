@@ -55,8 +55,9 @@ namespace NormeNo {
             }
             
             if (_parentalControl != null) {
-                // The handler is attached per tap and removed in OpenDestPage or Close, so
-                // repeated taps before confirmation add it more than once.
+                // The handler is attached once however often the banner is tapped, and removed in
+                // OpenDestPage or Close.
+                _parentalControl.AgeConfirmed -= OpenDestPage;
                 _parentalControl.AgeConfirmed += OpenDestPage;
                 _parentalControl.ShowParentalControl();
             } else {

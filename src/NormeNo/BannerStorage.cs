@@ -80,9 +80,7 @@ namespace NormeNo {
                 if (i > 0) {
                     json.Append(",");
                 }
-                // Ids are written unquoted, so this parses as JSON only when ids are plain
-                // numbers; otherwise loading fails.
-                json.Append(_banners[i].Id).Append(":").Append(_banners[i].ShowTimestamp);
+                json.Append(JsonConvert.ToString(_banners[i].Id)).Append(":").Append(_banners[i].ShowTimestamp);
             }
             json.Append("}");
 
@@ -96,7 +94,14 @@ namespace NormeNo {
                 return;
             }
 
-            var values = JsonConvert.DeserializeObject<Dictionary<string, string>>(json);
+            Dictionary<string, string> values;
+            try {
+                values = JsonConvert.DeserializeObject<Dictionary<string, string>>(json);
+            } catch (JsonException) {
+                // Counters saved with unquoted ids that are not plain names don't parse; they
+                // start again from 0.
+                return;
+            }
             foreach (var bannerInfo in _banners) {
                 if (!values.ContainsKey(bannerInfo.Id)) {
                     continue;

@@ -132,10 +132,10 @@ namespace NormeNo {
                 {
                     Destroy(bannerInstance);
                 }
+                return null;
             }
 
-            // BannerShown fires even when Show threw. The view only becomes visible after the
-            // picture loads.
+            // The view only becomes visible after the picture loads.
             if (BannerShown != null) {
                 BannerShown(_banner.Id);
             }

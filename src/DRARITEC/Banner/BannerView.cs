@@ -102,6 +102,7 @@ namespace DRARITEC.Banner
 
 		public void Hide()
 		{
+			UIController.InterfaceOpened -= UiControllerOnInterfaceOpened;
 			Destroy(this.gameObject);
 		}
 	}
