@@ -96,6 +96,19 @@ public class LibraryTests
         Engine.Advance(5f);
         Assert.Equal(1, fired);
         Assert.Equal(0, cancelled);
+
+        // Due in the same pass: the first callback moves one timer and cancels another.
+        var pass = new RuntimeTimer { CurrentTimeProvider = new CurrentTimeProvider() };
+        pass.Invoke(() => { pass.Invoke(fire, 5f); pass.Cancel(cancel); }, 1f);
+        pass.Invoke(fire, 1f);
+        pass.Invoke(cancel, 1f);
+        Engine.Advance(1.1f);
+        pass.Update();
+        Assert.Equal(1, fired);
+        Assert.Equal(0, cancelled);
+        Engine.Advance(5f);
+        pass.Update();
+        Assert.Equal(2, fired);
     }
 
     [Fact]

@@ -56,11 +56,12 @@ namespace DRARITEC.TimeManagement
             foreach (var key in removedKeys)
             {
                 // Checked again because an earlier callback in this pass may have cancelled or
-                // removed this key.
-                if (_runtimeTimersDic.ContainsKey(key))
+                // moved this key.
+                if (!_runtimeTimersDic.ContainsKey(key) || _runtimeTimersDic[key] >= time)
                 {
-                    _runtimeTimersDic.Remove(key);
+                    continue;
                 }
+                _runtimeTimersDic.Remove(key);
                 // The entry is removed before invoking, so a callback can reschedule itself.
                 key?.Invoke();
             }
