@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using DormeNoPlayer;
@@ -108,11 +109,14 @@ public class QuestTests
         Assert.Equal(3, Quests.GetNumberOfRandomQuests());
         Run("quit");
         PlayerPrefs.SetString("LOC_GladeQuestsLastLoadTime", Ago(4.1));
-        Restart();
+        // The device's region changes between the two runs: the time saved before still reads.
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("th-TH");
+        try { Restart(); } finally { CultureInfo.CurrentCulture = culture; }
         Assert.True(Quests.HasActiveQuest());
         var picked = PlayerPrefs.GetString("LOC_Glade_PrevRandomQuest");
         Assert.True(picked.Contains("Bell") || picked.Contains("Glade_Berries"), picked);
-        Assert.True((DateTime.UtcNow - DateTime.Parse(PlayerPrefs.GetString("LOC_GladeQuestsLastLoadTime"))).TotalMinutes < 5);
+        Assert.True((DateTime.UtcNow - DateTime.Parse(PlayerPrefs.GetString("LOC_GladeQuestsLastLoadTime"), CultureInfo.InvariantCulture)).TotalMinutes < 5);
     }
 
     [Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using DRARITEC.Config;
 using DRARITEC.UI;
@@ -389,7 +390,7 @@ public class QuestSystem : SceneObject
         {
             // The first visit stores only the date, so the first random quest can come sooner than
             // four hours after the main line ends.
-            PlayerPrefs.SetString(lastLoadTimeKey, TimeProvider.CurrentTimeUtc.Date.ToString());
+            PlayerPrefs.SetString(lastLoadTimeKey, TimeProvider.CurrentTimeUtc.Date.ToString(CultureInfo.InvariantCulture));
         }
 
         bool isMainQuestCompleted = PlayerPrefs.HasKey(_currentLocationMainQuestLineCompleted);
@@ -404,7 +405,10 @@ public class QuestSystem : SceneObject
         else
         {
             var pref = PlayerPrefs.GetString(lastLoadTimeKey);
-            var lastRandomQuestTime = DateTime.Parse(pref);
+            // Kept in the invariant format, so a change of the device's region reads the same time;
+            // a time that does not read (saved before in the device's own format) counts as long ago.
+            DateTime lastRandomQuestTime;
+            DateTime.TryParse(pref, CultureInfo.InvariantCulture, DateTimeStyles.None, out lastRandomQuestTime);
             // Example: 3 hours after the last load, 10800 is under 14400, so nothing loads and the
             // NPC icon is hidden. A location with no side quest loads nothing either.
             if ((TimeProvider.CurrentTimeUtc - lastRandomQuestTime).TotalSeconds < _secondsToRandomQuest || _currentLocationQuests.Count < 2)
@@ -422,7 +426,7 @@ public class QuestSystem : SceneObject
 
         // The load time is stamped on every successful load, so the four-hour wait counts from the
         // most recent load.
-        PlayerPrefs.SetString(lastLoadTimeKey, TimeProvider.CurrentTimeUtc.ToString());
+        PlayerPrefs.SetString(lastLoadTimeKey, TimeProvider.CurrentTimeUtc.ToString(CultureInfo.InvariantCulture));
         RunLoadedQuests();
     }
 
