@@ -139,6 +139,16 @@ public class MinigamesTests
         Player.Run("unhit Ramp");
         Engine.Advance(1.5f);
         Assert.Equal(0f, Agent.transform.position.y, 3);
+        // A jump begun at a ramp's foot and ended off it lands.
+        var foot = new GameObject("Foot", typeof(BoxCollider)) { tag = "Hill" };
+        foot.GetComponent<BoxCollider>().size = ramp.GetComponent<BoxCollider>().size;
+        foot.transform.position = Agent.transform.position + new Vector3(3.5f, 0.75f, 0f);
+        Player.Run("hit Foot");
+        Engine.Frame();
+        Player.Run("swipe up");
+        Player.Run("unhit Foot");
+        Engine.Advance(1.5f);
+        Assert.Equal(0f, Agent.transform.position.y, 3);
 
         // The track runs ahead: passed segments are replaced and the rival takes the next segment's path.
         Until(() => Agent.transform.position.x > 190f);

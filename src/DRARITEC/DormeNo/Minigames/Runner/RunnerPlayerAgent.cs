@@ -205,11 +205,11 @@ namespace DRARITEC.DormeNo.Minigames.Runner
                         posY += _jumpStartHeight;
                         _jumpStartHeight = _startPosition.y;
                         // The search starts 0.15 past the fall key and walks forward until the
-                        // curve value is under the current height minus 0.2; it never ends if the
-                        // curve never gets that low.
+                        // curve value is under the current height minus 0.2, or to the curve's end
+                        // when the curve never gets that low, so the next step lands.
                         _jumpTime = JumpCurve.keys[JumpCurve.keys.Length - 2].time + 0.15f;
                         float newPosY = JumpCurve.Evaluate(_jumpTime);
-                        while (posY < newPosY + 0.2f)
+                        while (posY < newPosY + 0.2f && _jumpTime < JumpCurve.keys[JumpCurve.keys.Length - 1].time)
                         {
                             _jumpTime += Time.fixedDeltaTime;
                             newPosY = JumpCurve.Evaluate(_jumpTime);
