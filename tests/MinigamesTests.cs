@@ -180,6 +180,25 @@ public class MinigamesTests
     }
 
     [Fact]
+    public void RunnerWithoutATutorialLoadsItsTrackJumpsAndKeepsTheScoreOfItsCrash()
+    {
+        Boot(null);
+        SceneManager.sceneLoaded += (scene, mode) => { if (One<RunnerTutorial>()) Object.DestroyImmediate(One<RunnerTutorial>()); };
+        Player.Run("minigame Runner_Yara");
+        Until(() => One<MinigameBase>() != null && !Ui.FaderIsVisible);
+        Assert.Equal(3, Track.Count);
+        Engine.Advance(3.2f);
+        Player.Run("swipe up");
+        Engine.Advance(0.3f);
+        Assert.True(Agent.transform.position.y > 1f);
+        Engine.Advance(0.7f);
+        var score = One<RunnerUi>().GetScore();
+        Player.Run("hit Stone");
+        BackInLocation();
+        Assert.Equal(score, Model(MiniGame.Runner_Yara).Score);
+    }
+
+    [Fact]
     public void J14_MinigameEndKeepsScoreGivesTheChestRunsTheAfterPassActionAndTellsTheQuest()
     {
         Boot(null, "Simon_MilaTutorialComplete");

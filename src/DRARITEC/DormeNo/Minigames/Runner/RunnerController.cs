@@ -136,7 +136,7 @@ namespace DRARITEC.DormeNo.Minigames.Runner
             StartCoroutine(LoadUserInput());;
 			// The tutorial flag chooses whether the first segments are drawn from difficulty 0 in
 			// order or at random from the current difficulty.
-			_parserRunner.LoadScene(_tutorial.Active());
+			_parserRunner.LoadScene(_tutorial && _tutorial.Active());
 
 		}
 
@@ -181,7 +181,7 @@ namespace DRARITEC.DormeNo.Minigames.Runner
 
         public override void Done()
 		{
-            _tutorial.CompleteTutorial();
+            if (_tutorial) _tutorial.CompleteTutorial();
             
 			_controllerMovedObjects.GameOver();
 			SetPause(true);
@@ -201,7 +201,7 @@ namespace DRARITEC.DormeNo.Minigames.Runner
 			if(isPause) return;
 		    UpdateGame();
 			_controllerMovedObjects.UpdateMovedObjects();
-			_playerAgent.UpdateChar(_tutorial.Active());
+			_playerAgent.UpdateChar(_tutorial && _tutorial.Active());
 			if (_aiRunner)
 			{
 				_aiRunner.UpdateAi();
