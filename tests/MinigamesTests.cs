@@ -289,6 +289,9 @@ public class MinigamesTests
         Assert.Equal(2f, arc.Max(p => p.y), 3);
         Assert.Contains(new Vector3(10.5f, 1f, -1f), first);
         Assert.Equal(12, first.Count);
+        // A level 2 arc is stretched to one and a half cells.
+        var wide = scene["Moss_2"].GetComponent<Segment>().coins.transform.Cast<Transform>().Where(c => c.localPosition.z == 0f && c.localPosition.x >= 18f).Select(c => c.localPosition.x).ToList();
+        Assert.Equal(4.5f, wide.Max() - wide.Min(), 3);
 
         var path = scene["Crystal_Tutorial_2"].GetComponent<Segment>().GetPath();
         Assert.Equal('J', path.GetCellPath(7).type);
@@ -346,6 +349,7 @@ public class MinigamesTests
     {
         Boot("Runner_Yara");
         Assert.Equal(new[] { "Meadow_Tutorial_1", "Meadow_Tutorial_2", "Meadow_Tutorial_3" }, Track.Select(s => s.name));
+        Assert.Equal(new[] { 0, 0, 0 }, Track.Select(s => s.Difficulty));
         Until(() => Time.timeScale == 0f);
         Assert.True(Player.Find("Arrow").activeSelf);
         var x = Agent.transform.position.x;

@@ -121,6 +121,7 @@ namespace DRARITEC.DormeNo.Minigames.Runner
 				Segment seg = goSegment.GetComponent<Segment>();
 				seg.Length = int.Parse(segment["Length"].ToString());
 				seg.Decor = segment["Décor"].ToString();
+				seg.Difficulty = difficulty;
 
 				// One copy of each matching decor prefab is placed per 12 cells of length, each
 				// copy LenghtSegment units further along; a length of 30 gives two copies, at 0
@@ -266,8 +267,8 @@ namespace DRARITEC.DormeNo.Minigames.Runner
 				// SizeCell.x 3, six coins and step 1.5, stepX is 0.75 and the seven coins cover
 				// 4.5 units.
 				float stepX = _runnerController.SizeCell.x / _curveCoinCount;
-				// seg.Difficulty is read here while the segment is still being parsed, before
-				// LoadSegment sets it, so it holds whatever value the segment had from its prefab.
+				// seg.Difficulty holds the parsed difficulty here; LoadSegment sets it again when
+				// the segment is laid.
 				stepX *= _difficultyStep[seg.Difficulty];
 
 				// The loop runs through i equal to _curveCoinCount, so the arc has one coin more
@@ -503,7 +504,8 @@ namespace DRARITEC.DormeNo.Minigames.Runner
 			_lastDecor = seg.Decor.Replace("Decor", string.Empty);
 			_segmentPosX += seg.Length * _runnerController.SizeCell.x;
 			seg.PositonX = _segmentPosX;
-			seg.Difficulty = _difficultyRunner.IndexDifficulty;
+			// Every tutorial segment is of difficulty 0, the pool it is freed back to.
+			seg.Difficulty = 0;
 			// Если текущая сложность 0, значит пришли из туториала. Нужно повысить сложность до первого реального уровня
 			if (_difficultyRunner.IndexDifficulty == 0)
 			{
