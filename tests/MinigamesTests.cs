@@ -342,6 +342,15 @@ public class MinigamesTests
         Assert.True(Track[0].obstacles.transform.Cast<Transform>().All(o => !o.gameObject.activeSelf));
         Assert.Equal(8f, moved.GetComponent<Rigidbody>().velocity.x);
         Assert.True(Agent.GetComponent<Animator>().GetBool("IsRun"));
+        Engine.Advance(1.5f);
+        Assert.Equal(8f, moved.GetComponent<Rigidbody>().velocity.x);
+
+        // More segments ahead than a level has: a copy of one laid fills the track.
+        Build.Set(One<ParserRunner>(), "_countLoadSegment", 5);
+        Player.Run("click ResetButton");
+        Assert.Equal(new[] { 36f, 72f, 108f, 144f, 180f }, Track.Select(s => s.PositonX));
+        Until(() => Agent.transform.position.x > 120f);
+        Assert.Equal(new[] { 144f, 180f, 216f, 252f, 288f }, Track.Select(s => s.PositonX));
     }
 
     [Fact]

@@ -440,15 +440,25 @@ namespace DRARITEC.DormeNo.Minigames.Runner
 				}
 			}
 
+			// When every segment of the difficulty is on the track, a copy of a laid one (not the
+			// last) is laid instead, given the parsed data Instantiate does not copy; copies are
+			// destroyed, not pooled, when they leave the track.
+			GameObject goSeg;
 			if (decors.Count == 0)
 			{
-				string key = _segments[UnityEngine.Random.Range(0, _segments.Count - 1)].name;
-				Instantiate(_segmentsScene[key], transform);
+				Segment source = _segments[UnityEngine.Random.Range(0, _segments.Count - 1)];
+				goSeg = Instantiate(source.gameObject, transform);
+				Segment copy = goSeg.GetComponent<Segment>();
+				copy.Length = source.Length;
+				copy.Decor = source.Decor;
+				copy.SetPath(source.GetPath());
 			}
-
-			string nameSegment = decors[UnityEngine.Random.Range(0, decors.Count)];
-			d.segments[nameSegment] = true;
-			GameObject goSeg = _segmentsScene[nameSegment];
+			else
+			{
+				string nameSegment = decors[UnityEngine.Random.Range(0, decors.Count)];
+				d.segments[nameSegment] = true;
+				goSeg = _segmentsScene[nameSegment];
+			}
 			goSeg.SetActive(true);
 
 			goSeg.transform.localPosition = new Vector3(_segmentPosX, 0, 0);

@@ -74,6 +74,7 @@ namespace DRARITEC.DormeNo.Minigames.Runner
 		private float _timeRun = 0;
         private float _charPosY = 0f;
 		private float _aiPosY = 0f;
+		private Coroutine _delayDone = null;
 
         private RunnerTutorial _tutorial = null;
 
@@ -169,8 +170,8 @@ namespace DRARITEC.DormeNo.Minigames.Runner
 		{
 			_controllerMovedObjects.GameOver();
 			SetPause(true);
-			// Done runs one second after the crash.
-			StartCoroutine(DelayDone(1f));
+			// Done runs one second after the crash, unless the game is resumed or reset first.
+			_delayDone = StartCoroutine(DelayDone(1f));
 		}
 
         private IEnumerator DelayDone(float time)
@@ -310,6 +311,7 @@ namespace DRARITEC.DormeNo.Minigames.Runner
 
 		public void ResetGame()
 		{
+			if (_delayDone != null) StopCoroutine(_delayDone);
 			_parserRunner.ReloadScene();
 			_controllerMovedObjects.ResetGame();
 			_parserRunner.ResetPathAi();
@@ -325,6 +327,7 @@ namespace DRARITEC.DormeNo.Minigames.Runner
 			// Resume works only while paused; obstacles on the first segment are hidden so the
 			// player does not hit the same one again.
 			if (!isPause) return;
+			if (_delayDone != null) StopCoroutine(_delayDone);
 			_parserRunner.ClearObstacles();
 			_playerAgent.SetRun();
 			_controllerMovedObjects.SetSpeed(_difficultyRunner.Speed);
