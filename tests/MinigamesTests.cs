@@ -242,6 +242,7 @@ public class MinigamesTests
         game.CurrentScore = 30;
         MinigameBase completed = null;
         game.MinigameCompleted += g => completed = g;
+        Until(() => !Simon.IsStoped);
         Input.TapKey(KeyCode.Escape);
         Engine.Frame();
         Assert.Same(game, completed);
@@ -251,7 +252,10 @@ public class MinigamesTests
         Assert.Equal(StickerPackTypes.Premium, album.Data.StickerPacksStack.Last().Type);
         Assert.Equal(packs + 1, album.Data.StickerPacksStack.Count);
 
+        // Left during the player's turn: the next game takes no tap until its sequence has played.
         Player.Run("minigame Simon_Tig");
+        Until(() => One<Simon>() != null);
+        Assert.True(Simon.IsStoped);
         Until(() => One<MinigameBase>() != null && !Ui.FaderIsVisible);
         MinigameBase replied = null;
         One<MinigameBase>().MinigameReplied += g => replied = g;

@@ -156,9 +156,8 @@ namespace DRARITEC.DormeNo.Minigames
                     _incremetStep = false;
                 }
 
-                // Slows time by 0.03 per frame. Nothing here clamps it at 0, so it can step
-                // slightly below zero.
-                if(Time.timeScale > 0 ) Time.timeScale -= 0.03f;
+                // Slows time by 0.03 per frame, down to 0.
+                if(Time.timeScale > 0 ) Time.timeScale = Mathf.Max(0, Time.timeScale - 0.03f);
                
             }
             else if(!_stepComplete && _runnerSteps[_stepTutorial].Cell == currentPos)

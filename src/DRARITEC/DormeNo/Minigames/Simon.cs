@@ -66,6 +66,7 @@ namespace DRARITEC.DormeNo.Minigames
         {
             _needTapNote = new List<int>();
             _tapNote = new List<int>();
+            IsStoped = true;
             StartCoroutine(StartWithDelay());
 
             Note.Taped += Note_Taped;
@@ -190,7 +191,8 @@ namespace DRARITEC.DormeNo.Minigames
 
         /// <summary>
         /// Static, so all Simon instances share it. True while the sequence plays or after game
-        /// over.
+        /// over; set again when a game starts, since a game left during the player's turn leaves
+        /// it false.
         /// </summary>
         public static bool IsStoped = true;
 
@@ -237,6 +239,7 @@ namespace DRARITEC.DormeNo.Minigames
         public void OnDestroy()
         {
             Note.Taped -= Note_Taped;
+            Note.OnEndAnim -= OnEndAnim;
         }
     }
 }
