@@ -139,6 +139,16 @@ public class MinigamesTests
         Player.Run("unhit Ramp");
         Engine.Advance(1.5f);
         Assert.Equal(0f, Agent.transform.position.y, 3);
+        // A jump begun at a ramp's foot and ended off it lands.
+        var foot = new GameObject("Foot", typeof(BoxCollider)) { tag = "Hill" };
+        foot.GetComponent<BoxCollider>().size = ramp.GetComponent<BoxCollider>().size;
+        foot.transform.position = Agent.transform.position + new Vector3(3.5f, 0.75f, 0f);
+        Player.Run("hit Foot");
+        Engine.Frame();
+        Player.Run("swipe up");
+        Player.Run("unhit Foot");
+        Engine.Advance(1.5f);
+        Assert.Equal(0f, Agent.transform.position.y, 3);
 
         // The track runs ahead: passed segments are replaced and the rival takes the next segment's path.
         Until(() => Agent.transform.position.x > 190f);
@@ -165,6 +175,25 @@ public class MinigamesTests
         Assert.Equal(Vector3.zero, Player.Find("Runner/MovedObjects").GetComponent<Rigidbody>().velocity);
         Engine.Advance(0.9f);
         Assert.NotNull(One<MinigameBase>());
+        BackInLocation();
+        Assert.Equal(score, Model(MiniGame.Runner_Yara).Score);
+    }
+
+    [Fact]
+    public void RunnerWithoutATutorialLoadsItsTrackJumpsAndKeepsTheScoreOfItsCrash()
+    {
+        Boot(null);
+        SceneManager.sceneLoaded += (scene, mode) => { if (One<RunnerTutorial>()) Object.DestroyImmediate(One<RunnerTutorial>()); };
+        Player.Run("minigame Runner_Yara");
+        Until(() => One<MinigameBase>() != null && !Ui.FaderIsVisible);
+        Assert.Equal(3, Track.Count);
+        Engine.Advance(3.2f);
+        Player.Run("swipe up");
+        Engine.Advance(0.3f);
+        Assert.True(Agent.transform.position.y > 1f);
+        Engine.Advance(0.7f);
+        var score = One<RunnerUi>().GetScore();
+        Player.Run("hit Stone");
         BackInLocation();
         Assert.Equal(score, Model(MiniGame.Runner_Yara).Score);
     }
@@ -213,6 +242,7 @@ public class MinigamesTests
         game.CurrentScore = 30;
         MinigameBase completed = null;
         game.MinigameCompleted += g => completed = g;
+        Until(() => !Simon.IsStoped);
         Input.TapKey(KeyCode.Escape);
         Engine.Frame();
         Assert.Same(game, completed);
@@ -222,7 +252,10 @@ public class MinigamesTests
         Assert.Equal(StickerPackTypes.Premium, album.Data.StickerPacksStack.Last().Type);
         Assert.Equal(packs + 1, album.Data.StickerPacksStack.Count);
 
+        // Left during the player's turn: the next game takes no tap until its sequence has played.
         Player.Run("minigame Simon_Tig");
+        Until(() => One<Simon>() != null);
+        Assert.True(Simon.IsStoped);
         Until(() => One<MinigameBase>() != null && !Ui.FaderIsVisible);
         MinigameBase replied = null;
         One<MinigameBase>().MinigameReplied += g => replied = g;
@@ -260,6 +293,9 @@ public class MinigamesTests
         Assert.Equal(2f, arc.Max(p => p.y), 3);
         Assert.Contains(new Vector3(10.5f, 1f, -1f), first);
         Assert.Equal(12, first.Count);
+        // A level 2 arc is stretched to one and a half cells.
+        var wide = scene["Moss_2"].GetComponent<Segment>().coins.transform.Cast<Transform>().Where(c => c.localPosition.z == 0f && c.localPosition.x >= 18f).Select(c => c.localPosition.x).ToList();
+        Assert.Equal(4.5f, wide.Max() - wide.Min(), 3);
 
         var path = scene["Crystal_Tutorial_2"].GetComponent<Segment>().GetPath();
         Assert.Equal('J', path.GetCellPath(7).type);
@@ -310,6 +346,15 @@ public class MinigamesTests
         Assert.True(Track[0].obstacles.transform.Cast<Transform>().All(o => !o.gameObject.activeSelf));
         Assert.Equal(8f, moved.GetComponent<Rigidbody>().velocity.x);
         Assert.True(Agent.GetComponent<Animator>().GetBool("IsRun"));
+        Engine.Advance(1.5f);
+        Assert.Equal(8f, moved.GetComponent<Rigidbody>().velocity.x);
+
+        // More segments ahead than a level has: a copy of one laid fills the track.
+        Build.Set(One<ParserRunner>(), "_countLoadSegment", 5);
+        Player.Run("click ResetButton");
+        Assert.Equal(new[] { 36f, 72f, 108f, 144f, 180f }, Track.Select(s => s.PositonX));
+        Until(() => Agent.transform.position.x > 120f);
+        Assert.Equal(new[] { 144f, 180f, 216f, 252f, 288f }, Track.Select(s => s.PositonX));
     }
 
     [Fact]
@@ -317,6 +362,7 @@ public class MinigamesTests
     {
         Boot("Runner_Yara");
         Assert.Equal(new[] { "Meadow_Tutorial_1", "Meadow_Tutorial_2", "Meadow_Tutorial_3" }, Track.Select(s => s.name));
+        Assert.Equal(new[] { 0, 0, 0 }, Track.Select(s => s.Difficulty));
         Until(() => Time.timeScale == 0f);
         Assert.True(Player.Find("Arrow").activeSelf);
         var x = Agent.transform.position.x;
