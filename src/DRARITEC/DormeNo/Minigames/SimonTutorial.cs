@@ -57,7 +57,7 @@ namespace DRARITEC.DormeNo.Minigames
             get { return _controller.NeedTapNote.Count <= _controller.TapCount + 1;  }
         }
 
-        private bool IsСorrectNote
+        private bool IsCorrectNote
         {
             get { return  _controller.NeedTapNote[_controller.TapCount] == _controller.LastTapNote;}
         }
@@ -74,7 +74,7 @@ namespace DRARITEC.DormeNo.Minigames
             if (!_soundComplete)
                 return false;
 
-            if (!IsСorrectNote)
+            if (!IsCorrectNote)
                 return false;
 
             StopTarget();
