@@ -83,9 +83,9 @@ namespace DRARITEC.DormeNo.Minigames
         /// Taps are ignored while the tutorial rejects them, after a wrong tap, or once the full
         /// sequence has been entered.
         /// </summary>
-        void Note_Taped(int obj)
+        void Note_Taped(int number)
         {
-            LastTapNote = obj;
+            LastTapNote = number;
 
             if (!_tutorial.CanDo())
                 return;
@@ -100,12 +100,12 @@ namespace DRARITEC.DormeNo.Minigames
                 return;
             }
 
-            Debug.Log("Tap: " + obj);
-            _tapNote.Add(obj);
+            Debug.Log("Tap: " + number);
+            _tapNote.Add(number);
 
             // A wrong tap is only flagged here. Update plays the fail animation when its turn in
             // the animation queue comes.
-            if (_needTapNote[_tapCount] != obj)
+            if (_needTapNote[_tapCount] != number)
             {
                 _isFailTap = true;
 
