@@ -431,14 +431,14 @@ namespace DRARITEC.DormeNo.Minigames.Runner
         void CollisionEnter(CollisionType collType, Collider collider)
         {
 
-            var Coin = collider.transform.GetComponentInParent<Coin>();
-            if (Coin != null)
+            var coin = collider.transform.GetComponentInParent<Coin>();
+            if (coin != null)
             {
                 if (OnCoinCollision != null)
                 {
                     _particle.Play();
                     _getMoney.Play(transform);
-                    OnCoinCollision(Coin);
+                    OnCoinCollision(coin);
                 }
 
                 return;
