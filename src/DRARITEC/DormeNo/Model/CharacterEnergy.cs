@@ -27,7 +27,7 @@ namespace DRARITEC.DormeNo.Model
         [JsonIgnore]
         public float Amount { get { return _amount; } }
         
-        private bool _pauseEnergy
+        private bool IsAppPaused
         {
             get
             {
@@ -60,7 +60,7 @@ namespace DRARITEC.DormeNo.Model
             {
                 // While the character is paused outside an app pause, energy stays at the last
                 // snapshot.
-                if (!_pauseEnergy && _character.IsPaused && !_character.IsSleeping) // для сохранения при возврате из паузы
+                if (!IsAppPaused && _character.IsPaused && !_character.IsSleeping) // для сохранения при возврате из паузы
                 {
                     _amount = _lastEnergyAmount;
                 }
