@@ -301,11 +301,11 @@ namespace DRARITEC.DormeNo.Minigames.Runner
 		{
 		    if (isVertical)
 		    {
-		        _shaking.IsShakingCamera(0, 1, 0.1f);
+		        _shaking.ShakeCamera(0, 1, 0.1f);
 		    }
 		    else
 		    {
-                _shaking.IsShakingCamera(0, 0.1f, 1f);
+                _shaking.ShakeCamera(0, 0.1f, 1f);
 		    }
 		}
 

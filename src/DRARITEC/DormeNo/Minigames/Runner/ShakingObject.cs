@@ -11,7 +11,7 @@ namespace DRARITEC.DormeNo.Minigames.Runner
         private Vector3 _offset;
         private float _left;
 
-        public void IsShakingCamera(float x, float y, float z)
+        public void ShakeCamera(float x, float y, float z)
         {
             _amplitude = new Vector3(x, y, z);
             _left = _time;
