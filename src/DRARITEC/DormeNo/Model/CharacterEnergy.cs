@@ -48,7 +48,7 @@ namespace DRARITEC.DormeNo.Model
 
         public void UpdateEnergy()
         {
-            var diff = (GameModel.TimeProvider.CurrentTimeUtc) - (TimeSinceLastActiveStateChanged);
+            var diff = GameModel.TimeProvider.CurrentTimeUtc - TimeSinceLastActiveStateChanged;
 
             if (_a)
             {

@@ -134,7 +134,7 @@ namespace DRARITEC.DormeNo.Minigames.Runner
             }
 
 
-            StartCoroutine(LoadUserInput());;
+            StartCoroutine(LoadUserInput());
 			// The tutorial flag chooses whether the first segments are drawn from difficulty 0 in
 			// order or at random from the current difficulty.
 			_parserRunner.LoadScene(_tutorial && _tutorial.Active());
@@ -149,7 +149,7 @@ namespace DRARITEC.DormeNo.Minigames.Runner
 
         private IEnumerator LoadUserInput()
 		{
-			(_start).Play(_charGO.transform);
+			_start.Play(_charGO.transform);
 			// The game stays paused during the start pause; the score origin is read only after
 			// it, so distance counts from where running begins.
 			yield return new WaitForSeconds(_timeStarPause);
