@@ -186,8 +186,7 @@ public class QuestSystem : SceneObject
     private List<QuestStepData> LoadQuestsFromSerializedState(string serializedQuests)
     {
         EnsureKnownQuestTypes(serializedQuests);
-        var questList = JsonUtils.GetObjectFromJson<List<QuestStepData>>(serializedQuests, TypeNameHandling.All, new CamelCasePropertyNamesContractResolver());
-        return questList;
+        return JsonUtils.GetObjectFromJson<List<QuestStepData>>(serializedQuests, TypeNameHandling.All, new CamelCasePropertyNamesContractResolver());
     }
 
     internal static void EnsureKnownQuestTypes(string serializedQuests)
@@ -475,17 +474,14 @@ public class QuestSystem : SceneObject
     /// </summary>
     public bool IsLocationVisited(Locations location)
     {
-        var loc = location;
-        string lastLocationQuestLine = loc + "QuestsCompleted";
-        bool result = PlayerPrefs.HasKey(location + "Quests") || PlayerPrefs.HasKey(lastLocationQuestLine);
-        return result;
+        string lastLocationQuestLine = location + "QuestsCompleted";
+        return PlayerPrefs.HasKey(location + "Quests") || PlayerPrefs.HasKey(lastLocationQuestLine);
     }
 
     public void SaveQuests(string questsName)
     {
-        var pref = questsName;
         var data = JsonUtils.GetJsonString(_questsData, TypeNameHandling.All, new DictionaryFriendlyContractResolver());
-        PlayerPrefs.SetString(pref, data);
+        PlayerPrefs.SetString(questsName, data);
         PlayerPrefs.Save();
     }
 }
