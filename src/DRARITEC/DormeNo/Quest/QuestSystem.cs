@@ -457,8 +457,8 @@ public class QuestSystem : SceneObject
 
     public bool IsAllQuestsCompleted(Locations location)
     {
-        string lastLocationQuestLine = location + "QuestsCompleted";
-        return PlayerPrefs.HasKey(lastLocationQuestLine);
+        string questsCompletedKey = location + "QuestsCompleted";
+        return PlayerPrefs.HasKey(questsCompletedKey);
     }
 
     /// <summary>
@@ -474,8 +474,8 @@ public class QuestSystem : SceneObject
     /// </summary>
     public bool IsLocationVisited(Locations location)
     {
-        string lastLocationQuestLine = location + "QuestsCompleted";
-        return PlayerPrefs.HasKey(location + "Quests") || PlayerPrefs.HasKey(lastLocationQuestLine);
+        string questsCompletedKey = location + "QuestsCompleted";
+        return PlayerPrefs.HasKey(location + "Quests") || PlayerPrefs.HasKey(questsCompletedKey);
     }
 
     public void SaveQuests(string questsName)
