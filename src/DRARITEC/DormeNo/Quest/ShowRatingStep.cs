@@ -146,9 +146,7 @@ namespace DRARITEC.DormeNo.Quest
                 FinallyCloseWindow(rattingWindow);
             }
 
-            string appId = string.Empty;
-            appId = "market://details?id=com.example.game";
-            Application.OpenURL(appId);
+            Application.OpenURL("market://details?id=com.example.game");
         }
 
         public void OpenFeedbackForm(Window dialog)
