@@ -11,7 +11,7 @@ namespace DRARITEC.DormeNo.Quest
     public class ClickInteractableStepLogic : IDependent, IQuestStep
     {
         private int _numberToComplete;
-        private IObserver<Unit> _observable;
+        private IObserver<Unit> _observer;
         private List<UserInputClickInteractiveObject> _clickInteractiveObjects;
         private int _interactionsCounter;
 
@@ -33,7 +33,7 @@ namespace DRARITEC.DormeNo.Quest
                 // scene must be clicked once; for example, 3 matching objects and NumberToComplete
                 // 0 need 3 clicks.
                 _numberToComplete = _data.NumberToComplete > 0 ? _data.NumberToComplete : _clickInteractiveObjects.Count; 
-                _observable = obs;
+                _observer = obs;
                 // A step already done restores the end state (objects hidden and made
                 // non-interactive if configured) and finishes without waiting for input, as does
                 // a step with nothing to click.
@@ -101,7 +101,7 @@ namespace DRARITEC.DormeNo.Quest
                 _data.IsCompleted = true;
                 // The subscriber stored by RunStep is completed here, so RunStep must have run
                 // before any click arrives.
-                _observable.OnCompleted();
+                _observer.OnCompleted();
             }
         }
 
