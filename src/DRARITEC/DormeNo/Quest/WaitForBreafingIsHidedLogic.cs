@@ -25,7 +25,7 @@ namespace DRARITEC.DormeNo.Quest
         /// <summary>
         /// Read from PlayerPrefs in Init. It is true only when the stored flag equals 1.
         /// </summary>
-        private bool _isAlreadySnown;
+        private bool _isAlreadyShown;
 
         #region IDependent implementation
 
@@ -65,7 +65,7 @@ namespace DRARITEC.DormeNo.Quest
             if (_data != null) {
                 // A missing key leaves the flag false, so the briefing is shown.
                 if (PlayerPrefs.HasKey(_data.WindowContent)) {
-                    _isAlreadySnown = PlayerPrefs.GetInt(_data.WindowContent) == 1;
+                    _isAlreadyShown = PlayerPrefs.GetInt(_data.WindowContent) == 1;
                 }
             }
         }
@@ -184,7 +184,7 @@ namespace DRARITEC.DormeNo.Quest
             {
                 // A briefing already shown once completes silently and clears its flag, so the
                 // next run shows it again.
-                if (_isAlreadySnown)
+                if (_isAlreadyShown)
                 {
                     _data.IsCompleted = true;
                     PlayerPrefs.DeleteKey(_data.WindowContent);
