@@ -45,10 +45,10 @@ namespace DRARITEC.DormeNo.Quest
                         navmeshComp.NawMeshAgent.enabled = false;
                         // At the target the agent is switched off and the obstacle switched on, so
                         // other agents path around the object.
-                        var comp = navmeshComp.GetComponentInChildren<NavMeshObstacle>();
-                        if (comp != null)
+                        var obstacle = navmeshComp.GetComponentInChildren<NavMeshObstacle>();
+                        if (obstacle != null)
                         {
-                            comp.enabled = true;
+                            obstacle.enabled = true;
                         }
                         navmeshComp.transform.position = _data.MoveToPosition;
                         // The snapped object always faces Vector3.back, whatever its heading was
@@ -61,10 +61,10 @@ namespace DRARITEC.DormeNo.Quest
                         navmeshComp.TargetReached += () =>
                         {
                             navmeshComp.NawMeshAgent.enabled = false;
-                            var comp = navmeshComp.GetComponentInChildren<NavMeshObstacle>();
-                            if (comp != null)
+                            var obstacle = navmeshComp.GetComponentInChildren<NavMeshObstacle>();
+                            if (obstacle != null)
                             {
-                                comp.enabled = true;
+                                obstacle.enabled = true;
                             }
                             _data.IsCompleted = true;
                             obs.OnCompleted();
