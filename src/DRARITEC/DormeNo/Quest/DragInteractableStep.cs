@@ -60,15 +60,15 @@ namespace DRARITEC.DormeNo.Quest
         /// <summary>
         /// The step completes as soon as a drag starts; the drag does not have to finish.
         /// </summary>
-        private void InteractiveObjectOnDragStarted(UserInputDragInteractiveObject obj)
+        private void InteractiveObjectOnDragStarted(UserInputDragInteractiveObject draggedObject)
         {
             if (_data.DisableGraphicsAfterInteraction)
             {
-                obj.Disable();
+                draggedObject.Disable();
                 _interactiveObject.Disable();
             }
             _interactiveObject.DisableInteraction();
-            obj.DragStarted -= InteractiveObjectOnDragStarted;
+            draggedObject.DragStarted -= InteractiveObjectOnDragStarted;
             _data.IsCompleted = true;
             _observer.OnCompleted();
         }
