@@ -50,7 +50,7 @@ namespace DRARITEC.DormeNo.Quest
                         var collider = myInteractiveObject.GetComponent<Collider>();
                         // Any collider entering counts. The subscription is disposed when the step
                         // completes or is disposed.
-                        return collider.OnTriggerEnterAsObservable().Subscribe(collider1 =>
+                        return collider.OnTriggerEnterAsObservable().Subscribe(other =>
                         {
                             _data.IsCompleted = true;
                             obs.OnCompleted();
