@@ -18,7 +18,7 @@ namespace DRARITEC.UI
     /// </summary>
     public class CustomContentWindow : Window {
 
-        protected virtual GameObject ContenrPlaceholder
+        protected virtual GameObject ContentPlaceholder
         {
             get
             {
@@ -65,7 +65,7 @@ namespace DRARITEC.UI
             var prefab = _request.asset;
             Content = Instantiate(prefab) as GameObject;
 
-            Content.transform.SetParent(ContenrPlaceholder.transform);
+            Content.transform.SetParent(ContentPlaceholder.transform);
             Content.transform.localScale = Vector3.one;
             Content.transform.localPosition = Vector3.zero;
 

@@ -19,7 +19,7 @@ namespace DRARITEC.UI
 
         public override void SetContent(string contentPrefabPath)
         {
-            ContenrPlaceholder.SetActive(true);
+            ContentPlaceholder.SetActive(true);
             base.SetContent(contentPrefabPath);
         }
 
@@ -33,7 +33,7 @@ namespace DRARITEC.UI
 
         public void HideBriefing()
         {
-            ContenrPlaceholder.SetActive(false);
+            ContentPlaceholder.SetActive(false);
             if (BriefingHided != null)
                 BriefingHided(this);
         }
