@@ -33,8 +33,8 @@ namespace DRARITEC.UI
             if (PlayerAgent == null) return;
             // Direction is taken from the screen centre, not from the drag delta. On a 1920x1080
             // screen a touch at (1920, 540) gives direction (1, 0).
-            var delta2 = new Vector2(Screen.width/2, Screen.height/2);
-            var dir = (pos - delta2).normalized;
+            var center = new Vector2(Screen.width/2, Screen.height/2);
+            var dir = (pos - center).normalized;
             PlayerAgent.MoveDirection(dir);
             PlayerAgent.Move(true);
         }
@@ -43,8 +43,8 @@ namespace DRARITEC.UI
         {
             if (IsInputBlocked) return;
             if (PlayerAgent == null) return;
-            var delta = new Vector2(Screen.width/2, Screen.height/2);
-            var dir = (pos - delta).normalized;
+            var center = new Vector2(Screen.width/2, Screen.height/2);
+            var dir = (pos - center).normalized;
             PlayerAgent.MoveDirection(dir);
             PlayerAgent.Move(true);
         }
@@ -53,7 +53,7 @@ namespace DRARITEC.UI
         /// Not gated by IsInputBlocked, so lifting a finger always stops movement even after input
         /// was blocked mid-press.
         /// </summary>
-        private void InputOnPressUp(Vector2 delta)
+        private void InputOnPressUp(Vector2 pos)
         {
             if (PlayerAgent == null) return;
             PlayerAgent.Move(false);
