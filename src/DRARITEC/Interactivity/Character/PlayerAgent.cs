@@ -263,8 +263,8 @@ namespace DRARITEC.Interactivity.Character
                     DOTween.To(() => _normal, x => _normal = x, hit.normal, 0.2f).SetEase(Ease.OutSine);
                     var forward = _rotation * Vector3.forward;
                     // Projects forward onto the ground plane so the body tilts with the slope.
-                    var right = forward - Vector3.Dot(forward, _normal) * _normal;
-                    _rotation = Quaternion.LookRotation(right, _normal);
+                    var groundForward = forward - Vector3.Dot(forward, _normal) * _normal;
+                    _rotation = Quaternion.LookRotation(groundForward, _normal);
 
                     var euler = _rotation.eulerAngles;
                     // Only pitch is taken from the slope; roll stays zero.
