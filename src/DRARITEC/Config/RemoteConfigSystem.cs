@@ -297,8 +297,8 @@ namespace DRARITEC.Config
                 {
                     CopyQuestsFromResourcesToPersistent(location);
                 }
-                var notificationsData = GetDataBytesFromResources("Quests/QuestsVersion");
-                this.SaveDataToPersistent("/Quests/QuestsVersion", notificationsData);
+                var questVersionsData = GetDataBytesFromResources("Quests/QuestsVersion");
+                this.SaveDataToPersistent("/Quests/QuestsVersion", questVersionsData);
                 var locData = GetDataBytesFromResources("Localization/LocalizationVersion");
                 this.SaveDataToPersistent("/Localization/LocalizationVersion", locData);
             }
