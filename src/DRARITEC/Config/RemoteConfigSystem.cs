@@ -239,8 +239,7 @@ namespace DRARITEC.Config
         string GetDataFromPersistent(string path)
         {
             string fullpath = Application.persistentDataPath + path;
-            var file = File.ReadAllText(fullpath, Encoding.UTF8);
-            return file;
+            return File.ReadAllText(fullpath, Encoding.UTF8);
         }
 
         List<string> GetDataSetFromResources(string path)
@@ -323,8 +322,7 @@ namespace DRARITEC.Config
         private T GetDataFromJsonSerializedStr<T>(string dataStr)
         {
             QuestSystem.EnsureKnownQuestTypes(dataStr);
-            T data = JsonUtils.GetObjectFromJson<T>(dataStr, Newtonsoft.Json.TypeNameHandling.All);
-            return data;
+            return JsonUtils.GetObjectFromJson<T>(dataStr, Newtonsoft.Json.TypeNameHandling.All);
         }
     }
 }
