@@ -110,7 +110,7 @@ namespace DRARITEC.Config
 
         public IEnumerator LoadConfigsCoroutine()
         {
-            DRARITEC.Model.GameModel gameModel = Container.Resolve<GameModel>();
+            GameModel gameModel = Container.Resolve<GameModel>();
 
             var energySettings = GetDataFromRemote("CharactersEnergySettings.xml");
             yield return energySettings;
