@@ -24,8 +24,7 @@ public class AndroidAlertMain : MonoBehaviour {
 				return go.AddComponent<AndroidAlertMain> ();
 			}
 
-			var instance = GameObject.Find ( "AndroidAlert" ).GetComponent<AndroidAlertMain> ();
-			return instance;
+			return GameObject.Find ( "AndroidAlert" ).GetComponent<AndroidAlertMain> ();
 		}
 	}
 

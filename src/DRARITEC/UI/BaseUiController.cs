@@ -696,7 +696,7 @@ namespace DRARITEC.UI
             if (_isAgeConfirmed)
             {
                 _isAgeConfirmed = false;
-                var nextWindow = OpenWindow(wndAfteParentControl);
+                OpenWindow(wndAfteParentControl);
             }
         }
 

@@ -23,8 +23,7 @@ namespace DRARITEC.Unity
         /// </summary>
         public void Awake()
         {
-            Renderer thisRenderer = null;
-            thisRenderer = GetComponent<Renderer>();
+            Renderer thisRenderer = GetComponent<Renderer>();
             if (thisRenderer == null)
             {
                 return;

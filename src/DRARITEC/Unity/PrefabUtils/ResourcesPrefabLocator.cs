@@ -33,9 +33,7 @@ namespace DRARITEC.Unity.PrefabUtils
             var prefabPath = _prefabPaths.FirstOrDefault(p => p.Contains(prefabName));
             // Resources.Load returns null when the path exists in the list but no GameObject asset
             // is at that location.
-            var prefab = Resources.Load<GameObject>(prefabPath);
-
-            return prefab;
+            return Resources.Load<GameObject>(prefabPath);
         }
     }
 }
