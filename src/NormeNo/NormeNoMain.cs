@@ -116,7 +116,7 @@ namespace NormeNo {
             // object is reused and is never destroyed here.
             if (_bannerPrefab != null)
             {
-                bannerInstance = (GameObject)Instantiate(_bannerPrefab);
+                bannerInstance = Instantiate(_bannerPrefab);
             }
             else
             {
