@@ -155,7 +155,7 @@ namespace DRARITEC.Notifications
             return new NotificationAndroid(notification);
         }
 
-        private void AddNotification(string message, string title, DateTime dateTime, TimeSpan repeatInterval = default(TimeSpan), DRARITEC.Notifications.IosInterval? repeIntervalIos = null)
+        private void AddNotification(string message, string title, DateTime dateTime, TimeSpan repeatInterval = default(TimeSpan), IosInterval? repeatIntervalIos = null)
         {      
             var item = new Notification
             {
@@ -163,7 +163,7 @@ namespace DRARITEC.Notifications
                 Message = message,
                 Time = dateTime,
                 RepeatTime = repeatInterval,
-                RepeatTimeIos = repeIntervalIos ?? IosInterval.None,
+                RepeatTimeIos = repeatIntervalIos ?? IosInterval.None,
             };
 
             CreateNotification(item);
