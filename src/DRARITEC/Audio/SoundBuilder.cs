@@ -78,23 +78,23 @@ namespace DRARITEC.Audio
 
             var endIndex = _content.LastIndexOf("};");
 
-            var lenght = endIndex - startIndex;
+            var length = endIndex - startIndex;
 
-            var result = _content.Substring(startIndex, lenght);
+            var result = _content.Substring(startIndex, length);
 
-            var save = result.Replace("\r\n", string.Empty).Replace(" ", string.Empty);
+            var trimmed = result.Replace("\r\n", string.Empty).Replace(" ", string.Empty);
 
-            var split = save.Split(',');
+            var split = trimmed.Split(',');
 
             _baseSound.Clear();
 
             foreach (var str in split)
             {
-                var value = str.Split('=');
+                var pair = str.Split('=');
 
                 // Each entry must be "Name=number"; an entry without "=" or with a non-integer
                 // value throws here.
-                _baseSound.Add(new EnumSound { key = value[0], value = int.Parse(value[1]) });
+                _baseSound.Add(new EnumSound { key = pair[0], value = int.Parse(pair[1]) });
             }
         }
 
