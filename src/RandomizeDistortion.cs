@@ -37,10 +37,10 @@ public class RandomizeDistortion : MonoBehaviour {
         _TransitionFinished = false;
         // Step count is duration over the fixed timestep, e.g. 1s / 0.02s = 50 steps, one per
         // fixed update.
-        float TimesOfAStep = time / Time.fixedDeltaTime;
+        float stepCount = time / Time.fixedDeltaTime;
         float _HorisontalDistortionCurrent = Shader.GetGlobalFloat("distortionAmountX");
         float _VerticalDistortionCurrent = Shader.GetGlobalFloat("distortionAmountY");
-        for (int i = 0; i < TimesOfAStep; i++) {
+        for (int i = 0; i < stepCount; i++) {
             // Runs from 0 up to just under 1, so the exact target value is never written; the next
             // transition starts from the last written value.
             float lerpPosition = (i * Time.fixedDeltaTime / time);
