@@ -680,7 +680,7 @@ namespace DRARITEC.UI
             _blockUI.transform.SetAsLastSibling();
         }
 
-        private string wndAfteParentControl = string.Empty;
+        private string wndAfterParentControl = string.Empty;
         public void ShowWithParentControl(string wndName)
         {
             OpenWindow(wndName);
@@ -696,7 +696,7 @@ namespace DRARITEC.UI
             if (_isAgeConfirmed)
             {
                 _isAgeConfirmed = false;
-                OpenWindow(wndAfteParentControl);
+                OpenWindow(wndAfterParentControl);
             }
         }
 
