@@ -110,7 +110,7 @@ namespace DRARITEC.Config
 
         public IEnumerator LoadConfigsCoroutine()
         {
-            DRARITEC.Model.GameModel gameModel = Container.Resolve<GameModel>();
+            GameModel gameModel = Container.Resolve<GameModel>();
 
             var energySettings = GetDataFromRemote("CharactersEnergySettings.xml");
             yield return energySettings;
@@ -239,8 +239,7 @@ namespace DRARITEC.Config
         string GetDataFromPersistent(string path)
         {
             string fullpath = Application.persistentDataPath + path;
-            var file = File.ReadAllText(fullpath, Encoding.UTF8);
-            return file;
+            return File.ReadAllText(fullpath, Encoding.UTF8);
         }
 
         List<string> GetDataSetFromResources(string path)
@@ -297,8 +296,8 @@ namespace DRARITEC.Config
                 {
                     CopyQuestsFromResourcesToPersistent(location);
                 }
-                var notificationsData = GetDataBytesFromResources("Quests/QuestsVersion");
-                this.SaveDataToPersistent("/Quests/QuestsVersion", notificationsData);
+                var questVersionsData = GetDataBytesFromResources("Quests/QuestsVersion");
+                this.SaveDataToPersistent("/Quests/QuestsVersion", questVersionsData);
                 var locData = GetDataBytesFromResources("Localization/LocalizationVersion");
                 this.SaveDataToPersistent("/Localization/LocalizationVersion", locData);
             }
@@ -323,8 +322,7 @@ namespace DRARITEC.Config
         private T GetDataFromJsonSerializedStr<T>(string dataStr)
         {
             QuestSystem.EnsureKnownQuestTypes(dataStr);
-            T data = JsonUtils.GetObjectFromJson<T>(dataStr, Newtonsoft.Json.TypeNameHandling.All);
-            return data;
+            return JsonUtils.GetObjectFromJson<T>(dataStr, Newtonsoft.Json.TypeNameHandling.All);
         }
     }
 }
