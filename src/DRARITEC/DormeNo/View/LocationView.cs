@@ -263,8 +263,8 @@ namespace DRARITEC.DormeNo.View
                 var previousPath = new NavMeshPath();
 
                 NavMeshHit closestPos;
-                var isNavMeshSampled = NavMesh.SamplePosition(currentCharacter.transform.position, out closestPos, 3f, -1);
-                var isValidPathCalculated = isNavMeshSampled && NavMesh.CalculatePath(closestPos.position, _previousCharacterPositon, -1, previousPath);
+                var isNavMeshSampled = NavMesh.SamplePosition(currentCharacter.transform.position, out closestPos, 3f, NavMesh.AllAreas);
+                var isValidPathCalculated = isNavMeshSampled && NavMesh.CalculatePath(closestPos.position, _previousCharacterPositon, NavMesh.AllAreas, previousPath);
 
                 // If the character is off-camera, not on the NavMesh within 3 units, or cannot
                 // reach the target, it is warped to a reachable spot 5 units behind the target
