@@ -61,7 +61,7 @@ namespace DRARITEC.DormeNo
 
         private bool _isComics;
 
-        private CharacterView _cuurentCV;
+        private CharacterView _currentCharacterView;
 
         public event Action GoingToMinigame;
 
@@ -179,13 +179,13 @@ namespace DRARITEC.DormeNo
                 return;
             }
 
-            CharacterType acitveChar = GameModel.GameState.LastActiveCharacter;        
-            _cuurentCV = loc.Characters.FirstOrDefault(x => x.CharacterType == acitveChar);
-            if(_cuurentCV==null)
+            CharacterType activeCharacter = GameModel.GameState.LastActiveCharacter;        
+            _currentCharacterView = loc.Characters.FirstOrDefault(x => x.CharacterType == activeCharacter);
+            if(_currentCharacterView==null)
             {
                 return;
             }
-            _cuurentCV.PlayerAgent.PauseFromUI(isPaused);
+            _currentCharacterView.PlayerAgent.PauseFromUI(isPaused);
         }
 
         public void ShowChallengeWin()
@@ -345,8 +345,8 @@ namespace DRARITEC.DormeNo
                 _goToMiniGame = UIController.OpenWindow("MinigameResultScreen").GetComponent<StartBriefWindow>();
 
                 var minigameModel = GameModel.GameState.Games.FirstOrDefault(x => x.MiniGameType == _minigame);
-                var num = _minigameConfig.ScoreList.Count == 0 ? int.MaxValue : _minigameConfig.ScoreList[minigameModel.ChestStep].Score;
-                _goToMiniGame.Init(_minigame, num);
+                var scoreToChest = _minigameConfig.ScoreList.Count == 0 ? int.MaxValue : _minigameConfig.ScoreList[minigameModel.ChestStep].Score;
+                _goToMiniGame.Init(_minigame, scoreToChest);
                 _goToMiniGame.OnConfim += GoToMiniGame;
                 _goToMiniGame.OnCancel += OnCancel;
                 _goToMiniGame.Closing += ClearParam;
