@@ -34,17 +34,17 @@ namespace DRARITEC.DormeNo
         /// </summary>
         public void Init(MiniGame minigameType,float scoreToChest)
         {
-            var mg = BaseMinigameConfig.MinigameList.FirstOrDefault(x => x.MiniGameType == minigameType);
+            var minigame = BaseMinigameConfig.MinigameList.FirstOrDefault(x => x.MiniGameType == minigameType);
             
-            _character.sprite = mg.StartBriefCharacterImg;            
-            _back.sprite = mg.StartBriefBackImg;
+            _character.sprite = minigame.StartBriefCharacterImg;            
+            _back.sprite = minigame.StartBriefBackImg;
 
-            _name.text = mg.Name;
+            _name.text = minigame.Name;
 
-            var ch = mg.ScoreList;
-            var g = GameModel.GameState.Games.FirstOrDefault(x => x.MiniGameType == minigameType);
+            var scores = minigame.ScoreList;
+            var minigameModel = GameModel.GameState.Games.FirstOrDefault(x => x.MiniGameType == minigameType);
             
-            _scoreLabel.text = ch[g.ChestStep].Score.ToString();
+            _scoreLabel.text = scores[minigameModel.ChestStep].Score.ToString();
 
         }
 
