@@ -58,10 +58,10 @@ namespace DRARITEC.DormeNo.UI
 		/// Returns null when no HUD entry holds this model, and also when the model passed in is
 		/// null.
 		/// </summary>
-		private CharacterHUDInfo GetHudbyModel(CharacterModel CharacterModel)
+		private CharacterHUDInfo GetHudbyModel(CharacterModel characterModel)
 		{
 			return _charactersInfo
-				.Where (_info => _info.CharacterModel.Equals(CharacterModel))
+				.Where (_info => _info.CharacterModel.Equals(characterModel))
 				.FirstOrDefault ();
 		}
 
@@ -235,7 +235,7 @@ namespace DRARITEC.DormeNo.UI
 			OnSelectCharacter (hud);
 		}
 
-		private void UpdateUIState(UIState uiState, Sprite Icon)
+		private void UpdateUIState(UIState uiState, Sprite icon)
 		{
 			switch (uiState)
 			{
@@ -263,7 +263,7 @@ namespace DRARITEC.DormeNo.UI
 
 			}
 
-			AnimateCharacterIcon(Icon);
+			AnimateCharacterIcon(icon);
 		}
 
 		void AnimateCharacterIcon(Sprite newIcon)
@@ -327,9 +327,9 @@ namespace DRARITEC.DormeNo.UI
 			
 		public void BuyCharacter()
 		{
-			var h = _charactersInfo.Where (_info => _info.CharacterType == _selectedCharacterModel.CharacterType).FirstOrDefault();
+			var hud = _charactersInfo.Where (_info => _info.CharacterType == _selectedCharacterModel.CharacterType).FirstOrDefault();
 			var buyWindow = UIController.OpenWindow ("BuyMeWindow").GetComponent<BuyCharacter>();
-			buyWindow.Init(h.CharacterType, FromInAppChar.SelectChar);
+			buyWindow.Init(hud.CharacterType, FromInAppChar.SelectChar);
 		} 
 
 		private CharacterHUDInfo _chooseCharacter;
@@ -448,9 +448,9 @@ namespace DRARITEC.DormeNo.UI
 				character.LockIcon.SetActive (!possible);
 			});
 
-		    var currCharModel = GetHudbyModel (_selectedCharacterModel);
+		    var selectedHud = GetHudbyModel (_selectedCharacterModel);
 
-            OnSelectCharacter(currCharModel);
+            OnSelectCharacter(selectedHud);
 		}
 
         public void OnDestroy()
