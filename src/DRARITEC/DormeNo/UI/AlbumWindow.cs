@@ -163,7 +163,7 @@ namespace DRARITEC.DormeNo.UI
 			// second to the source's Scale.
 			currentPicture = Instantiate(uniQueArtManager.gameObject, _pictureFader.transform);
 			float finalScale = uniQueArtManager.Scale;
-			currentPicture.transform.localScale = new Vector3(0, 0, 0); ;
+			currentPicture.transform.localScale = new Vector3(0, 0, 0);
 			var UniQueArtManagerTemp = currentPicture.GetComponent<UniQueArtManager>();
 			var RectTransformTemp = currentPicture.GetComponent<RectTransform>();
 			RectTransformTemp.anchoredPosition = new Vector2(uniQueArtManager.Position.x, uniQueArtManager.Position.y);
@@ -473,7 +473,7 @@ namespace DRARITEC.DormeNo.UI
 		public void OnStickersButtonClicked()
 		{
 			if (AlbumState.UstickedStickers.Count == 0) {
-				var buyChest = UIController.OpenWindow("BuyChestWindow") as BuyChest;
+				UIController.OpenWindow("BuyChestWindow");
 			}
 			else {
 				// Child 0 is read without a check; this branch runs only while unstuck stickers
@@ -506,7 +506,7 @@ namespace DRARITEC.DormeNo.UI
 			int stickerPackCount = AlbumState.Data.StickerPacksStack.Count;
 			if (stickerPackCount == 0)
 			{
-				var buyChest = UIController.OpenWindow("BuyChestWindow");
+				UIController.OpenWindow("BuyChestWindow");
 			}
 			else {
 				_openChestWindow = UIController.OpenWindow("OpenChestWindow") as OpenChestWindow;
@@ -514,8 +514,7 @@ namespace DRARITEC.DormeNo.UI
 				_openChestWindow.gameObject.SetActive(true);
 				_openChestWindow.SetPremium(AlbumState.NextPackIsPremium);
 				_openChestWindow.AlbumWindow = this;
-				OpenChestWindow temp = _openChestWindow;
-				temp.Show(true);
+				_openChestWindow.Show(true);
 				StatsCollector.LogEvent("Album_chest_opened");
 				Sound.ChestOpen.Play();
 			}
