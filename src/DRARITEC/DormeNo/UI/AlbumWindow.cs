@@ -164,11 +164,11 @@ namespace DRARITEC.DormeNo.UI
 			currentPicture = Instantiate(uniQueArtManager.gameObject, _pictureFader.transform);
 			float finalScale = uniQueArtManager.Scale;
 			currentPicture.transform.localScale = new Vector3(0, 0, 0);
-			var UniQueArtManagerTemp = currentPicture.GetComponent<UniQueArtManager>();
-			var RectTransformTemp = currentPicture.GetComponent<RectTransform>();
-			RectTransformTemp.anchoredPosition = new Vector2(uniQueArtManager.Position.x, uniQueArtManager.Position.y);
+			var pictureArt = currentPicture.GetComponent<UniQueArtManager>();
+			var pictureRect = currentPicture.GetComponent<RectTransform>();
+			pictureRect.anchoredPosition = new Vector2(uniQueArtManager.Position.x, uniQueArtManager.Position.y);
 			// Only the copy's click hides it; the source's handlers stay unchanged.
-			UniQueArtManagerTemp.OnClick += HidePicture;
+			pictureArt.OnClick += HidePicture;
 			_pictureFader.SetActive(true);
 
 			currentPicture.transform.DOScale(finalScale, 0.5f);
@@ -302,11 +302,11 @@ namespace DRARITEC.DormeNo.UI
 
 			CurrentPageView = page;
 
-			int sibilingIndex = page.transform.GetSiblingIndex();
+			int currentIndex = page.transform.GetSiblingIndex();
 
 			_pages.ForEach(pageTemp => {
-				int temp = pageTemp.transform.GetSiblingIndex();
-				if (temp == sibilingIndex || temp == sibilingIndex + 1 || temp == sibilingIndex - 1) {
+				int pageIndex = pageTemp.transform.GetSiblingIndex();
+				if (pageIndex == currentIndex || pageIndex == currentIndex + 1 || pageIndex == currentIndex - 1) {
 					pageTemp.ShowPage(true);
 				}
 				else {
