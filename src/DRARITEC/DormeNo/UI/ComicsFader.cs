@@ -9,7 +9,6 @@ namespace DRARITEC.DormeNo.UI
         {
             var contentGo = Instantiate(go, transform);
             contentGo.transform.localPosition = Vector3.zero;
-            var rt = contentGo.GetComponent<RectTransform>();
             contentGo.transform.localScale = Vector3.one;
             // Placed first so it renders behind the fader's other children.
             contentGo.transform.SetAsFirstSibling();
