@@ -164,9 +164,8 @@ namespace DRARITEC.DormeNo.View
 
             if (locLightPower != null)
             {
-                SkinnedMeshRenderer meshTemp = character.transform.GetComponentInChildren<SkinnedMeshRenderer>(true);
-                var materialTemp = meshTemp.material;
-                materialTemp.SetFloat("_lghtpow", locLightPower.LightPower);
+                SkinnedMeshRenderer meshRenderer = character.transform.GetComponentInChildren<SkinnedMeshRenderer>(true);
+                meshRenderer.material.SetFloat("_lghtpow", locLightPower.LightPower);
             }
         }
 
