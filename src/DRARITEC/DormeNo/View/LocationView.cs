@@ -177,10 +177,10 @@ namespace DRARITEC.DormeNo.View
             // Idle enabled characters standing on a rest point turn it into a NavMesh obstacle and
             // have their PlayerAgent disabled, so the active one paths around them.
             foreach (var ch in Characters.Where(x => x.Model.IsEnabled && !x.Model.IsActive))
-                ChagnePointObstacle(ch, true);
+                ChangePointObstacle(ch, true);
         }
 
-        private void ChagnePointObstacle(CharacterView ch, bool isObstacle)
+        private void ChangePointObstacle(CharacterView ch, bool isObstacle)
         {
             foreach (var restPoint in _restPoints)
             {
@@ -250,7 +250,7 @@ namespace DRARITEC.DormeNo.View
             var currentCharacter = Characters.Single(ch => ch.CharacterType == newChar);
 
             currentCharacter.SetVisible(true);
-            ChagnePointObstacle(currentCharacter, false);
+            ChangePointObstacle(currentCharacter, false);
 
             // Only when a switch is under way does the new character run in toward the spot the
             // previous one left; otherwise it appears at the saved position.
