@@ -32,7 +32,7 @@ namespace DRARITEC.DormeNo.Notifications
             // Quest and daily-reward events queue pushes during play; both handlers are detached
             // once reminders are handed over.
             QuestSystem.QuestSequenceCompleted += OnQuestSeqCompletedPush;
-            DailyRewardController.RewardGranted += OnDailyRewarfGained;
+            DailyRewardController.RewardGranted += OnDailyRewardGained;
         }
 
         public  override void InitReminder()
@@ -49,7 +49,7 @@ namespace DRARITEC.DormeNo.Notifications
             // After the first hand-over these events no longer queue pushes, even after the app
             // resumes.
             QuestSystem.QuestSequenceCompleted -= OnQuestSeqCompletedPush;
-            DailyRewardController.RewardGranted -= OnDailyRewarfGained;
+            DailyRewardController.RewardGranted -= OnDailyRewardGained;
         }
 
         private void AddNotifications()
@@ -63,9 +63,9 @@ namespace DRARITEC.DormeNo.Notifications
             if (hungryChar != null)
             {
                 // Example: amount 0.25, full recovery 400 gives 0.75*400 = 300 of delay.
-                var timeToResotoreEnegy = (1 - hungryChar.Energy.Amount) * hungryChar.Energy.TimeToFullRecover;
+                var timeToRestoreEnergy = (1 - hungryChar.Energy.Amount) * hungryChar.Energy.TimeToFullRecover;
 
-                var energyNote = new NotificationItem(_appMsgKey, _energyMsgKey, timeToResotoreEnegy);
+                var energyNote = new NotificationItem(_appMsgKey, _energyMsgKey, timeToRestoreEnergy);
                 CreateNotification(energyNote);
             }
             
@@ -90,7 +90,7 @@ namespace DRARITEC.DormeNo.Notifications
             }
         }
 
-        private void OnDailyRewarfGained()
+        private void OnDailyRewardGained()
         {
             var dailyNote = new NotificationItem(_appMsgKey, _dailyRewardMsgKey, 24 * 60 * 60);
             CreateNotification(dailyNote);
