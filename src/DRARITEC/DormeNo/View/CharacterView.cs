@@ -202,9 +202,9 @@ namespace DRARITEC.DormeNo.View
 
             // Squared distance: the stored position only updates after the character moves at
             // least 1 unit, which limits how often Model.Position is written.
-            float dx = Vector3.SqrMagnitude(transform.position - _previousPosition);
+            float sqrDistance = Vector3.SqrMagnitude(transform.position - _previousPosition);
 
-            if (dx < 1.0f)
+            if (sqrDistance < 1.0f)
             {
             }
             else
