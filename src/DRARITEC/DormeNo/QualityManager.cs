@@ -45,11 +45,11 @@ namespace DRARITEC.DormeNo
             _deviceRAM = SystemInfo.systemMemorySize;           
         }   
 
-        private void SetLowGraphicsQuality(int _processorCount, GraphicsDeviceType _graphics, int _deviceRAM)
+        private void SetLowGraphicsQuality(int processorCount, GraphicsDeviceType graphicsType, int deviceRAM)
         {
             // Any one of these gives low quality: 2 or fewer cores, OpenGLES2, or 1500 MB RAM or
             // less.
-            if (_processorCount <= MinimumNumOfCores || _graphics == NotSuppotedGraphics || _deviceRAM <= RAM)   
+            if (processorCount <= MinimumNumOfCores || graphicsType == NotSuppotedGraphics || deviceRAM <= RAM)   
             {
                 QualitySettings.SetQualityLevel(LowGraphicsLevelId);
                 IsLowGraphicsQuality = true;
@@ -61,7 +61,7 @@ namespace DRARITEC.DormeNo
             }
         }
 
-        public GameObject GetFxGameObjectByLocation(Locations _location)
+        public GameObject GetFxGameObjectByLocation(Locations location)
         {
             // The bundle is loaded once and kept for later calls.
             if(normalGraphics == null)
@@ -69,28 +69,28 @@ namespace DRARITEC.DormeNo
                 normalGraphics = AssetBundle.LoadFromFile(Application.streamingAssetsPath + "/AssetBundles/" + FxBundleName);
             }
 
-            if (_location == Locations.LOC_Cave2)
+            if (location == Locations.LOC_Cave2)
             {
                 return normalGraphics.LoadAsset<GameObject>(FxLocationNames.FX_Cave.ToString());
             }
               
-            if (_location == Locations.LOC_Cliffs)
+            if (location == Locations.LOC_Cliffs)
             {
                 return normalGraphics.LoadAsset<GameObject>(FxLocationNames.FX_Cliffs.ToString());
             }
 
-            if (_location == Locations.LOC_Forest)
+            if (location == Locations.LOC_Forest)
             {
                 return normalGraphics.LoadAsset<GameObject>(FxLocationNames.FX_Forest.ToString());
             }
                 
 
-            if (_location == Locations.LOC_Glade)
+            if (location == Locations.LOC_Glade)
             {
                 return normalGraphics.LoadAsset<GameObject>(FxLocationNames.FX_Glade.ToString());
             }
               
-            if (_location == Locations.LOC_Hills)
+            if (location == Locations.LOC_Hills)
             {
                 return normalGraphics.LoadAsset<GameObject>(FxLocationNames.FX_Hills.ToString());
             }
