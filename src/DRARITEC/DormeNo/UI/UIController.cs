@@ -313,12 +313,12 @@ namespace DRARITEC.DormeNo.UI
 
 	    public void OnPointerDown(Vector2 position)
 	    {
-            PointerEventData _pointerEvent = new PointerEventData(UnityEngine.EventSystems.EventSystem.current)
+            PointerEventData pointerEvent = new PointerEventData(UnityEngine.EventSystems.EventSystem.current)
             {
                 position = position
             };
             List<RaycastResult> results = new List<RaycastResult>();
-            UnityEngine.EventSystems.EventSystem.current.RaycastAll(_pointerEvent, results);
+            UnityEngine.EventSystems.EventSystem.current.RaycastAll(pointerEvent, results);
 
             var objects = string.Empty;
 
