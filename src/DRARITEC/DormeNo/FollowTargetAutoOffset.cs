@@ -32,7 +32,7 @@ namespace DRARITEC.DormeNo
 		public bool AgentRegistered;
 
 		private float _normalSpeed = 0.5f;
-		private float _rotateSpeed = 02f;
+		private float _rotateSpeed = 2f;
 
 		[Dependency]
 		public GameModel GameModel { get; set; }
