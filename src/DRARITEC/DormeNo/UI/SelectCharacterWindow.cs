@@ -226,7 +226,7 @@ namespace DRARITEC.DormeNo.UI
                     .ForEach(_char =>
                     {
                         // HUD entries are compared by reference to the active character's entry.
-                        bool isCharActive = _char.Equals(hud) ? true : false;
+                        bool isCharActive = _char.Equals(hud);
 
                         _char.SetActivateCharacterIcon(isCharActive);
                     });
