@@ -129,7 +129,7 @@ namespace DRARITEC.DormeNo.UI
 			_stickerText.text = AlbumState.ProgressText;
 			_lastSticker = AlbumState.StikerCount;
 			AddPremiumDecor();
-			UpdateStickerViewView();
+			UpdateStickerViews();
 
 			if (!PlayerPrefs.HasKey("AlbumTutor2Complete")) {
 				PlayTutorialSound();
@@ -201,7 +201,7 @@ namespace DRARITEC.DormeNo.UI
 		/// Handlers are removed before they are added so that refreshing the same stickers again
 		/// never subscribes them twice.
 		/// </summary>
-		void UpdateStickerViewView()
+		void UpdateStickerViews()
 		{
 			_stickers = null;
 			_stickers = StickersPanel.transform.GetComponentsInChildren<StickerView>();
@@ -353,12 +353,12 @@ namespace DRARITEC.DormeNo.UI
 			{
 				if (_stickers.Length != StickersPanel.transform.childCount)
 				{
-					UpdateStickerViewView();
+					UpdateStickerViews();
 				}
 			}
 			else
 			{
-				UpdateStickerViewView();
+				UpdateStickerViews();
 			}
 		}
 
