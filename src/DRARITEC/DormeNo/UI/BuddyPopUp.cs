@@ -30,10 +30,10 @@ namespace DRARITEC.DormeNo.UI
         {
             _init = true;
             _characterType = character;
-            var img = CharacterConfig.CharactersImageInfo.FirstOrDefault(x => x.CharacterType == character);
-            if (img != null)
+            var info = CharacterConfig.CharactersImageInfo.FirstOrDefault(x => x.CharacterType == character);
+            if (info != null)
             {
-                _challengeCharacter.sprite = img.ChallengeHUDIcon;
+                _challengeCharacter.sprite = info.ChallengeHUDIcon;
             }
 
             // Init adds handlers each call, so opening the same instance twice subscribes twice.
