@@ -129,7 +129,7 @@ namespace DRARITEC.DormeNo.UI
 			_stickerText.text = AlbumState.ProgressText;
 			_lastSticker = AlbumState.StikerCount;
 			AddPremiumDecor();
-			UpdateStickerViewView();
+			UpdateStickerViews();
 
 			if (!PlayerPrefs.HasKey("AlbumTutor2Complete")) {
 				PlayTutorialSound();
@@ -163,12 +163,12 @@ namespace DRARITEC.DormeNo.UI
 			// second to the source's Scale.
 			currentPicture = Instantiate(uniQueArtManager.gameObject, _pictureFader.transform);
 			float finalScale = uniQueArtManager.Scale;
-			currentPicture.transform.localScale = new Vector3(0, 0, 0); ;
-			var UniQueArtManagerTemp = currentPicture.GetComponent<UniQueArtManager>();
-			var RectTransformTemp = currentPicture.GetComponent<RectTransform>();
-			RectTransformTemp.anchoredPosition = new Vector2(uniQueArtManager.Position.x, uniQueArtManager.Position.y);
+			currentPicture.transform.localScale = new Vector3(0, 0, 0);
+			var pictureArt = currentPicture.GetComponent<UniQueArtManager>();
+			var pictureRect = currentPicture.GetComponent<RectTransform>();
+			pictureRect.anchoredPosition = new Vector2(uniQueArtManager.Position.x, uniQueArtManager.Position.y);
 			// Only the copy's click hides it; the source's handlers stay unchanged.
-			UniQueArtManagerTemp.OnClick += HidePicture;
+			pictureArt.OnClick += HidePicture;
 			_pictureFader.SetActive(true);
 
 			currentPicture.transform.DOScale(finalScale, 0.5f);
@@ -201,7 +201,7 @@ namespace DRARITEC.DormeNo.UI
 		/// Handlers are removed before they are added so that refreshing the same stickers again
 		/// never subscribes them twice.
 		/// </summary>
-		void UpdateStickerViewView()
+		void UpdateStickerViews()
 		{
 			_stickers = null;
 			_stickers = StickersPanel.transform.GetComponentsInChildren<StickerView>();
@@ -302,11 +302,11 @@ namespace DRARITEC.DormeNo.UI
 
 			CurrentPageView = page;
 
-			int sibilingIndex = page.transform.GetSiblingIndex();
+			int currentIndex = page.transform.GetSiblingIndex();
 
 			_pages.ForEach(pageTemp => {
-				int temp = pageTemp.transform.GetSiblingIndex();
-				if (temp == sibilingIndex || temp == sibilingIndex + 1 || temp == sibilingIndex - 1) {
+				int pageIndex = pageTemp.transform.GetSiblingIndex();
+				if (pageIndex == currentIndex || pageIndex == currentIndex + 1 || pageIndex == currentIndex - 1) {
 					pageTemp.ShowPage(true);
 				}
 				else {
@@ -353,12 +353,12 @@ namespace DRARITEC.DormeNo.UI
 			{
 				if (_stickers.Length != StickersPanel.transform.childCount)
 				{
-					UpdateStickerViewView();
+					UpdateStickerViews();
 				}
 			}
 			else
 			{
-				UpdateStickerViewView();
+				UpdateStickerViews();
 			}
 		}
 
@@ -473,7 +473,7 @@ namespace DRARITEC.DormeNo.UI
 		public void OnStickersButtonClicked()
 		{
 			if (AlbumState.UstickedStickers.Count == 0) {
-				var buyChest = UIController.OpenWindow("BuyChestWindow") as BuyChest;
+				UIController.OpenWindow("BuyChestWindow");
 			}
 			else {
 				// Child 0 is read without a check; this branch runs only while unstuck stickers
@@ -506,7 +506,7 @@ namespace DRARITEC.DormeNo.UI
 			int stickerPackCount = AlbumState.Data.StickerPacksStack.Count;
 			if (stickerPackCount == 0)
 			{
-				var buyChest = UIController.OpenWindow("BuyChestWindow");
+				UIController.OpenWindow("BuyChestWindow");
 			}
 			else {
 				_openChestWindow = UIController.OpenWindow("OpenChestWindow") as OpenChestWindow;
@@ -514,8 +514,7 @@ namespace DRARITEC.DormeNo.UI
 				_openChestWindow.gameObject.SetActive(true);
 				_openChestWindow.SetPremium(AlbumState.NextPackIsPremium);
 				_openChestWindow.AlbumWindow = this;
-				OpenChestWindow temp = _openChestWindow;
-				temp.Show(true);
+				_openChestWindow.Show(true);
 				StatsCollector.LogEvent("Album_chest_opened");
 				Sound.ChestOpen.Play();
 			}

@@ -164,9 +164,8 @@ namespace DRARITEC.DormeNo.View
 
             if (locLightPower != null)
             {
-                SkinnedMeshRenderer meshTemp = character.transform.GetComponentInChildren<SkinnedMeshRenderer>(true);
-                var materialTemp = meshTemp.material;
-                materialTemp.SetFloat("_lghtpow", locLightPower.LightPower);
+                SkinnedMeshRenderer meshRenderer = character.transform.GetComponentInChildren<SkinnedMeshRenderer>(true);
+                meshRenderer.material.SetFloat("_lghtpow", locLightPower.LightPower);
             }
         }
 
@@ -178,10 +177,10 @@ namespace DRARITEC.DormeNo.View
             // Idle enabled characters standing on a rest point turn it into a NavMesh obstacle and
             // have their PlayerAgent disabled, so the active one paths around them.
             foreach (var ch in Characters.Where(x => x.Model.IsEnabled && !x.Model.IsActive))
-                ChagnePointObstacle(ch, true);
+                ChangePointObstacle(ch, true);
         }
 
-        private void ChagnePointObstacle(CharacterView ch, bool isObstacle)
+        private void ChangePointObstacle(CharacterView ch, bool isObstacle)
         {
             foreach (var restPoint in _restPoints)
             {
@@ -251,7 +250,7 @@ namespace DRARITEC.DormeNo.View
             var currentCharacter = Characters.Single(ch => ch.CharacterType == newChar);
 
             currentCharacter.SetVisible(true);
-            ChagnePointObstacle(currentCharacter, false);
+            ChangePointObstacle(currentCharacter, false);
 
             // Only when a switch is under way does the new character run in toward the spot the
             // previous one left; otherwise it appears at the saved position.
@@ -263,8 +262,8 @@ namespace DRARITEC.DormeNo.View
                 var previousPath = new NavMeshPath();
 
                 NavMeshHit closestPos;
-                var isNavMeshSampled = NavMesh.SamplePosition(currentCharacter.transform.position, out closestPos, 3f, -1);
-                var isValidPathCalculated = isNavMeshSampled && NavMesh.CalculatePath(closestPos.position, _previousCharacterPositon, -1, previousPath);
+                var isNavMeshSampled = NavMesh.SamplePosition(currentCharacter.transform.position, out closestPos, 3f, NavMesh.AllAreas);
+                var isValidPathCalculated = isNavMeshSampled && NavMesh.CalculatePath(closestPos.position, _previousCharacterPositon, NavMesh.AllAreas, previousPath);
 
                 // If the character is off-camera, not on the NavMesh within 3 units, or cannot
                 // reach the target, it is warped to a reachable spot 5 units behind the target
