@@ -183,8 +183,8 @@ namespace DRARITEC.Interactivity.Character
         }
 
 
-        Vector3 _edgeHitPosition;
-        Vector3 _edgeNormal;
+        Vector3 cache;
+        Vector3 normal;
 
         private void OnAnimatorMove()
         {
@@ -195,12 +195,12 @@ namespace DRARITEC.Interactivity.Character
             if (NavMesh.Raycast(transform.position, _animator.rootPosition, out hit, -1) 
                 && hit.position != transform.position)
             {
-                _edgeHitPosition = hit.position;
-                _edgeNormal = hit.normal;
+                cache = hit.position;
+                normal = hit.normal;
 
                 // The push grows with the step length, 0.2 per unit moved, and is then snapped to
                 // the navmesh within 4 units.
-                if (NavMesh.SamplePosition(_edgeHitPosition + _edgeNormal * 0.2f * Vector3.Distance(transform.position, _animator.rootPosition), out hit, 4f, Navigation.LayerIndex))
+                if (NavMesh.SamplePosition(cache + normal * 0.2f * Vector3.Distance(transform.position, _animator.rootPosition), out hit, 4f, Navigation.LayerIndex))
                 {
                     transform.position = hit.position;
                 }
