@@ -42,7 +42,7 @@ namespace DRARITEC.DormeNo.View
 
 
         [Dependency]
-        public GameModel GameModel { get; set; }
+        public GameModel GameState { get; set; }
 
         public CharacterModel Model { get; private set; }
 
@@ -70,7 +70,7 @@ namespace DRARITEC.DormeNo.View
                 // FirstOrDefault on an empty or non-matching list yields null here, and reading
                 // Position from it throws.
                 var pos =
-                    GameModel.GameSettings.PortalsSettings.FirstOrDefault(p => p.Location == Model.Location).Position;
+                    GameState.GameSettings.PortalsSettings.FirstOrDefault(p => p.Location == Model.Location).Position;
                 print(string.Format("Position for {0} repaired from {1} to {2}", Model.CharacterType,
                     transform.position, pos));
 
@@ -109,7 +109,7 @@ namespace DRARITEC.DormeNo.View
             _collider = GetComponent<Collider>();
             PlayerAgent = GetComponent<PlayerAgent>();
 
-            Model = GameModel.GetCharacterModelByType(CharacterType);
+            Model = GameState.GetCharacterModelByType(CharacterType);
 			Model.Init();
 
             Model.WokeUp += OnCharacterWokeUp;
@@ -234,9 +234,9 @@ namespace DRARITEC.DormeNo.View
         {
             PlayerAgent.Move(false);
 
-            GameModel.GameState.LastActiveCharacter = character.CharacterType;
-            GameModel.GameState.LastActiveCharacterPosition = character.Position;
-            GameModel.GameState.LastActiveCharacterLocation = character.Location;
+            GameState.GameState.LastActiveCharacter = character.CharacterType;
+            GameState.GameState.LastActiveCharacterPosition = character.Position;
+            GameState.GameState.LastActiveCharacterLocation = character.Location;
         }
 
         private void OnCharacterWokeUp(CharacterModel character)
