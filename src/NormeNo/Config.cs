@@ -20,7 +20,7 @@ namespace NormeNo {
 
         private const string ShowBannerIntervalKey = "normeno.show_banner_interval";
         private const string FileName = "banner_config.json";
-        private const string PaidFileName = "banner_config_paid.json";
+        private const string FileName2 = "banner_config_paid.json";
         private const string Root = "https://cdn.promo-banners.example";
 
         public Config() {
@@ -49,7 +49,7 @@ namespace NormeNo {
 
             var enabled = true;
             var showFirstTime = false;
-            var file = isPaidConfig ? PaidFileName : FileName;
+            var file = isPaidConfig ? FileName2 : FileName;
 
             for (int i = 0; i < Templates.Length; i++) {
                 string url = String.Format(Templates[i], Root, Application.productName.ToLower(),
